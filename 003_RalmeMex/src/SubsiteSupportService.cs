@@ -87,7 +87,7 @@ public static class SubsiteSupportService
 		// is caught by ThrowIfFault.
 		response.EnsureSuccessStatusCode();
 
-		string body = await response.Content.ReadAsStringAsync( cancellationToken ).ConfigureAwait( false );
+		string body = await response.Content.ReadAsStringAsync().ConfigureAwait( false );
 		// Throws XmlException if the body is not well-formed XML.
 		XDocument document = XDocument.Parse( body );
 		ThrowIfFault( document );

@@ -1,0 +1,58 @@
+using System;
+using System.Diagnostics;
+using System.Net;
+
+namespace RalmeMex
+{
+    /// <summary>
+    /// Process-wide state of the signed-in console: server addresses, the shared cookies, the
+    /// proxy and the server clock.
+    /// </summary>
+    public static class AppState
+    {
+        /// <summary>The subsite's chat folder (".../livechat/"), ending with a slash.</summary>
+        public static string BaseUrl;
+
+        /// <summary>Holds the login cookies for every call to the subsite.</summary>
+        public static CookieContainer AppCookie = new CookieContainer();
+
+        /// <summary>The proxy chosen at sign-in, or null.</summary>
+        public static IWebProxy SettingProxy;
+
+        static TimeSpan serverOffset = TimeSpan.Zero;
+
+        public static IWebProxy GetProxy()
+        {
+            return SettingProxy;
+        }
+
+        /// <summary>The system proxy, or null when there is none.</summary>
+        public static IWebProxy GetDefaultProxy()
+        {
+            return WebRequest.DefaultWebProxy;
+        }
+
+        /// <summary>Takes the server's clock, read at sign-in, as the offset from this machine's.</summary>
+        public static void SetServerTime(DateTime serverTime)
+        {
+            serverOffset = serverTime - DateTime.Now;
+        }
+
+        /// <summary>Now on the server's clock.</summary>
+        public static DateTime GetServerNow()
+        {
+            return DateTime.Now + serverOffset;
+        }
+
+        /// <summary>Moves a time on the server's clock to the client's clock.</summary>
+        public static DateTime ToClientTime(DateTime serverTime)
+        {
+            return serverTime - serverOffset;
+        }
+
+        public static void LogToServer(string message)
+        {
+            Trace.WriteLine(message, "RalmeMex");
+        }
+    }
+}
