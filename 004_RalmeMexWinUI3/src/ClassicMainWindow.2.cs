@@ -110,9 +110,9 @@ public sealed partial class ClassicMainWindow : Window
             CreateMenuItem("View Offline Messages", ViewOfflineMessagesMenuItem_Click),
             CreateMenuItem("Block List", BlockListMenuItem_Click),
             new MenuFlyoutSeparator(),
-            CreateMenuItem("Send Announcement", SendAnnouncementMenuItem_Click),
-            CreateMenuItem("Preferences", PreferencesMenuItem_Click),
-            CreateMenuItem("Options", OptionsButton_Click),
+            CreateMenuItem("Send Announcement", (_, _) => OnSendAgentsAnnouncement()),
+            CreateMenuItem("Preferences", OnPreferencesClick),
+            CreateMenuItem("Options", OnConnectionOptionsClick),
             CreateMenuItem("Organize Canned Responses", CannedResponsesMenuItem_Click),
             CreateMenuItem("Display Language", DisplayLanguageMenuItem_Click),
             CreateThemeMenu()
@@ -192,7 +192,7 @@ public sealed partial class ClassicMainWindow : Window
 
         if (UiDecor.TryGetRecommendedSymbol(text) is { } symbol)
         {
-            item.Icon = UiDecor.CreateSymbolIcon(symbol, size: 14);
+            item.Icon = UiDecor.CreateSymbolIcon(symbol, fontSize: 14);
         }
 
         item.Click += clickHandler;
@@ -239,7 +239,7 @@ public sealed partial class ClassicMainWindow : Window
         menu.Items.Add(new MenuFlyoutSeparator());
         menu.Items.Add(CreateFlyoutItem("New Department", DepartmentCreateMenuItem_Click));
         menu.Items.Add(CreateFlyoutItem("Rename Department", DepartmentRenameMenuItem_Click));
-        menu.Items.Add(CreateFlyoutItem("Delete Department", DepartmentDeleteMenuItem_Click));
+        menu.Items.Add(CreateFlyoutItem("Delete Department", DeleteDepartmentButton_Click));
         menu.Items.Add(new MenuFlyoutSeparator());
         menu.Items.Add(CreateFlyoutItem("Add Agent", DepartmentAddAgentMenuItem_Click));
         menu.Items.Add(CreateFlyoutItem("Remove Agent", DepartmentRemoveAgentMenuItem_Click));
@@ -382,7 +382,7 @@ public sealed partial class ClassicMainWindow : Window
             await ShowInfoDialogAsync("Private Message", "Select an agent in the tree first.");
             return;
         }
-        var text = await PromptTextAsync("Private message to " + agent.Name, "Only this agent sees it");
+        var text = await PromptTextAsync("Private message to " + agent.Name, "Only this agent sees it", string.Empty, _rootGrid.XamlRoot);
         // An empty or cancelled prompt ends the handler with no message. The error dialog appears
         // only when the view model refuses the send.
         if (!string.IsNullOrWhiteSpace(text) && !ViewModel.SendAgentWhisper(agent, text))
@@ -393,7 +393,7 @@ public sealed partial class ClassicMainWindow : Window
 
     private async void DepartmentCreateMenuItem_Click(object sender, RoutedEventArgs e)
     {
-        var name = await PromptTextAsync("New Department", "Department name");
+        var name = await PromptTextAsync("New Department", "Department name", string.Empty, _rootGrid.XamlRoot);
         // The failure text assumes a false return always means the desk is disconnected, so any
         // other refusal reason would be reported the same way.
         if (!string.IsNullOrWhiteSpace(name) && !ViewModel.AdminCreateDepartment(name))
@@ -412,7 +412,7 @@ public sealed partial class ClassicMainWindow : Window
         }
         // The prompt is pre-filled with the current name. If that name is submitted unchanged, it
         // is still sent as a rename.
-        var name = await PromptTextAsync("Rename Department", "New name", department);
+        var name = await PromptTextAsync("Rename Department", "New name", department, _rootGrid.XamlRoot);
         if (!string.IsNullOrWhiteSpace(name) && !ViewModel.AdminRenameDepartment(department, name))
         {
             await ShowInfoDialogAsync("Rename Department", "The desk is not connected.");
@@ -427,7 +427,7 @@ public sealed partial class ClassicMainWindow : Window
             await ShowInfoDialogAsync("Add Agent", "Select a department first.");
             return;
         }
-        var agent = await PromptTextAsync("Add agent to " + department, "Agent name");
+        var agent = await PromptTextAsync("Add agent to " + department, "Agent name", string.Empty, _rootGrid.XamlRoot);
         if (!string.IsNullOrWhiteSpace(agent) && !ViewModel.AdminAddAgent(department, agent))
         {
             await ShowInfoDialogAsync("Add Agent", "The desk is not connected.");

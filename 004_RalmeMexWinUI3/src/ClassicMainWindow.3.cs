@@ -57,9 +57,9 @@ public sealed partial class ClassicMainWindow : Window
 
     private void RegisterKeyboardShortcuts()
     {
-        RegisterKeyboardAccelerator(Windows.System.VirtualKey.Tab, Windows.System.VirtualKeyModifiers.Control,
+        AddAccelerator(Windows.System.VirtualKey.Tab, Windows.System.VirtualKeyModifiers.Control,
             () => StepConversation(1));
-        RegisterKeyboardAccelerator(Windows.System.VirtualKey.Tab, Windows.System.VirtualKeyModifiers.Control | Windows.System.VirtualKeyModifiers.Shift,
+        AddAccelerator(Windows.System.VirtualKey.Tab, Windows.System.VirtualKeyModifiers.Control | Windows.System.VirtualKeyModifiers.Shift,
             () => StepConversation(-1));
         for (var i = 0; i < 9; i++)
         {
@@ -68,11 +68,11 @@ public sealed partial class ClassicMainWindow : Window
             var index = i;
             // VirtualKey digit values equal the ASCII codes '1'..'9', so Ctrl+1 through Ctrl+9 map
             // to indices 0..8.
-            RegisterKeyboardAccelerator((Windows.System.VirtualKey)('1' + i), Windows.System.VirtualKeyModifiers.Control,
+            AddAccelerator((Windows.System.VirtualKey)('1' + i), Windows.System.VirtualKeyModifiers.Control,
                 () => JumpToConversation(index));
         }
 
-        RegisterKeyboardAccelerator(Windows.System.VirtualKey.F1, Windows.System.VirtualKeyModifiers.None,
+        AddAccelerator(Windows.System.VirtualKey.F1, Windows.System.VirtualKeyModifiers.None,
             () => _ = ShowShortcutCheatSheetAsync());
     }
 

@@ -193,17 +193,17 @@ public sealed partial class ClassicMainWindow : Window
         _preferences.IdleAwayEnabled = awayRow.Check.IsChecked == true;
         // Each idle time is read even when its checkbox is off, so the last chosen minutes survive
         // being disabled and return when it is turned back on.
-        _preferences.IdleAwayMinutes = IdleMinutes(awayRow.Box, _preferences.IdleAwayMinutes);
+        _preferences.IdleAwayMinutes = ReadMinutes(awayRow.Box, _preferences.IdleAwayMinutes);
         _preferences.IdleLockEnabled = idleLockRow.Check.IsChecked == true;
-        _preferences.IdleLockMinutes = IdleMinutes(idleLockRow.Box, _preferences.IdleLockMinutes);
+        _preferences.IdleLockMinutes = ReadMinutes(idleLockRow.Box, _preferences.IdleLockMinutes);
         _preferences.IdleDisconnectEnabled = idleDisconnectRow.Check.IsChecked == true;
-        _preferences.IdleDisconnectMinutes = IdleMinutes(idleDisconnectRow.Box, _preferences.IdleDisconnectMinutes);
+        _preferences.IdleDisconnectMinutes = ReadMinutes(idleDisconnectRow.Box, _preferences.IdleDisconnectMinutes);
         _preferences.WaitingReminderEnabled = waitReminderCheck.IsChecked == true;
         // WaitingReminderSeconds and WaitingReminderMaxRepeats reuse IdleMinutes only to read a
         // whole number from a NumberBox, with the stored value as fallback; the unit is whatever
         // the box holds, seconds here and a count on the next line.
-        _preferences.WaitingReminderSeconds = IdleMinutes(waitSecondsBox, _preferences.WaitingReminderSeconds);
-        _preferences.WaitingReminderMaxRepeats = IdleMinutes(waitRepeatsBox, _preferences.WaitingReminderMaxRepeats);
+        _preferences.WaitingReminderSeconds = ReadMinutes(waitSecondsBox, _preferences.WaitingReminderSeconds);
+        _preferences.WaitingReminderMaxRepeats = ReadMinutes(waitRepeatsBox, _preferences.WaitingReminderMaxRepeats);
         _preferences.Save();
         ApplyIdlePreferences();
         // Preferences are saved before they are applied, so a failure while applying them still

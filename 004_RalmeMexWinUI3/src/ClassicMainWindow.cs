@@ -42,7 +42,7 @@ public sealed partial class ClassicMainWindow : Window
         toolbar.Children.Add(CreateToolbarButton(UiText.T("tab.offline", "Offline Messages"), 2, ViewOfflineMessagesMenuItem_Click));
         toolbar.Children.Add(CreateToolbarButton(UiText.T("tab.blocklist", "Block List"), 3, BlockListMenuItem_Click));
         toolbar.Children.Add(CreateToolbarButton(UiText.T("tab.canned", "Canned Responses"), 4, CannedResponsesMenuItem_Click));
-        toolbar.Children.Add(CreateToolbarButton(UiText.T("btn.options", "Options"), 5, OptionsButton_Click));
+        toolbar.Children.Add(CreateToolbarButton(UiText.T("btn.options", "Options"), 5, OnConnectionOptionsClick));
         // Trimmed to one line so a long banner shortens instead of pushing the right-hand buttons
         // off.
         toolbar.Children.Add(CreateBoundTextBlock("WorkspaceBanner", 6, 1, TextTrimming.CharacterEllipsis, HorizontalAlignment.Left));

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Windows.Input;
 using System.Diagnostics;
 using System.IO.Compression;
-using RalmeMex.Sdk.Models;
 using RalmeMex.WinUI3.Models;
 using RalmeMex.WinUI3.Services;
 using RalmeMex.WinUI3.ViewModels;
@@ -46,7 +45,7 @@ public sealed partial class ClassicMainWindow : Window
         if (ViewModel.IsConnected) DisconnectButton_Click(sender, e); else ConnectButton_Click(sender, e);
     }
 
-    private async void AgentStatusButton_Click(object sender, RoutedEventArgs e) => OptionsButton_Click(sender, e);
+    private async void AgentStatusButton_Click(object sender, RoutedEventArgs e) => OnConnectionOptionsClick(sender, e);
 
     private void VisitorsStatusButton_Click(object sender, RoutedEventArgs e) => ShowVisitorsWindow();
 
@@ -103,7 +102,7 @@ public sealed partial class ClassicMainWindow : Window
     }
 
     /// <summary>
-    /// Display Language override. <see cref="I18nService"/> always reflects the effective language,
+    /// Display Language override. <see cref="UiText"/> always reflects the effective language,
     /// so relocalizing the open window only requires switching the culture and reloading the resource dictionary.
     /// </summary>
     private async void DisplayLanguageMenuItem_Click(object sender, RoutedEventArgs e)
@@ -169,7 +168,9 @@ public sealed partial class ClassicMainWindow : Window
 
         // The culture must be switched before the legacy resources are reloaded, because the
         // reload reads strings for whatever culture is current.
-        I18nService.Apply(normalized);
+        // UiText's codes are the language alone, but for Chinese, where the script counts.
+        var culture = normalized ?? System.Globalization.CultureInfo.CurrentUICulture.Name;
+        UiText.SetLanguage(culture.StartsWith("zh", StringComparison.OrdinalIgnoreCase) ? culture : culture.Split('-')[0]);
         ApplyLegacyResources();
     }
 
@@ -277,20 +278,6 @@ public sealed partial class ClassicMainWindow : Window
     private async System.Threading.Tasks.Task ShowLicenseDialogAsync()
     {
         await ShowInfoDialogAsync(ViewModel.LicenseHeadline, ViewModel.LicenseBody);
-    }
-
-    private async System.Threading.Tasks.Task ShowInfoDialogAsync(string title, string content)
-    {
-        // ContentDialog needs the XamlRoot of this window to know where to appear.
-        var dialog = new ContentDialog
-        {
-            Title = title,
-            Content = content,
-            CloseButtonText = I18nService.GetString("License.Close"),
-            DefaultButton = ContentDialogButton.Close,
-            XamlRoot = Content.XamlRoot
-        };
-        await dialog.ShowAsync();
     }
 
     private void ShowChatRecordsWindow()

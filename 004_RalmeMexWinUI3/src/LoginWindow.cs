@@ -76,7 +76,7 @@ public sealed class LoginWindow : Window
             Width = 124,
             MinHeight = 38,
         };
-        UiDecor.ApplyAccentButton(loginButton, "Login", isAccent: true);
+        UiDecor.ApplyAccentButton(loginButton, "Login", emphasized: true);
         loginButton.Click += LoginButton_Click;
 
         var optionsButton = new Button
@@ -85,7 +85,7 @@ public sealed class LoginWindow : Window
             Width = 124,
             MinHeight = 38,
         };
-        UiDecor.ApplyAccentButton(optionsButton, "Options", isAccent: false);
+        UiDecor.ApplyAccentButton(optionsButton, "Options", emphasized: false);
         optionsButton.Click += OptionsButton_Click;
 
         _presenceComboBox = new ComboBox

@@ -12,7 +12,6 @@ using Windows.Graphics;
 using Windows.Storage;
 using System.Threading.Tasks;
 using WinRT.Interop;
-using RalmeMex.WinUI3.Dialogs;
 using RalmeMex.WinUI3.Models;
 using RalmeMex.WinUI3.Services;
 

@@ -152,6 +152,19 @@ internal static class UiDecor
             : new SolidColorBrush(ColorHelper.FromArgb(255, palette.SurfaceRed, palette.SurfaceGreen, palette.SurfaceBlue));
     }
 
+    /// <summary>
+    /// Dresses a dialog built elsewhere like the others: a title with its recommended icon (Help
+    /// when there is none) and the content on a dialog surface.
+    /// </summary>
+    public static void FinalizeDialog(ContentDialog dialog, string title, string? subtitle = null)
+    {
+        dialog.Title = CreateDialogTitle(TryGetRecommendedSymbol(title) ?? Symbol.Help, title, subtitle);
+        if (dialog.Content is UIElement content)
+        {
+            dialog.Content = CreateDialogSurface(content);
+        }
+    }
+
     public static Border CreateDialogSurface(
         UIElement content,
         Thickness? padding = null,

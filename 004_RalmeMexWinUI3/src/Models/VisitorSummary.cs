@@ -2,7 +2,6 @@ using System.IO;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
-using RalmeMex.WinUI3.Helpers;
 
 namespace RalmeMex.WinUI3.Models;
 
@@ -91,6 +90,15 @@ public sealed class VisitorSummary : ObservableObject
     /// <summary>Visibility.Visible when there is an action label, else Visibility.Collapsed.</summary>
     public Visibility ActionVisibility =>
         !string.IsNullOrEmpty(ActionLabel) ? Visibility.Visible : Visibility.Collapsed;
+
+    /// <summary>The name to show; "Visitor" while none is known.</summary>
+    public string DisplayName => string.IsNullOrWhiteSpace(_name) ? "Visitor" : _name;
+
+    /// <summary>The department (group) the visitor came in through.</summary>
+    public string Group => _department;
+
+    /// <summary>The IP address, or "Not captured" when the server sent none.</summary>
+    public string SafeIpAddress => string.IsNullOrWhiteSpace(_ipAddress) ? "Not captured" : _ipAddress;
 
     /// <summary>The visitor's location text.</summary>
     public string Location

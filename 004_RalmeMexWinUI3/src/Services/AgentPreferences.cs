@@ -47,6 +47,9 @@ public sealed class AgentPreferences
     /// <summary>Client app theme: "system" (default), "light", or "dark".</summary>
     public string AppTheme { get; set; } = "system";
 
+    /// <summary>Display language override (e.g. "ja-JP"); null follows Windows.</summary>
+    public string? UiCulture { get; set; }
+
     /// <summary>Saved visitor-list column layout.</summary>
     public string VisitorColumnLayout { get; set; } = "";
 

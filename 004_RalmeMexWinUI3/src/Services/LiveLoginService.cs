@@ -30,6 +30,13 @@ public sealed class LiveLoginException : Exception
 
 public static class LiveLoginService
 {
+    /// <summary>
+    /// The main site's address: the environment variable RALMEMEX_SERVER when it is set (a
+    /// stand-in or test server, e.g. http://127.0.0.1:8080/), else the live site.
+    /// </summary>
+    public static string MainSiteUrl =>
+        Environment.GetEnvironmentVariable("RALMEMEX_SERVER") is { Length: > 0 } url ? url : "https://www.ralmemex.example/";
+
     public static async Task<LiveSession> LoginAsync(string ralmeMexId, string agentName, string password, IWebProxy? proxy = null)
     {
         // Inputs are trimmed and null becomes empty, so a pasted value with stray spaces still
@@ -54,7 +61,7 @@ public static class LiveLoginService
         var http = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(20) };
         try
         {
-            var directory = new MainSiteDirectoryService(http, "https://www.ralmemex.example/");
+            var directory = new MainSiteDirectoryService(http, MainSiteUrl);
             // With no ID typed, an agent name containing '@' is treated as an account email and
             // the directory is asked for its ID.
             if (string.IsNullOrEmpty(hccid) && agentName.Contains('@'))

@@ -566,13 +566,13 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
     {
         if (!_pendingOwnEchoes.TryGetValue(customerUserId, out var entries))
         {
-            entries = new List<(string Text, DateTime SentAt)>();
+            entries = new List<(string Text, DateTime Sent)>();
             _pendingOwnEchoes[customerUserId] = entries;
         }
 
         // Echoes older than 15 s are dropped on every register and consume. A message echoed back
         // later than that is not recognised as our own.
-        entries.RemoveAll(e => (DateTime.Now - e.SentAt).TotalSeconds > 15);
+        entries.RemoveAll(e => (DateTime.Now - e.Sent).TotalSeconds > 15);
         entries.Add((text, DateTime.Now));
     }
 
@@ -583,7 +583,7 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
             return false;
         }
 
-        entries.RemoveAll(e => (DateTime.Now - e.SentAt).TotalSeconds > 15);
+        entries.RemoveAll(e => (DateTime.Now - e.Sent).TotalSeconds > 15);
         // Matching is exact and ordinal, and only one entry is removed. Sending the same text
         // twice therefore needs two echoes to clear both entries.
         var index = entries.FindIndex(e => string.Equals(e.Text, text, StringComparison.Ordinal));

@@ -12,7 +12,6 @@ using Microsoft.UI.Xaml;
 using Windows.Storage;
 using System.Net.Http;
 using System.Text.Json;
-using RalmeMex.WinUI3.Helpers;
 using RtbClass = Microsoft.UI.Xaml.Controls.RichTextBlock;
 using Microsoft.UI.Dispatching;
 
