@@ -13,6 +13,12 @@ namespace RalmeMex
         /// <summary>The subsite's chat folder (".../livechat/"), ending with a slash.</summary>
         public static string BaseUrl;
 
+        /// <summary>The subsite's root, ending with a slash (its web console is SiteUrl + "webconsole/").</summary>
+        public static string SiteUrl;
+
+        /// <summary>The site id (HCCID) signed in to.</summary>
+        public static string SiteId;
+
         /// <summary>Holds the login cookies for every call to the subsite.</summary>
         public static CookieContainer AppCookie = new CookieContainer();
 

@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 
+// AsyncManager, AppState and the Windows Forms tests are process-wide: run one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace RalmeMex.Tests
 {
     /// <summary>AsyncManager may be initialized once a process; tests pump it as the programs do.</summary>
