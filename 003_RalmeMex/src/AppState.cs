@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Net;
 
@@ -19,6 +20,19 @@ namespace RalmeMex
         /// <summary>The site id (HCCID) signed in to.</summary>
         public static string SiteId;
 
+        /// <summary>The agent's signed-in chat client.</summary>
+        public static ChatClient AppClient;
+
+        /// <summary>The site's settings, read from the main site at sign-in.</summary>
+        public static Dictionary<string, string> Settings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        public static string UserName;
+        public static string Password;
+        public static string Version;
+        public static string RalmeMexWebsite;
+        public static bool EnableSSL;
+        public static bool EnableWebSocket;
+
         /// <summary>Holds the login cookies for every call to the subsite.</summary>
         public static CookieContainer AppCookie = new CookieContainer();
 
@@ -26,6 +40,33 @@ namespace RalmeMex
         public static IWebProxy SettingProxy;
 
         static TimeSpan serverOffset = TimeSpan.Zero;
+
+        /// <summary>
+        /// Takes the subsite's root address (https when EnableSSL is set) and the proxy for it.
+        /// </summary>
+        public static void SetupUrlBase(string url, IWebProxy proxy)
+        {
+            if (!url.EndsWith("/")) url += "/";
+            if (EnableSSL && url.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+                url = "https://" + url.Substring(7);
+            SiteUrl = url;
+            BaseUrl = url + "livechat/";
+            SettingProxy = proxy;
+        }
+
+        /// <summary>
+        /// A web console page behind the console's single sign-on, so a browser opens it signed in.
+        /// </summary>
+        public static string LoginToSubsiteUrl(string path)
+        {
+            path = path.TrimStart('/');
+            if (path.StartsWith("webconsole/", StringComparison.OrdinalIgnoreCase))
+                path = path.Substring("webconsole/".Length);
+            Cookie user = AppCookie.GetCookies(new Uri(SiteUrl))["HCUSER"];
+            return SiteUrl + "webconsole/winlogin.aspx?HCCID=" + Uri.EscapeDataString(SiteId ?? "")
+                + "&HCUSER=" + Uri.EscapeDataString(user == null ? "" : user.Value)
+                + "&ReturnUrl=" + Uri.EscapeDataString(path);
+        }
 
         public static IWebProxy GetProxy()
         {
