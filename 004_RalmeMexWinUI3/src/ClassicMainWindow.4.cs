@@ -214,6 +214,8 @@ public sealed partial class ClassicMainWindow : Window
                 CreateFlyoutItem("Details", VisitorDetailsMenuItem_Click),
                 CreateFlyoutItem("Invite", InviteVisitorMenuItem_Click),
                 CreateFlyoutItem("Join", JoinVisitorMenuItem_Click),
+                CreateFlyoutItem("Monitor", MonitorVisitorMenuItem_Click),
+                CreateFlyoutItem("Follow Up", FollowUpVisitorMenuItem_Click),
                 CreateFlyoutItem("History", VisitorHistoryMenuItem_Click),
                 CreateFlyoutItem("Open URL", OpenVisitorPageButton_Click),
                 CreateFlyoutItem("Show Map", VisitorMapButton_Click),
@@ -364,7 +366,7 @@ public sealed partial class ClassicMainWindow : Window
             return;
         }
 
-        await ShowVisitorInfoDialogAsync(visitor);
+        await ShowVisitorCardDialogAsync(visitor);
     }
 
     private async void AcceptVisitorMenuItem_Click(object sender, RoutedEventArgs e)
@@ -442,6 +444,8 @@ public sealed partial class ClassicMainWindow : Window
     private void VisitorMapButton_Click(object sender, RoutedEventArgs e)
     {
         ViewModel.ShowVisitorMap();
+        // This window has no web view for the preview: the map opens in the browser.
+        if (ViewModel.ActiveWebUri is { } map) OpenLink(map.ToString());
     }
 
     private void CoBrowsePreviewButton_Click(object sender, RoutedEventArgs e)

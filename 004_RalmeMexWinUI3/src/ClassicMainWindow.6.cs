@@ -53,9 +53,10 @@ public sealed partial class ClassicMainWindow : Window
                 if (await dlg.ShowAsync() == ContentDialogResult.Primary)
                 {
                     // UseShellExecute is required on .NET for a URL to open in the default browser
-                    // instead of being run as an executable path.
+                    // instead of being run as an executable path. The installer sits beside the
+                    // version file the check read.
                     System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
-                        "https://www.chatconsole.example/download/ConsoleSetup.exe") { UseShellExecute = true });
+                        UpdateChecker.DownloadUrl) { UseShellExecute = true });
                 }
             }
         }

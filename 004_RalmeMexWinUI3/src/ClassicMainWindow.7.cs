@@ -54,7 +54,8 @@ public sealed partial class ClassicMainWindow : Window
         {
             try
             {
-                await LiveLoginService.LoginAsync(_loginContext.RalmeMexId, _loginContext.AgentName, candidatePassword, null);
+                // Only the check is wanted: the new sign-in's client is let go at once.
+                (await LiveLoginService.LoginAsync(_loginContext.RalmeMexId, _loginContext.AgentName, candidatePassword, null)).Http.Dispose();
                 passwordMatches = true;
             }
             catch

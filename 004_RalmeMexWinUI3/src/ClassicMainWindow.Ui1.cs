@@ -419,7 +419,7 @@ public sealed partial class ClassicMainWindow : Window
             return;
         }
 
-        await ShowVisitorInfoDialogAsync(visitor);
+        await ShowVisitorCardDialogAsync(visitor);
     }
 
     private async Task ShowVisitorInfoDialogAsync(VisitorSummary visitor)

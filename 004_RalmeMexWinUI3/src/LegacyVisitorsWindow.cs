@@ -94,15 +94,20 @@ public sealed class LegacyVisitorsWindow : Window
         {
             if (_viewModel.SelectedVisitor is VisitorSummary visitor) _viewModel.InviteVisitorToChat(visitor, null);
         };
-        FindName<Button>("MapButton").Click += (_, _) => _viewModel.ShowVisitorMap();
-        FindName<Button>("OpenPageButton").Click += (_, _) =>
+        FindName<Button>("MapButton").Click += (_, _) =>
         {
-            var url = _viewModel.GetSelectedVisitorPageLink();
-            if (!string.IsNullOrWhiteSpace(url)) System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
+            _viewModel.ShowVisitorMap();
+            Open(_viewModel.ActiveWebUri?.ToString());
         };
+        FindName<Button>("OpenPageButton").Click += (_, _) => Open(_viewModel.GetSelectedVisitorPageLink());
         FindName<Button>("CloseButton").Click += (_, _) => Close();
 
         WindowHelpers.ConfigureWindow(this, "Visitors", 900, 560);
+    }
+
+    private static void Open(string? url)
+    {
+        if (!string.IsNullOrWhiteSpace(url)) System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
     }
 
     private T FindName<T>(string name) where T : class

@@ -6,8 +6,10 @@ namespace RalmeMex.WinUI.Tests;
 
 /// <summary>
 /// 004's own services against the stand-in chat server, whose address RALMEMEX_SERVER gives
-/// (LiveLoginService reads it as the main site; the server is its own subsite).
+/// (LiveLoginService reads it as the main site; the server is its own subsite). The classes that
+/// sign in share one collection: two connections of one agent to one place end each other.
 /// </summary>
+[Collection("ChatServer")]
 public class LiveServiceTests
 {
     private static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
@@ -15,10 +17,10 @@ public class LiveServiceTests
 
     private static readonly HttpClient Visitor = new() { BaseAddress = new Uri(Server) };
 
-    private static async Task<string> VisitorCall(string action, string query) =>
+    internal static async Task<string> VisitorCall(string action, string query) =>
         await Visitor.GetStringAsync("visitor/" + action + "?" + query);
 
-    private static async Task Until(Func<bool> condition, string what)
+    internal static async Task Until(Func<bool> condition, string what)
     {
         for (var i = 0; i < 100 && !condition(); i++) await Task.Delay(100);
         Assert.True(condition(), "Timed out waiting for " + what);

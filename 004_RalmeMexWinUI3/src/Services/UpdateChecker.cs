@@ -2,8 +2,9 @@ namespace RalmeMex.WinUI3.Services;
 
 public static class UpdateChecker
 {
-    public const string VersionUrl = "https://www.ralmemex.example/download/winui-console-version.txt";
-    public const string DownloadUrl = "https://www.ralmemex.example/download/RalmeMexConsoleSetup.exe";
+    // Both live on the main site, whose address LiveLoginService takes from its setting.
+    public static string VersionUrl => LiveLoginService.MainSiteUrl + "download/winui-console-version.txt";
+    public static string DownloadUrl => LiveLoginService.MainSiteUrl + "download/RalmeMexConsoleSetup.exe";
 
     /// <summary>
     /// Returns the new version string when the published version is greater than

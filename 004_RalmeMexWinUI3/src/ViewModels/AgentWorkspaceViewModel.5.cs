@@ -432,6 +432,7 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
     private void HandleLiveMyInfo(LiveAgent info)
     {
         _myAgentUserId = info.UserId;
+        RaisePropertyChanged(nameof(TriggersDisabled));
         // "Loading" is treated as a placeholder and does not overwrite the agent name.
         if (!string.IsNullOrWhiteSpace(info.DisplayName) && info.DisplayName != "Loading")
         {

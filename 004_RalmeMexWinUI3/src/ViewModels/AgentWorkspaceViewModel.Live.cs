@@ -1,6 +1,4 @@
 using System.Net;
-using System.Text.RegularExpressions;
-using System.Xml.Linq;
 using RalmeMex.WinUI3.Models;
 using RalmeMex.WinUI3.Services;
 
@@ -12,10 +10,7 @@ namespace RalmeMex.WinUI3.ViewModels;
 /// </summary>
 public sealed partial class AgentWorkspaceViewModel
 {
-    /// <summary>A visitor counts as no longer typing this long after the last typing signal.</summary>
-    private static readonly TimeSpan TypingTimeout = TimeSpan.FromSeconds(6);
     private const string CannedXmlFileName = "canned.xml";
-    private bool _triggersDisabled;
     private string? _composerFontStyle;
     private string _unlockPinDraft = string.Empty;
 
@@ -42,11 +37,9 @@ public sealed partial class AgentWorkspaceViewModel
         }
     }
 
-    public bool TriggersDisabled
-    {
-        get => _triggersDisabled;
-        private set => SetProperty(ref _triggersDisabled, value);
-    }
+    /// <summary>The site's proactive chat triggers are off for this agent: its private property DISABLETRIGGER is "1".</summary>
+    public bool TriggersDisabled =>
+        _agentClient?.MyInfo is { } me && me.PrivateProperties.TryGetValue("DISABLETRIGGER", out var value) && value == "1";
 
     public string VisitorNoteText
     {
@@ -79,7 +72,10 @@ public sealed partial class AgentWorkspaceViewModel
         return matches;
     }
 
-    /// <summary>Switches the site's proactive chat triggers off or back on (DISABLETRIGGERS 1/0).</summary>
+    /// <summary>
+    /// Switches the site's proactive chat triggers off or back on. The server echoes the property
+    /// in the agent's info, which TriggersDisabled reads.
+    /// </summary>
     public bool ToggleTriggers()
     {
         if (_agentClient is null || !_agentClient.IsConnected)
@@ -87,9 +83,9 @@ public sealed partial class AgentWorkspaceViewModel
             return false;
         }
 
-        TriggersDisabled = !TriggersDisabled;
-        _agentClient.PushCtsMessage("LSAGENT_COMMAND", null, "DISABLETRIGGERS", TriggersDisabled ? "1" : "0");
-        AddActivity(TriggersDisabled ? "Triggers disabled" : "Triggers enabled", "Proactive chat invitations are " + (TriggersDisabled ? "off." : "on again."));
+        var disable = !TriggersDisabled;
+        _agentClient.SetPrivateProperty("DISABLETRIGGER", disable ? "1" : "0");
+        AddActivity(disable ? "Triggers disabled" : "Triggers enabled", "Proactive chat invitations are " + (disable ? "off." : "on again."));
         return true;
     }
 
@@ -160,28 +156,26 @@ public sealed partial class AgentWorkspaceViewModel
     {
         var session = _liveSession ?? throw new InvalidOperationException("The desk is not signed in.");
         await MainSite(session).SaveXmlFileAsync(session.Hccid, session.AgentLoginName, _agentPassword, CannedXmlFileName, xml);
-        LoadServerCannedTemplates();
     }
 
     private static MainSiteDirectoryService MainSite(LiveSession session) => new(session.Http, LiveLoginService.MainSiteUrl);
 
-    /// <summary>Adds the server's canned responses to the quick replies, as the local canned file's are added.</summary>
+    /// <summary>
+    /// Adds the site's templates (consoleajax LoadTemplates: name to text) to the quick replies, as
+    /// the local canned file's are added; "/name" sends one.
+    /// </summary>
     private async void LoadServerCannedTemplates()
     {
         try
         {
-            var xml = await LoadCannedXmlAsync();
-            if (string.IsNullOrWhiteSpace(xml))
+            if (ConsoleService is not { } service || await service.LoadTemplatesAsync() is not { } templates)
             {
                 return;
             }
 
-            foreach (var item in XElement.Parse(xml).Descendants("msg"))
+            foreach (var (name, text) in templates)
             {
-                if (!item.AncestorsAndSelf().Any(element => (string?)element.Attribute("hide") == "1"))
-                {
-                    AddReplyPreset((string?)item.Attribute("name") ?? "Canned reply", ConvertLegacyReplyToPlainText(item.Value), (string?)item.Attribute("shortcut") ?? string.Empty);
-                }
+                AddReplyPreset(name, ConvertLegacyReplyToPlainText(Convert.ToString(text) ?? string.Empty), string.Empty);
             }
         }
         catch (Exception ex)
@@ -255,6 +249,13 @@ public sealed partial class AgentWorkspaceViewModel
     private async void LoadVisitorNoteForSelected()
     {
         var key = SelectedVisitor?.UserId ?? string.Empty;
+        // The roster refresh calls this too: while the same visitor stays selected, what the agent
+        // is typing is kept.
+        if (key == _visitorNoteKey)
+        {
+            return;
+        }
+
         _visitorNoteKey = key;
         VisitorNoteStatus = string.Empty;
         if (_visitorNotes.TryGetCached(key, out var cached) || key.Length == 0 || ConsoleService is not { } service)
@@ -336,14 +337,16 @@ public sealed partial class AgentWorkspaceViewModel
         }
 
         var conversation = _allConversations.FirstOrDefault(item => string.Equals(item.UserId, customerUserId, StringComparison.OrdinalIgnoreCase));
-        var fromAgent = !string.IsNullOrEmpty(message.SenderUserId) && _agentClient?.Users.Any(user => AgentIdsMatch(user.UserId, message.SenderUserId)) == true;
+        // The visitor writes under the conversation's user id, agents under theirs; system lines have none.
+        var fromVisitor = AgentIdsMatch(message.SenderUserId, customerUserId);
+        var fromAgent = !fromVisitor && !string.IsNullOrEmpty(message.SenderUserId);
         // This console's own reply is already in the transcript (SendReply); the server's copy is dropped.
         if (fromAgent && AgentIdsMatch(message.SenderUserId, _myAgentUserId) && ConsumePendingOwnEcho(customerUserId, text))
         {
             return;
         }
 
-        var author = string.IsNullOrWhiteSpace(message.SenderName) ? (fromAgent ? "Agent" : "Visitor") : message.SenderName;
+        var author = string.IsNullOrWhiteSpace(message.SenderName) ? (fromAgent ? "Agent" : fromVisitor ? "Visitor" : "System") : message.SenderName;
         GetTranscriptByKey(conversation is null ? customerUserId : ConversationKey(conversation))
             .Add(CreateTranscriptMessage(message.Whisper ? author + " (whisper)" : author, text, message.ClientTime.ToString("HH:mm"), fromAgent));
         if (conversation is null)
@@ -352,7 +355,7 @@ public sealed partial class AgentWorkspaceViewModel
         }
 
         conversation.LastMessage = text;
-        if (fromAgent || message.IsHistorical)
+        if (!fromVisitor || message.IsHistorical)
         {
             return;
         }
@@ -379,7 +382,7 @@ public sealed partial class AgentWorkspaceViewModel
     private void ExpireStaleTyping()
     {
         var now = DateTime.Now;
-        foreach (var customerUserId in _typingSeen.Where(entry => now - entry.Value > TypingTimeout).Select(entry => entry.Key).ToList())
+        foreach (var customerUserId in _typingSeen.Where(entry => now - entry.Value > TypingExpiry).Select(entry => entry.Key).ToList())
         {
             ClearTyping(customerUserId);
         }
@@ -421,7 +424,7 @@ public sealed partial class AgentWorkspaceViewModel
             return string.Empty;
         }
 
-        var text = Regex.Replace(html, @"<br\s*/?>|</p>|</div>", "\n", RegexOptions.IgnoreCase);
-        return WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", string.Empty)).Trim();
+        var text = HtmlBlockCloseRegex.Replace(HtmlBreakRegex.Replace(html, "\n"), "\n");
+        return WebUtility.HtmlDecode(HtmlTagRegex.Replace(text, string.Empty)).Trim();
     }
 }
