@@ -98,7 +98,7 @@ namespace RalmeMex
             _viewModel.Connect();
 
             // Check for updates after a short delay (3 seconds)
-            _ = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread().TryEnqueue(DispatcherQueuePriority.Normal, async () =>
+            _ = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread().TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Normal, async () =>
             {
                 try
                 {
@@ -482,8 +482,8 @@ namespace RalmeMex
             // The sender's UserId keys the whisper window; a missing sender gives "" and all such
             // messages share one window.
             var window = WhisperWindow.OpenOrActivate(userId, senderName, "Online");
-            // Incoming: isSelf=false renders as gray "peer" bubble
-            window.AddMessage(senderName, msg.Text ?? "", isSelf: false);
+            // Incoming: isFromMe=false renders as gray "peer" bubble
+            window.AddMessage(senderName, msg.Text ?? "", isFromMe: false);
             _viewModel.Notifications.Insert(0, new NotificationItem
             {
                 Timestamp = DateTime.Now,

@@ -2,8 +2,6 @@ using System.Collections.ObjectModel;
 
 namespace RalmeMex.ViewModels;
 
-public enum AgentNodeType { Department, Agent, Customer }
-
 public class AgentNode
 {
     public AgentNodeType Type { get; set; }

@@ -7,8 +7,8 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Shapes;
+using Path = System.IO.Path;
 using RalmeMex.Helpers;
-using RalmeMex.Models;
 using RalmeMex.ViewModels;
 
 namespace RalmeMex.Views.Controls
@@ -803,7 +803,7 @@ namespace RalmeMex.Views.Controls
                 AddSystemMessage($"Sending screenshot ({size / 1024} KB)…");
                 try
                 {
-                    _viewModel.Client.OperatorSendFile(tmpPath);
+                    _sessionClient.OperatorSendFile(tmpPath);
                 }
                 catch (Exception ex)
                 {
@@ -2242,7 +2242,7 @@ namespace RalmeMex.Views.Controls
 
         private void NudgeButton_Click(object sender, RoutedEventArgs e)
         {
-            _viewModel?.Client?.SendEmotion("nudge");
+            _sessionClient?.SendEmotion("nudge");
             AddSystemMessage("Nudge sent");
             SoundHelper.Play(SoundType.Nudge);
         }
@@ -2333,7 +2333,7 @@ namespace RalmeMex.Views.Controls
                 AddSystemMessage($"Sending {file.Name}…");
                 try
                 {
-                    _viewModel.Client.OperatorSendFile(file.Path);
+                    _sessionClient.OperatorSendFile(file.Path);
                 }
                 catch (Exception ex)
                 {

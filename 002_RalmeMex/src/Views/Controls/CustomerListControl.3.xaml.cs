@@ -1,5 +1,4 @@
 using System;
-using RalmeMex.Core;
 using RalmeMex.ViewModels;
 using Microsoft.Win32;
 using Microsoft.UI.Xaml;

@@ -1,5 +1,3 @@
-using RalmeMex.Models;
-using RalmeMex.Services;
 using RalmeMex.ViewModels;
 using System;
 using System.Collections.Generic;
@@ -89,9 +87,9 @@ namespace RalmeMex.Views.Controls
             }
             else if (result == ContentDialogResult.Secondary)
             {
-                var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+                var package = new global::Windows.ApplicationModel.DataTransfer.DataPackage();
                 package.SetText(selectedEntry.Url);
-                Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
+                global::Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
             }
         }
 
@@ -144,9 +142,9 @@ namespace RalmeMex.Views.Controls
             var result = await dialog.ShowAsync();
             if (result == ContentDialogResult.Primary)
             {
-                var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+                var package = new global::Windows.ApplicationModel.DataTransfer.DataPackage();
                 package.SetText(string.Join(Environment.NewLine, lines));
-                Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
+                global::Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
             }
             else if (result == ContentDialogResult.Secondary)
             {

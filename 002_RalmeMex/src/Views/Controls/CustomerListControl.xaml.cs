@@ -6,8 +6,6 @@ using System.Text.Json;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
-using RalmeMex.Core.Api;
-using RalmeMex.Core.Models;
 using RalmeMex.Helpers;
 using RalmeMex.ViewModels;
 using RalmeMex.Views.Windows;
@@ -157,26 +155,6 @@ namespace RalmeMex.Views.Controls
             _ = RefreshSelectedUserInfoAsync(fetchCookie: true);
         }
 
-        /// <summary>
-        /// Only visitors with a registered account get a profile link. The user id is placed in the
-        /// path as is.
-        /// </summary>
-        private void OpenUserProfileForContextVisitor()
-        {
-            if (_contextVisitor == null) return;
-
-            if (!_contextVisitor.HasUserProfileAction)
-            {
-                ShowAgentInfoBar("User Profile", "This visitor does not have a registered account ID.", InfoBarSeverity.Informational);
-                return;
-            }
-
-            LaunchExternalTarget(
-                $"https://www.livechatinc.com/user/{_contextVisitor.UserId}/",
-                "User Profile",
-                "Could not open user profile.");
-        }
-
         [System.Diagnostics.CodeAnalysis.SuppressMessage(
             "Style",
             "IDE0060:Remove unused parameter",
@@ -248,7 +226,7 @@ namespace RalmeMex.Views.Controls
             // decimal separator is a comma. Both parses must succeed; lat and lon are only used
             // when hasCoordinates is true.
             var hasCoordinates = double.TryParse(latitude, NumberStyles.Float, CultureInfo.InvariantCulture, out var lat)
-                && double.TryParse(longitude, NumberStyles.Float, CultureInfo.InvariantCulture, out var lon);
+                & double.TryParse(longitude, NumberStyles.Float, CultureInfo.InvariantCulture, out var lon);
 
             ShowMapWindow(
                 isLocal ? null : latitude,
@@ -429,7 +407,7 @@ namespace RalmeMex.Views.Controls
             if (_isFrozen)
             {
                 _hasPendingVisitorRefresh = true;
-                UpdateFilterStatus();
+                UpdateFilterStatus(VisitorCountBadge.Value);
             }
         }
 

@@ -2,7 +2,6 @@ using Microsoft.UI;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
-using RalmeMex.Core.Api;
 using RalmeMex.ViewModels;
 
 namespace RalmeMex.Views.Controls;
@@ -49,7 +48,7 @@ public sealed partial class StatusBarControl : UserControl
     /// Find a brush resource. Falls back to a colored brush if resource lookup fails
     /// (UserControl's XamlResourceLocator NoResourceFallback issue).
     /// </summary>
-    private Brush FindBrush(string key, Windows.UI.Color fallbackColor)
+    private Brush FindBrush(string key, global::Windows.UI.Color fallbackColor)
     {
         // The control's own resources are checked before application resources, so a local brush
         // overrides an app-wide one.

@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Windows.Storage.Pickers;
 using WinRT.Interop;
-using RalmeMex.Core.Models;
 using RalmeMex.Helpers;
 using RalmeMex.ViewModels;
 
@@ -314,10 +313,10 @@ namespace RalmeMex.Views.Controls
             if (sender == ShowVisitorsFilter && !_isUpdatingShowVisitorsFilter)
             {
                 string mode = ShowVisitorsFilter.SelectedItem as string ?? "Tracking all visitors";
-                // Choosing "Stop tracking visitors" turns tracking off without saving settings.
-                // Any other mode turns it back on. The _isUpdatingShowVisitorsFilter guard skips
-                // this when the selection was set from code.
-                SetTrackingEnabled(!string.Equals(mode, "Stop tracking visitors", StringComparison.OrdinalIgnoreCase), persistSettings: false);
+                // Choosing "Stop tracking visitors" turns tracking off; the filter already shows it,
+                // so it is not set again. Any other mode turns it back on. The
+                // _isUpdatingShowVisitorsFilter guard skips this when the selection was set from code.
+                SetTrackingEnabled(!string.Equals(mode, "Stop tracking visitors", StringComparison.OrdinalIgnoreCase), syncFilter: false);
             }
 
             // Any filter change goes back to page 1, so the user is not left on a page past the

@@ -8,7 +8,6 @@ using System.Xml;
 using WinRT.Interop;
 using Windows.Storage;
 using Windows.Storage.Pickers;
-using RalmeMex.Core.Protocol;
 
 namespace RalmeMex.Views.Windows
 {

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Media;
-using RalmeMex.Core.Models;
 
 namespace RalmeMex.Views.Windows;
 
