@@ -94,7 +94,6 @@ namespace RalmeMex {
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.ClientSize = new System.Drawing.Size(428, 278);
             this.Controls.Add(this.channelMsg1);
-            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Name = "ChannelForm";
             this.RightToLeftLayout = true;
             this.Text = "Channel";

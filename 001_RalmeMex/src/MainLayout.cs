@@ -149,6 +149,8 @@ namespace RalmeMex
 			panel.Controls.Add(child);
 
 			panel.Paint += new PaintEventHandler(panel_Paint);
+			// The panel is already shown, so it is painted again for the title just added.
+			panel.Invalidate();
 		}
 
 		System.Drawing.Brush titlecolor = new SolidBrush(Color.FromArgb(85, 85, 85));

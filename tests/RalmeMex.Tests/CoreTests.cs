@@ -170,7 +170,7 @@ namespace RalmeMex.Tests
             Assert.Equal("ctx", s.ContextData);
             Assert.Equal("Boston", s.IPData.City);
             Assert.Equal("x.example", s.CalcHostname());
-            Assert.Equal(new DateTime(ticks).ToLocalTime(), s.BeginTime);
+            Assert.Equal(AppState.ToClientTime(new DateTime(ticks).ToLocalTime()), s.BeginTime);
 
             var f = new SupportFeedback();
             f.FromArgs(Args("9", ticks.ToString(), "cust1", "Ann", "Ann B", "a@b.c", "Hello", "Body", "Read", "agent1",

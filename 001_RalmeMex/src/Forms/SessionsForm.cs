@@ -849,7 +849,6 @@ namespace RalmeMex.Forms
             this.Controls.Add(this.groupBox4);
             this.Controls.Add(this.groupBox3);
             this.Font = new Font("Segoe UI", 12F, FontStyle.Regular, GraphicsUnit.Pixel);
-            this.Icon = (Icon)resources.GetObject("$this.Icon");
             this.Name = "SessionsForm";
             this.Padding = new Padding(4);
             this.Text = "Chat Records";

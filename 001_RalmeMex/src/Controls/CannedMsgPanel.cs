@@ -1,0 +1,13 @@
+// Issue 6: to be completed (compile-only: the members its callers use).
+using System;
+using System.Windows.Forms;
+
+namespace RalmeMex.Controls
+{
+	public class CannedMsgPanel : UserControl
+	{
+		public CannedMsgPanel(ChatClient client)
+		{
+		}
+	}
+}

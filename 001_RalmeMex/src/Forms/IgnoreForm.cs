@@ -1,0 +1,14 @@
+// Issue 7: to be completed (compile-only: the members its callers use).
+using System;
+using System.Windows.Forms;
+
+namespace RalmeMex.Forms
+{
+	public class IgnoreForm : Form
+	{
+		public static bool IsIgnore(ChatCustomer customer)
+		{
+			return false;
+		}
+	}
+}
