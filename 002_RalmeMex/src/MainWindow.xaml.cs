@@ -33,6 +33,8 @@ namespace RalmeMex
         private bool _userRequestedExit;
         private bool _trayHintShown;
         private bool _isRightSplitterDragging;
+        private bool _isLocked;
+        private int _unseenNotifications;
         private double _rightSplitterDragStartY;
         private double _rightSplitterDragStartHeight;
 
@@ -42,6 +44,7 @@ namespace RalmeMex
 
             // Apply Mica backdrop
             SystemBackdrop = new Microsoft.UI.Xaml.Media.MicaBackdrop();
+            ThemeHelper.Initialize(this);
 
             // Extend content into title bar with custom region
             ExtendsContentIntoTitleBar = true;
@@ -72,6 +75,17 @@ namespace RalmeMex
 
             // Wire up notifications panel
             NotificationPanelCtrl.Notifications = _viewModel.Notifications;
+            // The bell's badge counts the notifications that came since the panel was last opened.
+            _viewModel.Notifications.CollectionChanged += OnNotificationsChanged;
+            NotificationBellButton.Flyout.Opened += (_, _) =>
+            {
+                _unseenNotifications = 0;
+                OnNotificationsChanged(null, null);
+            };
+
+            // Waiting visitors are reminded of until they leave the queue.
+            WaitingVisitorReminder.Initialize(DispatcherQueue);
+            _viewModel.QueueItems.CollectionChanged += OnQueueChanged;
 
             // Initialize notification helper with XamlRoot for InfoBar display
             NotificationHelper.Initialize(this);
@@ -90,6 +104,7 @@ namespace RalmeMex
             _idleHelper.LoadFromSettings();
             _idleHelper.IdleAway += OnIdleAway;
             _idleHelper.ActivityResumed += OnIdleActivityResumed;
+            _idleHelper.IdleLock += OnIdleLock;
             _idleHelper.IdleDisconnect += OnIdleDisconnect;
             _idleHelper.IdleLogout += OnIdleLogout;
             _idleHelper.Start();
@@ -433,7 +448,33 @@ namespace RalmeMex
                 ChatTabCtrl.FocusTabForCustomer(customer.UserId);
                 return;
             }
+            // The new visitor is announced, and again while waiting, unless the options turn it off.
+            if (!AppState.Settings.TryGetValue("NotifyNewVisitor", out var notify) || notify != "0")
+            {
+                NotificationHelper.NotifyNewCustomer(customer.DisplayName, customer.Department);
+                WaitingVisitorReminder.Track(customer.UserId, customer.DisplayName, customer.Department);
+            }
             CreateChatTab(customer);
+        }
+
+        /// <summary>A visitor who left the queue (taken, or gone) is reminded of no more.</summary>
+        private void OnQueueChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+                WaitingVisitorReminder.StopAll();
+            else if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Remove)
+                foreach (QueueItem item in e.OldItems!)
+                    WaitingVisitorReminder.Stop(item.UserId);
+        }
+
+        private void OnNotificationsChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs? e)
+        {
+            if (e?.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
+                _unseenNotifications += e.NewItems!.Count;
+            // Cleared or trimmed notifications are no longer counted.
+            _unseenNotifications = Math.Min(_unseenNotifications, _viewModel.Notifications.Count);
+            NotificationBadge.Value = _unseenNotifications;
+            NotificationBadge.Visibility = _unseenNotifications > 0 ? Visibility.Visible : Visibility.Collapsed;
         }
 
         /// <summary>
@@ -746,6 +787,8 @@ namespace RalmeMex
                 XamlRoot = Content.XamlRoot
             };
             await dialog.ShowAsync();
+            // The idle policy takes the saved timeouts at once.
+            _idleHelper?.LoadFromSettings();
         }
 
         private void MenuDisableTriggers_Click(object sender, RoutedEventArgs e)
@@ -772,6 +815,7 @@ namespace RalmeMex
             _isClosing = true;
             _viewModel.Disconnect();
             _viewModel.Shutdown();
+            WaitingVisitorReminder.StopAll();
             TrayIconHelper.StatusChanged -= OnTrayStatusChanged;
             TrayIconHelper.Dispose();
         }
@@ -934,6 +978,32 @@ namespace RalmeMex
                 // the next auto-away.
                 _statusBeforeAutoAway = null;
             }
+        }
+
+        /// <summary>
+        /// Idle for the lock window: the console stays covered until the agent's password is typed.
+        /// </summary>
+        private async void OnIdleLock()
+        {
+            if (_isLocked) return;
+            _isLocked = true;
+            ChatTabCtrl.LogSystemEvent($"Auto-lock: idle for {_idleHelper?.LockTimeoutMinutes} minute(s).");
+            var dialog = new LockDialog { XamlRoot = Content.XamlRoot };
+            dialog.SetLockContext(AppState.UserName, $"Locked after {_idleHelper?.LockTimeoutMinutes} minute(s) without activity. Enter your password to unlock.");
+            dialog.PrimaryButtonClick += (_, args) =>
+            {
+                if (dialog.EnteredPassword == AppState.Password) return;
+                dialog.ClearError();
+                dialog.ShowError();
+                args.Cancel = true;
+            };
+            try
+            {
+                // Escape closes the dialog as well; it opens again until the password is right.
+                while (await dialog.ShowAsync() != ContentDialogResult.Primary) { }
+            }
+            catch { /* another dialog is open, or the window is gone */ }
+            _isLocked = false;
         }
 
         /// <summary>

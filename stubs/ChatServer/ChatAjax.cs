@@ -34,6 +34,8 @@
 // LSADMIN_COMMAND;;SENDANNOUNCEMENT;text;html  (admin) SYS_ANNOUNCEMENT;;text;html to every agent,
 //     and a system line in every running chat
 // LSADMIN_COMMAND;;LOADSERVERSTATUS            (admin) SERVERSTATUS;;xml (<serverstatus><Card><Field>)
+// LSADMIN_COMMAND;;SETAGENTPROPERTY;agentUid;name;value  (admin) another agent's private property
+//     (empty value removes it; e.g. MaxCustomers, the chat limit); MYINFO_UPDATED to that agent
 // LSAGENT_COMMAND;;<command>;args:
 //   ACCEPTCUSTOMER;uid                 WAIT/INVITE/GOSERVICE visitor -> SERVICE with this agent
 //   INVITECUSTOMER;uid;message         VISIT visitor -> INVITE (the visitor page shows the message)
@@ -426,6 +428,13 @@ static class ChatAjax
                     foreach (var v in Site.Visitors.Values.Where(v => v.Chat != null)) PostSystem(v, "Announcement: " + A(1));
                 }
                 else if (A(0) == "LOADSERVERSTATUS") Send(c, "SERVERSTATUS", null, Site.ServerStatusXml());
+                else if (A(0) == "SETAGENTPROPERTY")
+                {
+                    var target = Site.AgentById(A(1));
+                    if (target == null) { Error(c, "No such agent."); return; }
+                    if (A(3) == "") target.Private.Remove(A(2)); else target.Private[A(2)] = A(3);
+                    SyncAgent(target);
+                }
                 else Error(c, "Unknown admin command " + A(0));
                 return;
             case "LSAGENT_COMMAND":

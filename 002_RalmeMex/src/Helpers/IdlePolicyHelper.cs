@@ -7,37 +7,43 @@ namespace RalmeMex.Helpers;
 
 /// <summary>
 /// The idle policy of the site's settings: after so many minutes without keyboard or mouse input
-/// on this machine the agent goes away, then is disconnected, then logged out. Each step fires
-/// once per idle stretch; input again raises ActivityResumed and re-arms them. Sampled every 15 s.
+/// on this machine the agent goes away, the console locks, the agent is disconnected, then logged
+/// out (the options dialog sets away, lock and disconnect). Each step fires once per idle stretch;
+/// input again raises ActivityResumed and re-arms them. Sampled every 15 s.
 /// </summary>
 public sealed class IdlePolicyHelper
 {
     private DispatcherQueueTimer? _timer;
-    private bool _awayFired, _disconnectFired, _logoutFired;
+    private bool _awayFired, _lockFired, _disconnectFired, _logoutFired;
 
     public event Action? IdleAway;
     public event Action? ActivityResumed;
+    public event Action? IdleLock;
     public event Action? IdleDisconnect;
     public event Action? IdleLogout;
 
     public bool AwayEnabled { get; set; }
+    public bool LockEnabled { get; set; }
     public bool DisconnectEnabled { get; set; }
     public bool LogoutEnabled { get; set; }
     public int AwayTimeoutMinutes { get; set; } = 5;
+    public int LockTimeoutMinutes { get; set; } = 15;
     public int DisconnectTimeoutMinutes { get; set; } = 30;
     public int LogoutTimeoutMinutes { get; set; } = 60;
 
     /// <summary>
-    /// Reads IdlePolicy{Away,Disconnect,Logout}{Enabled,Timeout} from AppState.Settings ("1" for
-    /// on; minutes), keeping the defaults for what is missing or unreadable.
+    /// Reads IdlePolicy{Away,Lock,Disconnect,Logout}{Enabled,Timeout} from AppState.Settings ("1"
+    /// for on; minutes), keeping the defaults for what is missing or unreadable.
     /// </summary>
     public void LoadFromSettings()
     {
         var s = AppState.Settings;
         AwayEnabled = Read(s, "IdlePolicyAwayEnabled") == "1";
+        LockEnabled = Read(s, "IdlePolicyLockEnabled") == "1";
         DisconnectEnabled = Read(s, "IdlePolicyDisconnectEnabled") == "1";
         LogoutEnabled = Read(s, "IdlePolicyLogoutEnabled") == "1";
         if (int.TryParse(Read(s, "IdlePolicyAwayTimeout"), out var away) && away > 0) AwayTimeoutMinutes = away;
+        if (int.TryParse(Read(s, "IdlePolicyLockTimeout"), out var lockAfter) && lockAfter > 0) LockTimeoutMinutes = lockAfter;
         if (int.TryParse(Read(s, "IdlePolicyDisconnectTimeout"), out var disconnect) && disconnect > 0) DisconnectTimeoutMinutes = disconnect;
         if (int.TryParse(Read(s, "IdlePolicyLogoutTimeout"), out var logout) && logout > 0) LogoutTimeoutMinutes = logout;
     }
@@ -60,9 +66,9 @@ public sealed class IdlePolicyHelper
         // Under half a minute counts as activity.
         if (idleMinutes < 0.5)
         {
-            if (_awayFired || _disconnectFired || _logoutFired)
+            if (_awayFired || _lockFired || _disconnectFired || _logoutFired)
             {
-                _awayFired = _disconnectFired = _logoutFired = false;
+                _awayFired = _lockFired = _disconnectFired = _logoutFired = false;
                 ActivityResumed?.Invoke();
             }
             return;
@@ -71,6 +77,11 @@ public sealed class IdlePolicyHelper
         {
             _awayFired = true;
             IdleAway?.Invoke();
+        }
+        if (LockEnabled && !_lockFired && idleMinutes >= LockTimeoutMinutes)
+        {
+            _lockFired = true;
+            IdleLock?.Invoke();
         }
         if (DisconnectEnabled && !_disconnectFired && idleMinutes >= DisconnectTimeoutMinutes)
         {

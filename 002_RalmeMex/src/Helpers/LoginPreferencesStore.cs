@@ -115,11 +115,12 @@ public static class LoginPreferencesStore
 
     /// <summary>
     /// DPAPI for the current Windows user. Where it can't be had the password is not written at
-    /// all: never in clear text.
+    /// all: never in clear text. Off Windows the WinRT call is not tried: its failed start leaves
+    /// an object whose finalizer ends the process.
     /// </summary>
     private static string Protect(string password)
     {
-        if (string.IsNullOrEmpty(password))
+        if (string.IsNullOrEmpty(password) || !OperatingSystem.IsWindows())
             return "";
         try
         {

@@ -15,8 +15,8 @@ public static class NotificationHelper
     private static Window? _window;
     private static bool _toastsRegistered;
 
-    /// <summary>No sound with the new-visitor alert.</summary>
-    public static bool DisableSound { get; set; }
+    /// <summary>No sound with the new-visitor alert: the console's one mute (SoundHelper.IsMuted).</summary>
+    public static bool DisableSound { get => SoundHelper.IsMuted; set => SoundHelper.IsMuted = value; }
 
     /// <summary>No Windows notification for a new visitor.</summary>
     public static bool DisablePopup { get; set; }

@@ -63,6 +63,8 @@ public static class TrayIconHelper
         var soundToggle = new ToggleMenuFlyoutItem { Text = "Mute Sound" };
         // IsChecked already holds the new state when Click fires, so checked means muted.
         soundToggle.Click += (_, _) => NotificationHelper.DisableSound = soundToggle.IsChecked;
+        // The options dialog mutes too, so the item shows the flag as it is when the menu opens.
+        contextMenu.Opening += (_, _) => soundToggle.IsChecked = NotificationHelper.DisableSound;
 
         var webConsoleItem = new MenuFlyoutItem { Text = "Open Web Console" };
         webConsoleItem.Click += (_, _) =>

@@ -127,5 +127,8 @@ public sealed partial class LoginPage : Page
             RequestLogin();
     }
 
+    private async void RegisterLink_Click(object sender, RoutedEventArgs e) =>
+        await new Dialogs.RegisterDialog { XamlRoot = XamlRoot }.ShowAsync();
+
     private void CancelButton_Click(object sender, RoutedEventArgs e) => CancelRequested?.Invoke(this, EventArgs.Empty);
 }

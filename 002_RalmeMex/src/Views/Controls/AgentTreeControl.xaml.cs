@@ -1,6 +1,7 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using RalmeMex.ViewModels;
+using RalmeMex.Views.Dialogs;
 using RalmeMex.Views.Windows;
 
 namespace RalmeMex.Views.Controls;
@@ -43,6 +44,7 @@ public sealed partial class AgentTreeControl : UserControl
         bool isAgent = _contextNode.Type == AgentNodeType.Agent;
         MenuSendWhisper.Visibility = isAgent ? Visibility.Visible : Visibility.Collapsed;
         MenuInviteAgent.Visibility = isAgent ? Visibility.Visible : Visibility.Collapsed;
+        MenuSetAgent.Visibility = isAgent ? Visibility.Visible : Visibility.Collapsed;
         MenuSetOffline.Visibility = isAgent ? Visibility.Visible : Visibility.Collapsed;
         MenuViewAgentSessions.Visibility = isAgent ? Visibility.Visible : Visibility.Collapsed;
     }
@@ -56,8 +58,61 @@ public sealed partial class AgentTreeControl : UserControl
         WhisperWindow.OpenOrActivate(_contextNode.Id, _contextNode.Name, _contextNode.Status);
     }
 
+    /// <summary>
+    /// Invites the agent into one of this agent's own chats, picked from a menu, as the chat
+    /// panel's Invite does.
+    /// </summary>
     private void MenuInviteAgent_Click(object sender, RoutedEventArgs e)
     {
+        if (_contextNode == null || _contextNode.Type != AgentNodeType.Agent || _viewModel?.Client == null) return;
+
+        var client = _viewModel.Client;
+        string agentId = _contextNode.Id;
+        var chats = new MenuFlyout();
+        foreach (var customer in client.Customers)
+        {
+            if ((customer.Status != "SERVICE" && customer.Status != "GOSERVICE") || !client.IsMyInfo(customer.AgentUserId)) continue;
+            var item = new MenuFlyoutItem { Text = customer.DisplayName };
+            string customerId = customer.UserId;
+            item.Click += (_, _) => client.InviteToSession(customerId, agentId);
+            chats.Items.Add(item);
+        }
+        if (chats.Items.Count == 0)
+            chats.Items.Add(new MenuFlyoutItem { Text = "No chats to invite to", IsEnabled = false });
+        chats.ShowAt(AgentTree);
+    }
+
+    /// <summary>
+    /// The agent's department and chat limit. A new department is a move (admin commands); the
+    /// limit is the agent's private property MaxCustomers, set directly for the own agent and
+    /// through the admin command SETAGENTPROPERTY for another (as 001's SetAgentForm does).
+    /// </summary>
+    private async void MenuSetAgent_Click(object sender, RoutedEventArgs e)
+    {
+        if (_contextNode == null || _contextNode.Type != AgentNodeType.Agent || _viewModel?.Client == null) return;
+
+        var agent = _contextNode;
+        var client = _viewModel.Client;
+        // The department the agent was picked under (an agent may be in several).
+        var department = AgentTree.SelectedNode?.Parent?.Content as AgentNode;
+        bool isMe = client.IsMyInfo(agent.Id);
+        int.TryParse(isMe ? client.MyInfo?.PrivateProperties["MaxCustomers"] : null, out int maxChats);
+        var dialog = new SetAgentDialog { XamlRoot = XamlRoot };
+        // The site's departments join the dialog's list.
+        foreach (var d in _viewModel.Departments)
+            dialog.Department = d.Name;
+        dialog.LoadAgent(agent.Name, department?.Name ?? "", Math.Max(1, maxChats));
+        if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
+
+        if (department != null && dialog.Department != department.Name)
+        {
+            client.RemoveAgent(department.Name, agent.Id);
+            client.AddAgent(dialog.Department, client.FindUser(agent.Id)?.UserName ?? agent.Name);
+        }
+        if (isMe)
+            client.SetPrivateProperty("MaxCustomers", dialog.MaxChats.ToString());
+        else
+            client.PushCTSMessage("LSADMIN_COMMAND", null, "SETAGENTPROPERTY", agent.Id, "MaxCustomers", dialog.MaxChats.ToString());
     }
 
     private void MenuSetOffline_Click(object sender, RoutedEventArgs e)

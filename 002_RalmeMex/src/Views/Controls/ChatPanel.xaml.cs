@@ -43,6 +43,12 @@ namespace RalmeMex.Views.Controls
         // Per-chat mute for the new-message sound.
         private bool _isMuted;
 
+        // This visitor's past sessions (the support panel's Load sessions) and the messages of the
+        // transcript picked from them.
+        private readonly List<SupportSession> _customerSessions = new();
+        private readonly List<ChatMessage> _transcriptMessages = new();
+        private bool _transcriptRequested;
+
         // One-shot guard for the auto-greeting so multiple SESSION CONNECTED
         // events (e.g. on reconnect) don't fire it more than once.
         private bool _greetingSent;
@@ -140,6 +146,27 @@ namespace RalmeMex.Views.Controls
             // Pre-populate the support info panel from the chat customer's identity.
             SupportPanel.UpdateCustomerInfo(customer, null);
 
+            // The support panel's pages act on this chat: a pushed page goes to the visitor through
+            // the session, a canned reply into the composer, a picked transcript is loaded.
+            SupportPanel.PushPageRequested += (_, url) =>
+            {
+                _sessionClient?.PushCTSMessage("LSAGENT_COMMAND", null, "COBROWSE_START");
+                _sessionClient?.PushCTSMessage("LSAGENT_COMMAND", null, "COBROWSE_UPDATE", url);
+            };
+            SupportPanel.CannedMessageSelected += (_, text) =>
+            {
+                try { MessageInputBox.Document.Selection.TypeText(text); }
+                catch { }
+                MessageInputBox.Focus(FocusState.Programmatic);
+            };
+            SupportPanel.TranscriptSelected += (_, transcript) =>
+            {
+                if (_viewModel.Client == null || !int.TryParse(transcript.SessionId, out int sessionId)) return;
+                _transcriptRequested = true;
+                _viewModel.Client.LoadSessionMessages(sessionId);
+            };
+            SupportPanel.SetCannedMessages(LoadCannedCategoriesFromDisk());
+
             // Seed the "last seen URL" with whatever the initial visit was so the
             // very next page-change triggers a "→ visitor opened X" system bubble.
             _lastSeenUrl = customer.Url ?? "";
@@ -232,6 +259,32 @@ namespace RalmeMex.Views.Controls
             catch { /* missing file or bad XML — return empty list */ }
             _cannedCache = msgs;
             return msgs;
+        }
+
+        /// <summary>
+        /// canned.xml's folders for the support panel's Canned page, as the canned window keeps
+        /// them; messages outside a folder go under "General". No file gives no categories.
+        /// </summary>
+        private static List<CannedMessageCategory> LoadCannedCategoriesFromDisk()
+        {
+            var categories = new List<CannedMessageCategory>();
+            try
+            {
+                var doc = new System.Xml.XmlDocument();
+                doc.Load(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "RalmeMex", "canned.xml"));
+                foreach (var node in doc.DocumentElement!.ChildNodes.OfType<System.Xml.XmlElement>())
+                {
+                    bool folder = node.Name == "folder";
+                    if (!folder && node.Name != "msg") continue;
+                    var category = folder ? null : categories.FirstOrDefault(c => c.Name == "General");
+                    if (category == null)
+                        categories.Add(category = new CannedMessageCategory { Name = folder ? node.GetAttribute("name") : "General" });
+                    foreach (var msg in folder ? node.ChildNodes.OfType<System.Xml.XmlElement>().Where(m => m.Name == "msg") : new[] { node })
+                        category.Messages.Add(new CannedMessage { Title = msg.GetAttribute("name") is { Length: > 0 } t ? t : msg.InnerText, Text = msg.InnerText });
+                }
+            }
+            catch { /* missing file or bad XML */ }
+            return categories;
         }
 
         // Recursively collects <msg> elements. Folder names become a breadcrumb path
@@ -1049,6 +1102,45 @@ namespace RalmeMex.Views.Controls
                     // Once the customer leaves, both the composer and Send are disabled; nothing
                     // in this panel enables them again.
                     SendButton.IsEnabled = false;
+                }
+            }
+            else if (type == "CUSTOMERSESSION")
+            {
+                // The support panel's Load sessions: this visitor's sessions fill its Sessions and
+                // Transcripts pages (another chat's request brings none of them).
+                if (subtype == "START")
+                    _customerSessions.Clear();
+                else if (subtype == "NEW" && data1 is SupportSession session && string.Equals(session.CustomerId, _customerId, StringComparison.OrdinalIgnoreCase))
+                    _customerSessions.Add(session);
+                else if (subtype == "END" && _customerSessions.Count > 0)
+                {
+                    var rows = _customerSessions.Select(x => new RalmeMex.Views.Windows.SessionDisplayItem(x)).ToList();
+                    string Agent(SupportSession x) => _viewModel?.Client?.FindUser(x.AgentUserId)?.DisplayName ?? x.AgentUserId ?? "";
+                    SupportPanel.SetCustomerSessions(rows.Select(r => new CustomerSessionItem
+                    {
+                        Date = r.StartTime, Duration = r.Duration, Agent = Agent(r.Session),
+                        Location = r.Session.IPData?.CountryName ?? r.Session.IPAddress ?? "", SessionId = r.Session.SessionId.ToString(),
+                    }));
+                    SupportPanel.SetTranscripts(rows.Select(r => new TranscriptSummary
+                    {
+                        Date = r.StartTime, Duration = r.Duration, Agent = Agent(r.Session), SessionId = r.Session.SessionId.ToString(),
+                    }));
+                }
+            }
+            else if (type == "SESSIONMESSAGE" && _transcriptRequested)
+            {
+                // The transcript picked on the support panel's Transcripts page.
+                if (subtype == "START")
+                    _transcriptMessages.Clear();
+                else if (subtype == "NEW" && data1 is ChatMessage line)
+                    _transcriptMessages.Add(line);
+                else if (subtype == "END")
+                {
+                    _transcriptRequested = false;
+                    SupportPanel.ShowTranscriptMessages(_transcriptMessages.Select(m => new TranscriptMessageItem
+                    {
+                        Time = m.ClientTime.ToString("HH:mm"), Sender = m.Sender?.DisplayName ?? "", Text = m.Text ?? "",
+                    }).ToList());
                 }
             }
             else if (type == "AI" && subtype == "MESSAGE")
@@ -2226,6 +2318,25 @@ namespace RalmeMex.Views.Controls
                             };
                             flyout.Items.Add(item);
                         }
+                        // A new response, written in the dialog, is inserted and kept in canned.xml.
+                        flyout.Items.Add(new MenuFlyoutSeparator());
+                        var newItem = new MenuFlyoutItem { Text = "New canned response..." };
+                        newItem.Click += async (_, _) =>
+                        {
+                            if (await dialog.ShowAsync() != ContentDialogResult.Primary) return;
+                            var msgEl = doc.CreateElement("msg");
+                            msgEl.SetAttribute("name", dialog.ResponseTitle.Trim());
+                            if (!string.IsNullOrWhiteSpace(dialog.Shortcut))
+                                msgEl.SetAttribute("shortcut", dialog.Shortcut.Trim());
+                            msgEl.InnerText = dialog.MessageContent;
+                            doc.DocumentElement!.AppendChild(msgEl);
+                            try { doc.Save(cannedPath); }
+                            catch { }
+                            try { MessageInputBox.Document.Selection.TypeText(dialog.MessageContent); }
+                            catch { }
+                            MessageInputBox.Focus(FocusState.Programmatic);
+                        };
+                        flyout.Items.Add(newItem);
                         flyout.ShowAt(CannedButton);
                         return;
                     }

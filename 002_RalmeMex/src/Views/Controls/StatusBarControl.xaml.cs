@@ -23,6 +23,22 @@ public sealed partial class StatusBarControl : UserControl
         viewModel.StateChanged += OnStateChanged;
         // Runs once at once so the bar shows current state before the first change event.
         OnStateChanged();
+        LoadLicenseInfo();
+    }
+
+    /// <summary>The site's licence as the main site's look-up reports it (as Help > License shows it).</summary>
+    private async void LoadLicenseInfo()
+    {
+        try
+        {
+            var info = await MainSiteLicenseService.LoadLicenseAsync();
+            string type = string.IsNullOrWhiteSpace(info.LicenseType) ? "Unknown" : info.LicenseType;
+            LicenseInfoText.Text = info.ExpiryDate is DateTime expiry ? $"{type} license, expires {expiry:yyyy-MM-dd}" : $"{type} license";
+        }
+        catch
+        {
+            LicenseInfoText.Text = "License unavailable";
+        }
     }
 
     private void OnStateChanged()

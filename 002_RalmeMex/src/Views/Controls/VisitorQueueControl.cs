@@ -12,6 +12,8 @@ public class TranscriptSummary
     public string Duration { get; set; } = "";
     public string Agent { get; set; } = "";
     public string SessionId { get; set; } = "";
+    /// <summary>The Transcripts list shows each as this text.</summary>
+    public override string ToString() => $"{Date} - {Agent} ({Duration})";
 }
 
 public class TranscriptMessageItem

@@ -27,6 +27,10 @@ namespace RalmeMex.Views.Windows
             // backdrop effect.
             SystemBackdrop = new MicaBackdrop();
 
+            // The shared set comes back from the server as a setting.
+            AppState.AppClient?.AttachAllEvent(OnChatEvent);
+            Closed += (_, _) => AppState.AppClient?.DetachAllEvent(OnChatEvent);
+
             // Default to local mode
             _useLocal = true;
             LocalModeToggle.IsChecked = _useLocal;
@@ -110,11 +114,30 @@ namespace RalmeMex.Views.Windows
             var client = AppState.AppClient;
             if (client != null)
             {
-                // The result of this request is not applied here. The shared view always starts
-                // with a lone "General" category, whatever the server holds.
+                // The answer replaces this lone "General" category (OnChatEvent).
                 client.LoadSetting("CannedMessages");
             }
             AddDefaultCategory();
+        }
+
+        /// <summary>The server's answer to LoadSetting: LSAGENT_COMMAND SETTING CannedMessages xml.</summary>
+        private void OnChatEvent(string name, string type, object info1, object info2, object info3)
+        {
+            if (_useLocal || name != "RAWSTCMSG" || type != "LSAGENT_COMMAND" || info1 is not string[] args
+                || args.Length < 3 || args[0] != "SETTING" || args[1] != "CannedMessages")
+                return;
+            _categories.Clear();
+            _selectedItem = null;
+            _selectedCategory = null;
+            try
+            {
+                var doc = new XmlDocument();
+                doc.LoadXml(args[2]);
+                LoadFromXml(doc);
+            }
+            catch { /* nothing shared yet */ }
+            if (_categories.Count == 0) AddDefaultCategory();
+            RebuildTree();
         }
 
         private void LoadFromXml(XmlDocument doc)
