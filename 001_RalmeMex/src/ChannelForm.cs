@@ -27,6 +27,7 @@ namespace RalmeMex {
 
         public void LoadChannel(string location) {
             oldtext = this.Text;            
+            channelMsg1.LoadChannel(location);
         }
 
         bool activated;

@@ -136,7 +136,7 @@ namespace RalmeMex
 		}
 
 		/// <summary>One operation of the main site's SOAP service (mlcws.asmx); returns its response element.</summary>
-		static XElement CallMainSite(string operation, params string[] namesAndValues)
+		internal static XElement CallMainSite(string operation, params string[] namesAndValues)
 		{
 			XNamespace ns = MainSiteNamespace;
 			XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";

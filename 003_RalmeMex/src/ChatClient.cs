@@ -868,6 +868,12 @@ namespace RalmeMex
 			return map.TryGetValue(name, out value) ? Convert.ToString(value) : null;
 		}
 
+		/// <summary>Any other web console call (LoadSessionInfo, SaveSessionInfo, SaveVisitorNote ...); its result as AjaxService gives it.</summary>
+		public Task<object> InvokeConsoleAsync(string method, params object[] args)
+		{
+			return ConsoleAjax().InvokeAsync(method, args);
+		}
+
 		/// <summary>Null when the service answers with no record.</summary>
 		public async Task<AiHandoffInfo> GetAiHandoffInfoAsync(string place)
 		{

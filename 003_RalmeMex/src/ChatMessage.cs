@@ -12,6 +12,8 @@ namespace RalmeMex
 		public string Text;
 		/// <summary>The message's "Type" property (AI_AGENT for a line of the AI assistant), else null.</summary>
 		public string Type;
+		/// <summary>The message's "Emotion" property (BUZZ for a nudge, SendEmotion), else null.</summary>
+		public string Emotion;
 		public bool Whisper;
 		public DateTime ClientTime;
 
@@ -25,6 +27,7 @@ namespace RalmeMex
 			{
 				Text = args[3],
 				Type = args.GetInfo("Type"),
+				Emotion = args.GetInfo("Emotion"),
 				Whisper = args[7] == "1",
 				ClientTime = DateTime.Now,
 			};

@@ -113,6 +113,11 @@ namespace RalmeMex.Controls
 			{
 				MyApp.Alert(AddAgentNotFoundMessage, "Error");
 			}
+			if (name == "RAWSTCMSG" && type == "USER_MESSAGE")
+			{
+				// A whisper from another agent opens the whisper window with that agent.
+				Forms.AgentInstantForm.ShowWhisper((string[]) info1);
+			}
 			if (name == "MYINFO")
 			{
 				UpdateAgentNodes();

@@ -30,6 +30,10 @@ namespace RalmeMex.Controls
         public string EmailRequireConnectMessage = "You need to connect to server for this function";
         public string EmailTypeAddressMessage = "Please specify the email address";
         public string CancelPushUrlConfirmMessage = "Are you sure you want to cancel the push url function?";
+        public string NudgeText = "Nudge";
+        public string DetailsText = "Details";
+        public string NotesText = "Notes";
+        public string PushUrlText = "Push URL";
         void MySupportPanel_Load(object sender, EventArgs e)
         {
 
@@ -177,6 +181,11 @@ namespace RalmeMex.Controls
                 };
 
                 msgctrl.HtmlBox.ToolBar.Items.Add(sendmail);
+                // The panel's other actions on the visitor stand beside it.
+                msgctrl.HtmlBox.ToolBar.Items.Add(new ToolStripButton(NudgeText, null, nudgeToolStripMenuItem_Click, "nudgeButton"));
+                msgctrl.HtmlBox.ToolBar.Items.Add(new ToolStripButton(DetailsText, null, detailsToolStripMenuItem_Click, "detailsButton"));
+                msgctrl.HtmlBox.ToolBar.Items.Add(new ToolStripButton(NotesText, null, notesToolStripMenuItem_Click, "notesButton"));
+                msgctrl.HtmlBox.ToolBar.Items.Add(new ToolStripButton(PushUrlText, null, pushURLToolStripMenuItem_Click, "pushUrlButton"));
             });
         }
 

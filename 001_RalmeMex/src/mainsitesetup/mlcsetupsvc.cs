@@ -1,14 +1,22 @@
-// Issue 7: to be completed (compile-only: the members its callers use).
+using System.ComponentModel;
+using System.Web.Services;
+using System.Web.Services.Protocols;
 
 namespace RalmeMex.mainsitesetup
 {
-	public class mlcsetupsvc
+	/// <summary>
+	/// The main site's setup service (SOAP 1.1, mlcsetupsvc.asmx): the console's current version and
+	/// its files, &lt;x version&gt;&lt;files&gt;&lt;file filename modify/&gt;...&lt;/files&gt;&lt;/x&gt;, which
+	/// UpdateForm downloads from the same host. Url is set by AutoUpdateUtility.CreateUpdateService.
+	/// </summary>
+	[WebServiceBinding(Name = "mlcsetupsvcSoap", Namespace = "http://www.ralmemex.com/mlcsetupsvc/")]
+	[DesignerCategory("code")]
+	public class mlcsetupsvc : SoapHttpClientProtocol
 	{
-		public string Url { get; set; }
-
+		[SoapDocumentMethod("http://www.ralmemex.com/mlcsetupsvc/GetVersionXml", RequestNamespace = "http://www.ralmemex.com/mlcsetupsvc/", ResponseNamespace = "http://www.ralmemex.com/mlcsetupsvc/")]
 		public string GetVersionXml()
 		{
-			return "";
+			return (string)Invoke("GetVersionXml", new object[0])[0];
 		}
 	}
 }

@@ -1,0 +1,299 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Windows.Forms;
+using RalmeMex.Controls;
+using RalmeMex.Forms;
+using RalmeMex.Management;
+using Xunit;
+
+namespace RalmeMex.Tests
+{
+    /// <summary>001's forms, opened from where the console opens them, with alice signed in to the
+    /// stand-in server (RALMEMEX_SERVER) as its Program does; bob is a second agent beside her.</summary>
+    [Collection("AppState")]
+    public class WinFormsFormsTests : IDisposable
+    {
+        static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
+            ?? throw new InvalidOperationException("RALMEMEX_SERVER is not set: start stubs/ChatServer (see README).");
+
+        MainForm form;
+        ChatClient bob;
+        readonly List<object[]> bobEvents = new List<object[]>(), events = new List<object[]>();
+
+        /// <summary>Signs bob in (with cookies of his own) when asked, then alice, and shows her main window.</summary>
+        void Open(bool withBob = false)
+        {
+            Pump.Init();
+            if (withBob)
+            {
+                AppState.AppCookie = new CookieContainer();
+                Assert.Null(Program.SignIn(Server, "100200", "bob", "bob-pw"));
+                bob = MyApp.AppClient;
+                bob.AllEvent += (n, t, i1, i2, i3) => bobEvents.Add(new[] { n, t, i1 });
+                bob.Connect();
+                AppState.AppCookie = new CookieContainer();
+            }
+            Assert.Null(Program.SignIn(Server, "100200", "alice", "alice-pw"));
+            MyApp.AppClient.AllEvent += (n, t, i1, i2, i3) => events.Add(new[] { n, t, i1 });
+            MyApp.AppClient.Connect();
+            form = new MainForm();
+            form.Show();
+            // The panels are built a moment after the window loads.
+            Assert.True(Until(() => MyApp.AppClient.IsConnected() && form.Controls.Find("treeView1", true).Any() && (bob == null || MyApp.AppClient.FindUser("2") != null)));
+        }
+
+        public void Dispose()
+        {
+            foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form).ToArray())
+                open.Dispose();
+            if (form != null && !form.IsDisposed)
+                form.CloseAndExit();
+            MyApp.AppClient?.Disconnect(true);
+            bob?.Disconnect(true);
+        }
+
+        static bool Until(Func<bool> condition) => Pump.Until(() => { Application.DoEvents(); return condition(); });
+
+        static T Find<T>(Control root, string name) where T : Control => root.Controls.Find(name, true).OfType<T>().First();
+
+        static void Click(Control root, string name) => Find<Button>(root, name).PerformClick();
+
+        static void Type(Control root, string name, string text) => Find<Control>(root, name).Text = text;
+
+        ToolStripItem Menu(string name) => Items(Find<MenuStrip>(form, "menuStrip1").Items).First(i => i.Name == name);
+
+        static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items) => items.Cast<ToolStripItem>()
+            .SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem d ? Items(d.DropDownItems) : new ToolStripItem[0]));
+
+        /// <summary>Runs act on the dialog that open shows, inside its modal loop; it is closed after.</summary>
+        static void Modal<T>(Action open, Action<T> act, Func<T, bool> which = null) where T : Form
+        {
+            Exception error = null;
+            Timer timer = new Timer() { Interval = 100 };
+            timer.Tick += delegate
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal && (which == null || which(f)));
+                if (dialog == null)
+                    return;
+                timer.Dispose();
+                try { act(dialog); }
+                catch (Exception ex) { error = ex; }
+                if (!dialog.IsDisposed && dialog.Visible)
+                    dialog.Dispose();
+            };
+            timer.Start();
+            open();
+            timer.Dispose();
+            if (error != null)
+                throw new Exception(error.Message, error);
+        }
+
+        /// <summary>Answers the message box that open shows with OK.</summary>
+        static void Ok(Action open) => Modal<Form>(open, box => box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick(), f => f.GetType().Name == "MessageBoxForm");
+
+        static string Visitor(string query) => new WebClient().DownloadString(Server + "visitor/" + query);
+
+        static string Unique(string name) => name + Environment.TickCount % 100000;
+
+        [Fact]
+        public void Chat_records_are_searched_shown_with_their_chat_and_deleted()
+        {
+            Open();
+            string name = Unique("Rita");
+            string id = Visitor("arrive?name=" + name + "&email=rita@example.test&url=http://shop.test/records");
+            Assert.Equal("WAIT", Visitor("chat?id=" + id));
+            MyApp.AppClient.AcceptCustomer(id);
+            Assert.True(Until(() => Visitor("read?id=" + id).StartsWith("STATUS SERVICE")));
+            Visitor("say?id=" + id + "&text=Where%20is%20my%20parcel");
+            Visitor("leave?id=" + id);
+
+            Menu("viewSessionsToolStripMenuItem").PerformClick();
+            SessionsForm records = Application.OpenForms.OfType<SessionsForm>().Single();
+            Type(records, "customerTextBox", name);
+            Click(records, "searchButton");
+            ListView list = Find<ListView>(records, "sessionListView");
+            Assert.True(Until(() => list.Items.Count == 1 && list.Items[0].SubItems[1].Text == name && list.Items[0].SubItems[3].Text == "Alice"));
+            list.Items[0].Selected = true;
+            Assert.True(Until(() => Find<TextBox>(records, "messagesTextBox").Text.Contains(name + ": Where is my parcel")));
+            HtmlControl details = Find<HtmlControl>(records, "hc_info");
+            Assert.True(Until(() => AllText(details).Contains("rita@example.test")));
+
+            Ok(() => Click(records, "buttonDelete"));
+            Assert.Empty(list.Items);
+            events.Clear();
+            Click(records, "searchButton");
+            Assert.True(Until(() => events.Any(e => (string)e[0] == "AGENTSESSION" && (string)e[1] == "END")));
+            Assert.Empty(list.Items);
+        }
+
+        static string AllText(Control c) => c.Text + string.Concat(c.Controls.Cast<Control>().Select(AllText));
+
+        [Fact]
+        public void Whisper_from_the_other_agent_opens_the_window_and_the_answer_goes_back()
+        {
+            Open(withBob: true);
+            bob.SendWhisperMessage("1", "Got a minute?", "Got a minute?");
+            AgentInstantForm whisper = null;
+            Assert.True(Until(() => (whisper = Application.OpenForms.OfType<AgentInstantForm>().SingleOrDefault()) != null));
+            TextBox history = Find<TextBox>(whisper, "historyTextBox");
+            Assert.Contains("Bob: Got a minute?", history.Text);
+
+            // The agent tree's Whisper on Bob brings the same window up.
+            TreeView tree = Find<TreeView>(form, "treeView1");
+            TreeNode bobNode = tree.Nodes.Cast<TreeNode>().SelectMany(d => d.Nodes.Cast<TreeNode>()).First(n => n.Text.StartsWith("Bob"));
+            tree.SelectedNode = bobNode;
+            bobNode.ContextMenuStrip.Items["whisperToolStripMenuItem"].PerformClick();
+            Assert.Same(whisper, Application.OpenForms.OfType<AgentInstantForm>().Single());
+
+            Click(whisper, "buttonSend");
+            Assert.Equal(whisper.EmptyMessageText, Find<Label>(whisper, "errorLabel").Text);
+            Type(whisper, "inputTextBox", "Sure, go ahead.");
+            Click(whisper, "buttonSend");
+            Assert.True(Until(() => bobEvents.Any(e => (string)e[1] == "USER_MESSAGE" && e[2] is string[] a && a[3] == "Sure, go ahead." && a[7] == "1")));
+            Assert.True(Until(() => history.Text.Contains("Alice: Sure, go ahead.")));
+        }
+
+        [Fact]
+        public void Administrator_sets_the_other_agents_chat_limit()
+        {
+            Open(withBob: true);
+            TreeNode bobNode = Find<TreeView>(form, "treeView1").Nodes.Cast<TreeNode>().SelectMany(d => d.Nodes.Cast<TreeNode>()).First(n => n.Text.StartsWith("Bob"));
+            bobNode.TreeView.SelectedNode = bobNode;
+            Modal<SetAgentForm>(() => bobNode.ContextMenuStrip.Items["setCustomerLimitToolStripMenuItem"].PerformClick(), limit =>
+            {
+                Type(limit, "maxTextBox", "two");
+                Click(limit, "buttonOK");
+                Assert.Equal(limit.NotANumberText, Find<Label>(limit, "errorLabel").Text);
+                Type(limit, "maxTextBox", "2");
+                Click(limit, "buttonOK");
+            });
+            Assert.True(Until(() => bob.MyInfo.PrivateProperties[SetAgentForm.PropertyName] == "2"));
+        }
+
+        [Fact]
+        public void Canned_reply_is_saved_and_loaded_again()
+        {
+            Open();
+            string title = Unique("Hello");
+            Action open = () => Menu("organizeCannedMessagesToolStripMenuItem").PerformClick();
+            Modal<CannedForm>(open, canned =>
+            {
+                Assert.True(Until(() => Find<Label>(canned, "statusLabel").Text == ""));
+                Type(canned, "messageTextBox", "Hi, how can I help?");
+                Click(canned, "buttonSave");
+                Assert.Equal(canned.EmptyTitleText, Find<Label>(canned, "statusLabel").Text);
+                Type(canned, "folderComboBox", "Greetings");
+                Type(canned, "titleTextBox", title);
+                Click(canned, "buttonSave");
+            });
+            Modal<CannedForm>(open, canned =>
+            {
+                TreeView tree = Find<TreeView>(canned, "cannedTree");
+                TreeNode node = null;
+                Assert.True(Until(() => (node = tree.Nodes.Cast<TreeNode>().Where(f => f.Text == "Greetings").SelectMany(f => f.Nodes.Cast<TreeNode>())
+                    .FirstOrDefault(n => n.Text == title)) != null));
+                tree.SelectedNode = node;
+                Assert.Equal("Hi, how can I help?", Find<TextBox>(canned, "messageTextBox").Text);
+            });
+        }
+
+        [Fact]
+        public void Offline_message_is_commented_and_deleted()
+        {
+            Open();
+            string name = Unique("Olga");
+            Visitor("message?name=" + name + "&email=olga@example.test&title=Invoice&content=Please%20call%20me");
+            Menu("viewFeedbacksToolStripMenuItem").PerformClick();
+            FeedbacksForm feedbacks = Application.OpenForms.OfType<FeedbacksForm>().Single();
+            ListView list = Find<ListView>(feedbacks, "feedbackListView");
+            ListViewItem item = null;
+            Assert.True(Until(() => (item = list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[1].Text == name)) != null));
+            item.Selected = true;
+            Assert.Contains("Please call me", Find<TextBox>(feedbacks, "contentTextBox").Text);
+
+            Click(feedbacks, "buttonComment");
+            Assert.Equal(feedbacks.EmptyCommentText, Find<Label>(feedbacks, "errorLabel").Text);
+            Type(feedbacks, "commentTextBox", "Called back");
+            Click(feedbacks, "buttonComment");
+            Assert.True(Until(() => item.SubItems[4].Text == "Called back" && item.SubItems[5].Text == "Alice"));
+
+            Ok(() => Click(feedbacks, "buttonDelete"));
+            Assert.True(Until(() => list.Items.Cast<ListViewItem>().All(i => i.SubItems[1].Text != name)));
+        }
+
+        [Fact]
+        public void Options_are_saved_on_the_server_and_read_back()
+        {
+            Open();
+            string words = Unique("pricing");
+            Action open = () => Find<Button>(form, "buttonAutoOption").PerformClick();
+            Modal<OptionsForm>(open, options =>
+            {
+                Assert.True(Until(() => Find<TabControl>(options, "tabControl").SelectedTab.Name == "queue"));
+                Type(options, "BalloonTimeoutWaiting", "ten");
+                Click(options, "buttonOK");
+                Assert.StartsWith("\"Alert shown for (ms)\"", Find<Label>(options, "errorLabel").Text);
+                Type(options, "BalloonTimeoutWaiting", "12000");
+                Type(options, "AutoInviteUrlKeywords", words);
+                Click(options, "buttonOK");
+            });
+            Assert.True(Until(() => MyApp.AppClient.MyInfo.PrivateProperties["AutoInviteUrlKeywords"] == words));
+            Modal<OptionsForm>(() => Menu("optionsToolStripMenuItem").PerformClick(), options =>
+            {
+                Assert.Equal("12000", Find<TextBox>(options, "BalloonTimeoutWaiting").Text);
+                Assert.Equal(words, Find<TextBox>(options, "AutoInviteUrlKeywords").Text);
+            });
+        }
+
+        [Fact]
+        public void Announcement_reaches_the_other_agent()
+        {
+            Open(withBob: true);
+            string text = Unique("Meeting at three ");
+            Modal<SendAnnouncementForm>(() => Menu("sendAnnouncementToolStripMenuItem").PerformClick(), announce =>
+            {
+                Click(announce, "buttonSend");
+                Assert.Equal(announce.EmptyText, Find<Label>(announce, "errorLabel").Text);
+                Type(announce, "announcementTextBox", text);
+                Click(announce, "buttonSend");
+            });
+            Assert.True(Until(() => bobEvents.Any(e => (string)e[1] == "SYS_ANNOUNCEMENT" && ((string[])e[2])[0] == text)));
+        }
+
+        [Fact]
+        public void Update_check_is_answered_by_the_main_site()
+        {
+            AppState.RalmeMexWebsite = Server;
+            Assert.False(AutoUpdateUtility.NeedUpdate);
+            string installed = MyApp.CombineBaseDir("version.xml");
+            File.WriteAllText(installed, "<x version=\"0.9\"/>");
+            try { Assert.True(AutoUpdateUtility.NeedUpdate); }
+            finally { File.Delete(installed); }
+        }
+
+        [Fact]
+        public void Lock_stays_until_the_agents_password_is_typed()
+        {
+            Open();
+            LockForm shown = null;
+            Modal<LockForm>(() => form.ShowLockForm("Idle", "Locked by idle timeout."), locked =>
+            {
+                shown = locked;
+                Assert.Equal("Locked by idle timeout.", Find<Label>(locked, "reasonLabel").Text);
+                Click(locked, "buttonUnlock");
+                Assert.Equal(locked.EmptyPasswordText, Find<Label>(locked, "errorLabel").Text);
+                Type(locked, "passwordTextBox", "guess");
+                Click(locked, "buttonUnlock");
+                Assert.Equal(locked.WrongPasswordText, Find<Label>(locked, "errorLabel").Text);
+                locked.Close();
+                Assert.True(locked.Visible);
+                Type(locked, "passwordTextBox", "alice-pw");
+                Click(locked, "buttonUnlock");
+            });
+            Assert.Equal(DialogResult.OK, shown.DialogResult);
+        }
+    }
+}
