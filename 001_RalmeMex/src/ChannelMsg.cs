@@ -15,7 +15,6 @@ namespace RalmeMex
 	{
 		public string SendText = "Send";
 		public string TypingText = "{0} is typing...";
-		public string WhisperText = "(whisper)";
 
 		/// <summary>Raised for each new line that is not the agent's own.</summary>
 		public event EventHandler NewEvent;
@@ -46,12 +45,6 @@ namespace RalmeMex
 			Controls.Add(_typing);
 			Controls.Add(HtmlBox);
 			MyApp.Init(this);
-		}
-
-		/// <summary>The client of the place shown, or null before one is set.</summary>
-		public ChatClient Client
-		{
-			get { return _client; }
 		}
 
 		/// <summary>Whether the agent may only read (monitoring): the composer takes no text.</summary>
@@ -87,7 +80,7 @@ namespace RalmeMex
 			if (name == "MESSAGE")
 			{
 				ChatMessage msg = (ChatMessage)info1;
-				AddLine(msg);
+				AppendLine(LineOf(msg));
 				if (type != "NEW" || (msg.Sender != null && _client.IsMyInfo(msg.Sender.UserId)))
 					return;
 				if (msg.Sender != null)
@@ -112,34 +105,23 @@ namespace RalmeMex
 			else if (name == "CONNECTION" && type != "CONNECTING" && type != "READY" && type != "CONNECTED" && type != "DISCONNECT")
 			{
 				// ERROR (retrying) or the code that ended the connection.
-				AddSystemLine(type + (info1 == null ? "" : ": " + info1));
+				AppendLine(DateTime.Now.ToString("HH:mm") + " * " + type + (info1 == null ? "" : ": " + info1));
 			}
 		}
 
 		/// <summary>"HH:mm Name: text"; a system line has a star for the name, a nudge shows as (BUZZ).</summary>
-		public void AddLine(ChatMessage msg)
+		public static string LineOf(ChatMessage msg)
 		{
-			string text = msg.Text;
-			if (string.IsNullOrEmpty(text) && msg.Emotion != null)
-				text = "(" + msg.Emotion + ")";
-			if (msg.Sender == null)
-			{
-				AppendLine(msg.ClientTime, "* " + text);
-				return;
-			}
-			AppendLine(msg.ClientTime, (msg.Sender.DisplayName ?? msg.Sender.UserId) + (msg.Whisper ? " " + WhisperText : "") + ": " + text);
+			string text = string.IsNullOrEmpty(msg.Text) && msg.Emotion != null ? "(" + msg.Emotion + ")" : msg.Text;
+			string who = msg.Sender == null ? "*" : (msg.Sender.DisplayName ?? msg.Sender.UserId) + (msg.Whisper ? " (whisper)" : "") + ":";
+			return msg.ClientTime.ToString("HH:mm") + " " + who + " " + text;
 		}
 
-		public void AddSystemLine(string text)
-		{
-			AppendLine(DateTime.Now, "* " + text);
-		}
-
-		void AppendLine(DateTime time, string line)
+		void AppendLine(string line)
 		{
 			if (_list.TextLength > 0)
 				_list.AppendText(Environment.NewLine);
-			_list.AppendText(time.ToString("HH:mm") + " " + (line ?? "").Replace("\r\n", "\n").Replace("\n", Environment.NewLine));
+			_list.AppendText(line.Replace("\r\n", "\n").Replace("\n", Environment.NewLine));
 		}
 
 		void Editor_KeyDown(object sender, KeyEventArgs e)

@@ -360,12 +360,6 @@ namespace RalmeMex
 		static string _balloonIconName;
 		static ToolStripMenuItem _balloonButton;
 
-		/// <summary>The main window's icon in the notification area.</summary>
-		public static NotifyIcon NotifyIcon
-		{
-			get { return _tray; }
-		}
-
 		public static string TrayOpenText = "Open RalmeMex";
 		public static string TrayExitText = "Exit";
 

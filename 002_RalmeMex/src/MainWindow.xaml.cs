@@ -815,6 +815,7 @@ namespace RalmeMex
             _isClosing = true;
             _viewModel.Disconnect();
             _viewModel.Shutdown();
+            _idleHelper?.Stop();
             WaitingVisitorReminder.StopAll();
             TrayIconHelper.StatusChanged -= OnTrayStatusChanged;
             TrayIconHelper.Dispose();

@@ -204,10 +204,9 @@ public sealed partial class ClassicMainWindow
         Grid.SetColumn(columnSplitter, 1);
         detailGrid.Children.Add(columnSplitter);
         // The splitter resizes column 2 between 220 and 520 pixels; it sits left of that column, so
-        // the drag is inverted. On release the width is written back, and that is what the
-        // preference check above reads on the next build.
+        // the drag is inverted. SaveLayoutPreferences writes the width back on close, and that is
+        // what the preference check above reads on the next build.
         MakeColumnSplitter(columnSplitter, detailGrid.ColumnDefinitions[2], 220, 520, invert: true);
-        columnSplitter.PointerReleased += (_, _) => { _preferences.VisitorDetailColumnWidth = _visitorDetailColumn.ActualWidth; _preferences.Save(); };
 
         var details = new StackPanel
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using Xunit;
+using static RalmeMex.Tests.StandIn;
 
 namespace RalmeMex.Tests
 {
@@ -11,9 +12,6 @@ namespace RalmeMex.Tests
     [Collection("AppState")]
     public class ChatClientTests
     {
-        static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
-            ?? throw new InvalidOperationException("RALMEMEX_SERVER is not set: start stubs/ChatServer (see README).");
-
         /// <summary>Signs in as a program does; returns the login result code.</summary>
         static int SignIn(string user, string password)
         {
@@ -33,8 +31,6 @@ namespace RalmeMex.Tests
             client.AttachAllEvent((name, type, i1, i2, i3) => events.Add(new[] { name, type, i1, i2 }));
             return client;
         }
-
-        static string Visitor(string query) => new WebClient().DownloadString(Server + "visitor/" + query);
 
         /// <summary>Pumps until the event (of any type for null) has been raised; returns it.</summary>
         static object[] Await(List<object[]> events, string name, string type, Func<object[], bool> match = null)

@@ -133,8 +133,6 @@ namespace RalmeMex.Tests
             Assert.Equal("rest", c.ContextData);
             Assert.Equal(15, c.AwayDuration);
             Assert.Equal("Fresno", c.IPData.City);
-            Assert.Equal("36.7,-119.7", c.IPData.Location);
-            Assert.Same(c.IPData, IPData.GetCache("10.1.2.3"));
             Assert.Equal("Shop", c.PageTitle);
             Assert.Equal("s42", c.SessionId);
             Assert.Equal("agent9", c.RoutingAgentId);

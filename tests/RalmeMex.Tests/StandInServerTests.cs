@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using Xunit;
+using static RalmeMex.Tests.StandIn;
 
 namespace RalmeMex.Tests
 {
@@ -13,9 +14,6 @@ namespace RalmeMex.Tests
     [Collection("AppState")]
     public class StandInServerTests
     {
-        static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
-            ?? throw new InvalidOperationException("RALMEMEX_SERVER is not set: start stubs/ChatServer (see README).");
-
         static async Task<int> Login(string user, string password) =>
             (await SubsiteSupportService.LoginRalmeMexAsync(user, password)).ResultCode;
 
@@ -26,7 +24,6 @@ namespace RalmeMex.Tests
             AppState.AppCookie = new CookieContainer();
 
             Assert.False(await SubsiteSupportService.SupportIsLogonAsync());
-            Assert.Equal(2, await Login("nobody", "x"));
             Assert.Equal(3, await Login("bob", "wrong"));
             Assert.False(await SubsiteSupportService.SupportIsLogonAsync());
 

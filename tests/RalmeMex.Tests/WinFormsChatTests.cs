@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using RalmeMex.Controls;
 using Xunit;
+using static RalmeMex.Tests.StandIn;
 
 namespace RalmeMex.Tests
 {
@@ -16,9 +17,6 @@ namespace RalmeMex.Tests
     [Collection("AppState")]
     public class WinFormsChatTests : IDisposable
     {
-        static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
-            ?? throw new InvalidOperationException("RALMEMEX_SERVER is not set: start stubs/ChatServer (see README).");
-
         MainForm form;
         ChatClient bob;
         readonly List<object[]> bobEvents = new List<object[]>();
@@ -60,18 +58,9 @@ namespace RalmeMex.Tests
             bob?.Disconnect(true);
         }
 
-        static bool Until(Func<bool> condition) => Pump.Until(() => { Application.DoEvents(); return condition(); });
-
-        static IEnumerable<T> All<T>(Control root) =>
-            root.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(All<T>(c)));
-
         static T Named<T>(Control root, string name) where T : Control => All<T>(root).First(c => c.Name == name);
 
         static ToolStripItem Item(Control root, string name) => All<ToolStrip>(root).SelectMany(s => s.Items.Cast<ToolStripItem>()).First(i => i.Name == name);
-
-        static string Visitor(string query) => new WebClient().DownloadString(Server + "visitor/" + query);
-
-        static string Unique(string name) => name + Environment.TickCount % 100000;
 
         DragDropTabControl Tabs => All<DragDropTabControl>(form).Single();
 

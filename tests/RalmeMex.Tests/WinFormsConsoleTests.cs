@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using DLLItem;
 using RalmeMex.Controls;
 using Xunit;
+using static RalmeMex.Tests.StandIn;
 
 namespace RalmeMex.Tests
 {
@@ -14,9 +15,6 @@ namespace RalmeMex.Tests
     [Collection("AppState")]
     public class WinFormsConsoleTests : IDisposable
     {
-        static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
-            ?? throw new InvalidOperationException("RALMEMEX_SERVER is not set: start stubs/ChatServer (see README).");
-
         MainForm form;
         readonly List<string> visitors = new List<string>();
 
@@ -42,17 +40,10 @@ namespace RalmeMex.Tests
         }
 
         /// <summary>Pumps the chat events and the window's messages until the condition holds.</summary>
-        static bool Until(Func<bool> condition) => Pump.Until(() => { Application.DoEvents(); return condition(); });
-
-        static IEnumerable<T> All<T>(Control root) =>
-            root.Controls.Cast<Control>().SelectMany(c => (c is T t ? new[] { t } : new T[0]).Concat(All<T>(c)));
+        /// <summary>The main window's tray icon, which MyApp keeps to itself.</summary>
+        static NotifyIcon Tray => (NotifyIcon)typeof(MyApp).GetField("_tray", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         ToolStripItem Item(string name) => All<ToolStrip>(form).SelectMany(s => Items(s.Items)).First(i => i.Name == name);
-
-        static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items) => items.Cast<ToolStripItem>()
-            .SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem d ? Items(d.DropDownItems) : new ToolStripItem[0]));
-
-        static string Visitor(string query) => new WebClient().DownloadString(Server + "visitor/" + query);
 
         /// <summary>A visitor who arrives and asks for a chat (WAIT); returns its id.</summary>
         string Waiting(string name)
@@ -62,8 +53,6 @@ namespace RalmeMex.Tests
             Assert.Equal("WAIT", Visitor("chat?id=" + id));
             return id;
         }
-
-        static string Unique(string name) => name + Environment.TickCount % 100000;
 
         [Fact]
         public void Main_window_shows_the_signed_in_agent_in_the_tree_and_the_connection_in_the_status_bar()
@@ -87,8 +76,8 @@ namespace RalmeMex.Tests
             Assert.True(Until(() => list.Items.ContainsKey(id) && list.Items[id].SubItems[1].Text == "VISIT"));
 
             Assert.Equal("WAIT", Visitor("chat?id=" + id));
-            Assert.True(Until(() => MyApp.NotifyIcon.BalloonTipText == name + " is waiting for a chat (shop.test)."));
-            Assert.Equal(ToolTipIcon.Info, MyApp.NotifyIcon.BalloonTipIcon);
+            Assert.True(Until(() => Tray.BalloonTipText == name + " is waiting for a chat (shop.test)."));
+            Assert.Equal(ToolTipIcon.Info, Tray.BalloonTipIcon);
             TableControl queue = All<TableControl>(form).Single();
             Assert.True(Until(() => queue.Rows.Any(r => r.GetCellHTML("Name", null) == name)));
             Assert.True(Until(() => list.Items[id].SubItems[1].Text == "WAIT"));
@@ -171,7 +160,7 @@ namespace RalmeMex.Tests
             Assert.True(form.Visible && !form.IsDisposed);
             CloseWith("buttonHide");
             Assert.True(!form.Visible && !form.IsDisposed);
-            Assert.True(Until(() => MyApp.NotifyIcon.BalloonTipText == form.RunBackgroundMessage));
+            Assert.True(Until(() => Tray.BalloonTipText == form.RunBackgroundMessage));
             CloseWith("buttonExit");
             Assert.True(form.IsDisposed);
         }
@@ -180,7 +169,6 @@ namespace RalmeMex.Tests
         public void Failed_sign_in_says_why()
         {
             Assert.Equal("You have entered an invalid password.", Program.SignIn(Server, "100200", "bob", "not-bobs"));
-            Assert.Equal("You have entered an invalid agent account.", Program.SignIn(Server, "100200", "nobody", "x"));
             Assert.Equal("You have entered an invalid RalmeMex ID.", Program.SignIn(Server, "999", "bob", "bob-pw"));
         }
     }

@@ -8,6 +8,7 @@ using RalmeMex.Controls;
 using RalmeMex.Forms;
 using RalmeMex.Management;
 using Xunit;
+using static RalmeMex.Tests.StandIn;
 
 namespace RalmeMex.Tests
 {
@@ -16,9 +17,6 @@ namespace RalmeMex.Tests
     [Collection("AppState")]
     public class WinFormsFormsTests : IDisposable
     {
-        static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
-            ?? throw new InvalidOperationException("RALMEMEX_SERVER is not set: start stubs/ChatServer (see README).");
-
         MainForm form;
         ChatClient bob;
         readonly List<object[]> bobEvents = new List<object[]>(), events = new List<object[]>();
@@ -55,8 +53,6 @@ namespace RalmeMex.Tests
             bob?.Disconnect(true);
         }
 
-        static bool Until(Func<bool> condition) => Pump.Until(() => { Application.DoEvents(); return condition(); });
-
         static T Find<T>(Control root, string name) where T : Control => root.Controls.Find(name, true).OfType<T>().First();
 
         static void Click(Control root, string name) => Find<Button>(root, name).PerformClick();
@@ -64,9 +60,6 @@ namespace RalmeMex.Tests
         static void Type(Control root, string name, string text) => Find<Control>(root, name).Text = text;
 
         ToolStripItem Menu(string name) => Items(Find<MenuStrip>(form, "menuStrip1").Items).First(i => i.Name == name);
-
-        static IEnumerable<ToolStripItem> Items(ToolStripItemCollection items) => items.Cast<ToolStripItem>()
-            .SelectMany(i => new[] { i }.Concat(i is ToolStripDropDownItem d ? Items(d.DropDownItems) : new ToolStripItem[0]));
 
         /// <summary>Runs act on the dialog that open shows, inside its modal loop; it is closed after.</summary>
         static void Modal<T>(Action open, Action<T> act, Func<T, bool> which = null) where T : Form
@@ -93,10 +86,6 @@ namespace RalmeMex.Tests
 
         /// <summary>Answers the message box that open shows with OK.</summary>
         static void Ok(Action open) => Modal<Form>(open, box => box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick(), f => f.GetType().Name == "MessageBoxForm");
-
-        static string Visitor(string query) => new WebClient().DownloadString(Server + "visitor/" + query);
-
-        static string Unique(string name) => name + Environment.TickCount % 100000;
 
         [Fact]
         public void Chat_records_are_searched_shown_with_their_chat_and_deleted()

@@ -17,10 +17,9 @@ namespace RalmeMex.WinUI.Tests;
 [Collection("ChatServer")]
 public class App002JobTests
 {
-    private static readonly HttpClient Site = new() { BaseAddress = new Uri(Server) };
     private static readonly string AppData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
-    private static Task<string> Visitor(string call) => Site.GetStringAsync("visitor/" + call);
+    private static Task<string> Visitor(string call) => LiveServiceTests.Visitor.GetStringAsync("visitor/" + call);
 
     /// <summary>The main window's view model of a signed-in agent, connected.</summary>
     private static async Task<MainViewModel> Console(string agent)

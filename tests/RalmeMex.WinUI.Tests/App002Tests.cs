@@ -4,6 +4,7 @@ using RalmeMex.Helpers;
 using RalmeMex.ViewModels;
 using RalmeMex.Views;
 using Xunit;
+using static RalmeMex.WinUI.Tests.LiveServiceTests;
 
 namespace RalmeMex.WinUI.Tests;
 
@@ -15,9 +16,6 @@ namespace RalmeMex.WinUI.Tests;
 [Collection("ChatServer")]
 public class App002SignInTests
 {
-    internal static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
-        ?? throw new InvalidOperationException("RALMEMEX_SERVER must name the stand-in chat server.");
-
     internal static LoginRequestedEventArgs Args(string siteId, string user, string password) =>
         new() { SiteId = siteId, Username = user, Password = password, OnlineStatus = "ONLINE" };
 
@@ -141,11 +139,13 @@ public class App002SignInTests
             if (visitor != "") await Visitor.GetStringAsync("visitor/leave?id=" + visitor);
         }
     }
-
-    private static readonly HttpClient Visitor = new() { BaseAddress = new Uri(Server) };
 }
 
-/// <summary>The login page's profiles, saved and loaded as App does at sign-in and start.</summary>
+/// <summary>
+/// The login page's profiles, saved and loaded as App does at sign-in and start. In the collection
+/// of the tests that move local app data (XDG_DATA_HOME) while they run.
+/// </summary>
+[Collection("ChatServer")]
 public class App002PreferencesTests
 {
     [Fact]

@@ -12,10 +12,10 @@ namespace RalmeMex.WinUI.Tests;
 [Collection("ChatServer")]
 public class LiveServiceTests
 {
-    private static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
+    internal static readonly string Server = Environment.GetEnvironmentVariable("RALMEMEX_SERVER")
         ?? throw new InvalidOperationException("RALMEMEX_SERVER must name the stand-in chat server.");
 
-    private static readonly HttpClient Visitor = new() { BaseAddress = new Uri(Server) };
+    internal static readonly HttpClient Visitor = new() { BaseAddress = new Uri(Server) };
 
     internal static async Task<string> VisitorCall(string action, string query) =>
         await Visitor.GetStringAsync("visitor/" + action + "?" + query);

@@ -72,11 +72,9 @@ namespace RalmeMex.Controls
 					_text.Clear();
 				else if (type == "NEW")
 				{
-					ChatMessage msg = (ChatMessage)info1;
 					if (_text.TextLength > 0)
 						_text.AppendText(Environment.NewLine);
-					string text = string.IsNullOrEmpty(msg.Text) && msg.Emotion != null ? "(" + msg.Emotion + ")" : msg.Text;
-					_text.AppendText(msg.ClientTime.ToString("HH:mm") + " " + (msg.Sender == null ? "*" : msg.Sender.DisplayName + ":") + " " + text);
+					_text.AppendText(ChannelMsg.LineOf((ChatMessage)info1));
 				}
 				else if (type == "END")
 					_reading = false;

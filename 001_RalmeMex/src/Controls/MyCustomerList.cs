@@ -85,12 +85,17 @@ namespace RalmeMex.Controls
 			SetItem(c);
 		}
 
+		/// <summary>"City, Country" of the visitor's address, or the country alone, or "".</summary>
+		internal static string Location(ChatCustomer c)
+		{
+			if (c.IPData == null)
+				return "";
+			return string.IsNullOrEmpty(c.IPData.City) ? c.IPData.CountryName : c.IPData.City + ", " + c.IPData.CountryName;
+		}
+
 		void SetItem(ChatCustomer c)
 		{
-			string location = "";
-			if (c.IPData != null)
-				location = string.IsNullOrEmpty(c.IPData.City) ? c.IPData.CountryName : c.IPData.City + ", " + c.IPData.CountryName;
-			string[] texts = { c.DisplayName, c.Status, c.Department, c.AgentUserName, location, c.Url };
+			string[] texts = { c.DisplayName, c.Status, c.Department, c.AgentUserName, Location(c), c.Url };
 			ListViewItem item = _list.Items[c.UserId];
 			if (item == null)
 			{

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using RalmeMex.Forms;
 
@@ -58,12 +57,7 @@ namespace RalmeMex.Controls
 				_messages.Clear();
 			ChatMessage msg = info1 as ChatMessage;
 			if (type == "NEW" && msg != null)
-			{
-				StringBuilder line = new StringBuilder();
-				line.Append(msg.ClientTime.ToString("HH:mm:ss")).Append(' ');
-				line.Append(msg.Sender == null ? "*" : msg.Sender.DisplayName + (msg.Whisper ? " (whisper)" : "") + ":");
-				_messages.AppendText(line.Append(' ').Append(msg.Text).Append("\r\n").ToString());
-			}
+				_messages.AppendText(ChannelMsg.LineOf(msg) + "\r\n");
 		}
 
 		public SupportSession GetSelectedSession()

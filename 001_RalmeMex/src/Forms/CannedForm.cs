@@ -118,7 +118,7 @@ namespace RalmeMex.Forms
 				foreach (XmlElement msg in folder.SelectNodes("msg"))
 					node.Nodes.Add(new TreeNode(msg.GetAttribute("name")) { Tag = msg });
 			}
-			// A reply outside any folder belongs to the first one.
+			// A reply outside any folder stands at the top, beside the folders.
 			foreach (XmlElement msg in _doc.DocumentElement.SelectNodes("msg"))
 				_tree.Nodes.Add(new TreeNode(msg.GetAttribute("name")) { Tag = msg });
 			_tree.ExpandAll();

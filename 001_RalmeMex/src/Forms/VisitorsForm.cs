@@ -51,9 +51,8 @@ namespace RalmeMex.Forms
 				_list.Items.RemoveAt(index);
 			if (remove)
 				return;
-			string location = customer.IPData == null ? "" : string.IsNullOrEmpty(customer.IPData.City) ? customer.IPData.CountryName : customer.IPData.City + ", " + customer.IPData.CountryName;
 			ListViewItem item = new ListViewItem(new[] { customer.DisplayName, customer.Status, customer.AgentUserName, customer.Department,
-				customer.BeginTime.ToString("HH:mm:ss"), location, customer.Url }) { Name = customer.UserId, Tag = customer };
+				customer.BeginTime.ToString("HH:mm:ss"), RalmeMex.Controls.MyCustomerList.Location(customer), customer.Url }) { Name = customer.UserId, Tag = customer };
 			_list.Items.Insert(index >= 0 ? index : _list.Items.Count, item);
 		}
 	}
