@@ -1,0 +1,54 @@
+using System.Collections.ObjectModel;
+using System.Runtime.CompilerServices;
+using RalmeMex.WinUI3.Models;
+using Xunit;
+using VM = RalmeMex.WinUI3.ViewModels.AgentWorkspaceViewModel;
+
+namespace RalmeMex.WinUI.Tests;
+
+/// <summary>
+/// 004's view model jobs whose logic needs no WinUI, on an instance made without its constructor
+/// (which makes WinUI brushes). Its members are reached with UnsafeAccessor, not reflection: a
+/// reflected field access runs the type's static initializer, which makes brushes as well.
+/// </summary>
+public class WinUI3ViewModelTests
+{
+    [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "<ReplyPresets>k__BackingField")] private static extern ref ObservableCollection<SavedReply> Presets(VM vm);
+    [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_selectedConversation")] private static extern ref ConversationPreview Conversation(VM vm);
+    [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_currentAgentName")] private static extern ref string AgentName(VM vm);
+    [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_agentPassword")] private static extern ref string Password(VM vm);
+    [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_isWorkspaceLocked")] private static extern ref bool Locked(VM vm);
+    [UnsafeAccessor(UnsafeAccessorKind.Method, Name = "ExpandLegacyShortcut")] private static extern string Expand(VM vm, string reply, out bool usedShortcut);
+
+    private static VM Bare() => (VM)RuntimeHelpers.GetUninitializedObject(typeof(VM));
+
+    /// <summary>What SendReply sends: the reply after its shortcut and tokens are expanded.</summary>
+    [Fact]
+    public void ReplyShortcut_ExpandsToTheCannedText_WithTheVisitorsName()
+    {
+        var vm = Bare();
+        Presets(vm) = [new SavedReply { Name = "Greeting", Shortcut = "/hi", Text = "Hello %%USER%%, I am %%OPERATOR%%." }];
+        AgentName(vm) = "Alice";
+        Conversation(vm) = new ConversationPreview { CustomerName = "Vera" };
+        Assert.Equal(("Hello Vera, I am Alice.", true), (Expand(vm, "/hi", out var used), used));
+        Conversation(vm).CustomerName = "Guest 42";
+        Assert.Equal("Hello , I am Alice.", Expand(vm, "/Greeting", out _));
+        Assert.Equal(("/bye", false), (Expand(vm, "/bye", out used), used));
+    }
+
+    [Fact]
+    public void UnlockWithPin_TakesOnlyTheAgentsPassword()
+    {
+        var vm = Bare();
+        Password(vm) = "alice-pw";
+        Locked(vm) = true;
+        vm.UnlockPinDraft = "Alice-pw";
+        Assert.False(vm.UnlockWithPin());
+        Assert.True(vm.IsWorkspaceLocked);
+        Assert.Equal("", vm.UnlockPinDraft);
+        // Unlocking redraws the desk alerts with WinUI brushes, so the match is taken on an unlocked desk.
+        Locked(vm) = false;
+        vm.UnlockPinDraft = "alice-pw";
+        Assert.True(vm.UnlockWithPin());
+    }
+}
