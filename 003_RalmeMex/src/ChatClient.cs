@@ -51,9 +51,9 @@ namespace RalmeMex
 		private SemaphoreSlim _poke = new SemaphoreSlim(0, 1);
 		private DateTime _typingTime = DateTime.MinValue, _typingSent = DateTime.MinValue;
 
-		// The tables are used on the UI thread only. Items are keyed "USER:id" / "CUSTOMER:id",
-		// since a session place lists the visitor under the same id as a user and as a customer.
-		private Dictionary<string, ItemArgs> _items = new Dictionary<string, ItemArgs>(StringComparer.OrdinalIgnoreCase);
+		// The tables are used on the UI thread only. The last item of each customer is kept for the
+		// partial updates (CIU) to be merged into.
+		private Dictionary<string, ItemArgs> _customerItems = new Dictionary<string, ItemArgs>(StringComparer.OrdinalIgnoreCase);
 		private Dictionary<string, ChatUser> _users = new Dictionary<string, ChatUser>(StringComparer.OrdinalIgnoreCase);
 		private Dictionary<string, ChatCustomer> _customers = new Dictionary<string, ChatCustomer>(StringComparer.OrdinalIgnoreCase);
 		private Dictionary<string, string> _properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -171,7 +171,7 @@ namespace RalmeMex
 			_retrying = false;
 			int generation = ++_generation;
 			lock (_gate) _outgoing.Clear();
-			_items.Clear();
+			_customerItems.Clear();
 			_users.Clear();
 			_customers.Clear();
 			_properties.Clear();
@@ -461,7 +461,7 @@ namespace RalmeMex
 					// A partial customer update: its empty slots keep the known values.
 					info[0] = "CUSTOMER";
 					ItemArgs known;
-					if (_items.TryGetValue("CUSTOMER:" + info[1], out known))
+					if (_customerItems.TryGetValue(info[1], out known))
 						info.MergeItem(known);
 					HandleItem("UPDATED", info);
 					break;
@@ -528,19 +528,17 @@ namespace RalmeMex
 		void HandleItem(string mode, ItemArgs info)
 		{
 			string prefix = info[0];
-			string key = prefix + ":" + info[1];
+			string key = info[1];
 			if (prefix == "USER")
 			{
 				ChatUser old;
 				_users.TryGetValue(key, out old);
 				if (mode == "REMOVED")
 				{
-					_items.Remove(key);
 					_users.Remove(key);
 					Raise("USER", mode, old ?? ChatUser.FromItemArgs(info), null, null);
 					return;
 				}
-				_items[key] = info;
 				ChatUser user = ChatUser.FromItemArgs(info);
 				_users[key] = user;
 				Raise("USER", old == null ? "ADDED" : mode, user, old, null);
@@ -551,7 +549,7 @@ namespace RalmeMex
 				_customers.TryGetValue(key, out old);
 				if (mode == "REMOVED")
 				{
-					_items.Remove(key);
+					_customerItems.Remove(key);
 					_customers.Remove(key);
 					if (old == null)
 					{
@@ -561,7 +559,7 @@ namespace RalmeMex
 					Raise("CUSTOMER", mode, old, null, null);
 					return;
 				}
-				_items[key] = info;
+				_customerItems[key] = info;
 				ChatCustomer customer = new ChatCustomer();
 				customer.FromItemArgs(info);
 				_customers[key] = customer;
