@@ -234,7 +234,7 @@ static class ChatAjax
             Send(c, "ITEM_ADDED", null, Site.CustomerItem(v));
             Send(c, "HISTORY_BEGIN", null);
             foreach (var m in v.Chat?.Messages ?? new List<Message>())
-                if (!m.Whisper || m.Uid == a.Id || m.TargetUid == a.Id) Send(c, "USER_MESSAGE", m.Props, m.Row());
+                if (m.For(a)) Send(c, "USER_MESSAGE", m.Props, m.Row());
             Send(c, "HISTORY_END", null);
             foreach (var o in SessionConns(visitorId).Where(x => x != c && x.Agent != a)) Send(o, "ITEM_ADDED", AgentFlag, UserItem(a, false));
         }
@@ -331,7 +331,7 @@ static class ChatAjax
         v.Chat.Messages.Add(m);
         v.Chat.Active = m.Utc;
         foreach (var c in SessionConns(v.Id))
-            if (!m.Whisper || c.Agent.Id == m.Uid || c.Agent.Id == m.TargetUid) Send(c, "USER_MESSAGE", m.Props, m.Row());
+            if (m.For(c.Agent)) Send(c, "USER_MESSAGE", m.Props, m.Row());
     }
 
     public static void PostSystem(Visitor v, string text) =>
@@ -390,7 +390,7 @@ static class ChatAjax
                 if (c.CustomerId == null)
                 {
                     foreach (var o in AgentConns)
-                        if (!m.Whisper || o.Agent == me || o.Agent.Id == m.TargetUid) Send(o, "USER_MESSAGE", props, m.Row());
+                        if (m.For(o.Agent)) Send(o, "USER_MESSAGE", props, m.Row());
                 }
                 else if (here == null || here.Left) Error(c, "The visitor has left.");
                 else
@@ -456,7 +456,6 @@ static class ChatAjax
             if (!me.Admin) Error(c, "Only administrators may do this.");
             return me.Admin;
         }
-        Department Dept(string name) => Site.Data.Departments.FirstOrDefault(d => d.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
         switch (cmd)
         {
             case "ACCEPTCUSTOMER":
@@ -508,7 +507,7 @@ static class ChatAjax
             case "DEPARTMENT_REMOVEAGENT":
             {
                 if (!Admin()) return;
-                var d = Dept(A(0));
+                var d = Site.FindDepartment(A(0));
                 if (cmd == "DEPARTMENT_CREATE")
                 {
                     if (d != null || A(0).Trim() == "") { Error(c, "The department exists already."); return; }
@@ -566,7 +565,7 @@ static class ChatAjax
             }
             case "LOADSESSIONMESSAGES":
             {
-                var s = FindSession(A(0));
+                var s = Site.FindSession(A(0));
                 if (s == null || !me.Admin && s.Agent != me) { Error(c, "No such session."); return; }
                 Send(c, "SESSIONMESSAGESTART", null);
                 foreach (var m in s.Messages) Send(c, "SESSIONMESSAGE", m.Props, m.Row());
@@ -585,10 +584,10 @@ static class ChatAjax
                     Site.Mail.Add(new[] { p[0], p[2], p[3] + "\n\n" + p[1] });
                     return;
                 }
-                var chat = A(1) == "Session" ? FindSession(A(2))
+                var chat = A(1) == "Session" ? Site.FindSession(A(2))
                     : Site.Visitors.TryGetValue(A(2), out var cv) && cv.Chat != null ? cv.Chat : Site.History.LastOrDefault(s => s.Visitor.Id == A(2));
                 if (chat == null || !A(0).Contains('@')) { Error(c, "Nothing to mail."); return; }
-                Site.Mail.Add(new[] { A(0), "Chat with " + chat.Visitor.Display, Transcript(chat) });
+                Site.MailChat(A(0), chat);
                 return;
             case "HideVisitCustomer":
                 me.HideVisitors = A(0).Equals("True", StringComparison.OrdinalIgnoreCase);
@@ -621,9 +620,6 @@ static class ChatAjax
     public static string Setting(AgentInfo a, string name) =>
         a.Settings.TryGetValue(name, out var v) || Site.Data.Settings.TryGetValue(name, out v) ? v : "";
 
-    static Chat FindSession(string id) => Site.History.Concat(Site.Visitors.Values.Where(v => v.Chat != null).Select(v => v.Chat))
-        .FirstOrDefault(s => s.SessionId.ToString(CultureInfo.InvariantCulture) == id);
-
     static void SendSessions(Conn c, string id, IEnumerable<Chat> sessions)
     {
         Send(c, id + "START", null);
@@ -643,14 +639,10 @@ static class ChatAjax
         string agent = me.Admin ? F(2) : me.Id;
         return Site.History.Where(s =>
         {
-            var row = s.Row();
             var day = s.Begin.ToLocalTime().Date;
             return (!from || day >= d1) && (!to || day <= d2) && (agent == "" || s.Agent?.Id == agent)
-                && (F(3) == "" || row[2] == F(3)) && Has(s.Visitor.Display, F(4)) && Has(s.Visitor.Email, F(5))
+                && (F(3) == "" || s.DepartmentId == F(3)) && Has(s.Visitor.Display, F(4)) && Has(s.Visitor.Email, F(5))
                 && Has(s.Visitor.Ip, F(6)) && Has(s.Visitor.Culture, F(7));
         }).ToList();
     }
-
-    public static string Transcript(Chat chat) => string.Join("\n", chat.Messages.Where(m => !m.Whisper)
-        .Select(m => m.Utc.ToLocalTime().ToString("HH:mm", CultureInfo.InvariantCulture) + " " + m.Name + ": " + m.Text));
 }

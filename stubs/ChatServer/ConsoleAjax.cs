@@ -34,7 +34,7 @@ static class ConsoleAjax
                     {
                         var chat = FindChat(S(0).StartsWith("SupportSession:", StringComparison.Ordinal) ? S(0).Substring(15) : S(0));
                         if (chat == null || !S(1).Contains('@')) throw new InvalidOperationException("Nothing to mail for " + S(0));
-                        Site.Mail.Add(new[] { S(1), "Chat with " + chat.Visitor.Display, ChatAjax.Transcript(chat) });
+                        Site.MailChat(S(1), chat);
                         result = "OK";
                         break;
                     }
@@ -109,12 +109,8 @@ static class ConsoleAjax
     }
 
     /// <summary>A session by its id, or a visitor's running chat or else its last session.</summary>
-    static Chat FindChat(string id)
-    {
-        var all = Site.History.Concat(Site.Visitors.Values.Where(v => v.Chat != null).Select(v => v.Chat)).ToList();
-        return all.FirstOrDefault(s => s.SessionId.ToString(CultureInfo.InvariantCulture) == id)
-            ?? all.LastOrDefault(s => s.Visitor.Id.Equals(id, StringComparison.OrdinalIgnoreCase));
-    }
+    static Chat FindChat(string id) =>
+        Site.FindSession(id) ?? Site.Chats.LastOrDefault(s => s.Visitor.Id.Equals(id, StringComparison.OrdinalIgnoreCase));
 
     static string Unescape(string body)
     {

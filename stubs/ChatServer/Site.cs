@@ -83,6 +83,9 @@ sealed class Message
     public DateTime Utc = DateTime.UtcNow;
     public System.Collections.Specialized.NameValueCollection Props;
 
+    /// <summary>Whether the agent sees the line: a whisper only its sender and its target do.</summary>
+    public bool For(AgentInfo a) => !Whisper || a.Id == Uid || a.Id == TargetUid;
+
     /// <summary>guid;uid;name;text;html;tUid;tName;whisper;utcTicks (USER_MESSAGE and SESSIONMESSAGE).</summary>
     public string[] Row() => new[] { Guid, Uid, Name, Text, Html, TargetUid, TargetName, Whisper ? "1" : "0",
         Utc.Ticks.ToString(CultureInfo.InvariantCulture) };
@@ -97,13 +100,14 @@ sealed class Chat
     public string SessionData = "", Tags = "";
     public readonly List<Message> Messages = new();
 
+    public string DepartmentId => Site.FindDepartment(Visitor.Department)?.Id ?? "0";
+
     /// <summary>The 25 columns of AGENTSESSION/CUSTOMERSESSION (003 SupportSession.FromArgs).</summary>
     public string[] Row()
     {
         var v = Visitor;
-        var dept = Site.Data.Departments.FirstOrDefault(d => d.Name.Equals(v.Department, StringComparison.OrdinalIgnoreCase));
         return new[] { SessionId.ToString(CultureInfo.InvariantCulture), Begin.Ticks.ToString(CultureInfo.InvariantCulture),
-            dept?.Id ?? "0", Agent?.Id ?? "", v.Id, v.Display, Active.Ticks.ToString(CultureInfo.InvariantCulture), v.Email, v.Ip,
+            DepartmentId, Agent?.Id ?? "", v.Id, v.Display, Active.Ticks.ToString(CultureInfo.InvariantCulture), v.Email, v.Ip,
             v.Culture, v.Platform, v.Browser, "0", SessionData, v.Question, v.Custom,
             v.Product, v.ProductKey, "", v.Geo, v.Title, v.Url, v.Referrer, "", "" };
     }
@@ -153,6 +157,19 @@ static class Site
         !string.IsNullOrEmpty(a.Email) && string.Equals(a.Email, nameOrEmail, StringComparison.OrdinalIgnoreCase));
 
     public static AgentInfo AgentById(string id) => Data.Agents.FirstOrDefault(a => a.Id == id);
+
+    public static Department FindDepartment(string name) =>
+        Data.Departments.FirstOrDefault(d => d.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>Every session: the history, then the running chats.</summary>
+    public static IEnumerable<Chat> Chats => History.Concat(Visitors.Values.Where(v => v.Chat != null).Select(v => v.Chat));
+
+    public static Chat FindSession(string id) => Chats.FirstOrDefault(s => s.SessionId.ToString(CultureInfo.InvariantCulture) == id);
+
+    /// <summary>Records the chat's transcript as mail to the address (SENDMAIL, consoleajax SendMail).</summary>
+    public static void MailChat(string to, Chat chat) => Mail.Add(new[] { to, "Chat with " + chat.Visitor.Display,
+        string.Join("\n", chat.Messages.Where(m => !m.Whisper)
+            .Select(m => m.Utc.ToLocalTime().ToString("HH:mm", CultureInfo.InvariantCulture) + " " + m.Name + ": " + m.Text)) });
 
     public static AgentInfo Authenticate(string name, string password)
     {
