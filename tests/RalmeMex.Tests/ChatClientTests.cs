@@ -16,8 +16,7 @@ namespace RalmeMex.Tests
         static int SignIn(string user, string password)
         {
             Pump.Init();
-            AppState.BaseUrl = Server + "livechat/";
-            AppState.SiteUrl = Server;
+            AppState.SetupUrlBase(Server, null);
             AppState.SiteId = "100200";
             AppState.AppCookie = new CookieContainer();
             return SubsiteSupportService.LoginRalmeMexAsync(user, password).Result.ResultCode;
@@ -26,7 +25,7 @@ namespace RalmeMex.Tests
         /// <summary>A client of the place whose events are recorded as (name, type, info1, info2).</summary>
         static ChatClient Client(string place, List<object[]> events)
         {
-            var client = new ChatClient(AppState.BaseUrl + "ChatAjax.ashx", place) { CookieContainer = AppState.AppCookie };
+            var client = new ChatClient(AppState.BaseUrl + "ChatAjax.ashx", place);
             client.SyncInterval = TimeSpan.FromMilliseconds(100);
             client.AttachAllEvent((name, type, i1, i2, i3) => events.Add(new[] { name, type, i1, i2 }));
             return client;

@@ -20,7 +20,7 @@ namespace RalmeMex.Tests
         [Fact]
         public async Task Agent_signs_in_on_the_subsite_and_the_login_cookie_keeps_the_session()
         {
-            AppState.BaseUrl = Server + "livechat/";
+            AppState.SetupUrlBase(Server, null);
             AppState.AppCookie = new CookieContainer();
 
             Assert.False(await SubsiteSupportService.SupportIsLogonAsync());
