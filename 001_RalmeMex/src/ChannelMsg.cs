@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Net;
 using System.Windows.Forms;
 
 namespace RalmeMex
@@ -139,7 +138,7 @@ namespace RalmeMex
 			string text = HtmlBox.Editor.Text.Trim();
 			if (text.Length == 0 || _client == null || ReadOnly)
 				return;
-			_client.SendMessage(text, WebUtility.HtmlEncode(text).Replace("\r\n", "<br/>").Replace("\n", "<br/>"));
+			_client.SendMessage(text, MyUtility.HtmlEncode(text, true));
 			HtmlBox.Editor.Clear();
 			HtmlBox.Editor.Focus();
 		}
