@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Xml;
+using RalmeMex.Forms;
 
 namespace RalmeMex.Controls
 {
@@ -29,43 +30,28 @@ namespace RalmeMex.Controls
 			MyApp.Init(this);
 			client.AllEvent += client_AllEvent;
 			this.Disposed += delegate { client.AllEvent -= client_AllEvent; };
-			client.LoadSetting("CannedMessages");
+			client.LoadSetting(CannedForm.SettingName);
 		}
 
-		/// <summary>The answer to LoadSetting: LSAGENT_COMMAND SETTING CannedMessages xml ("" when none is kept).</summary>
 		void client_AllEvent(string name, string type, object info1, object info2, object info3)
 		{
-			if (name != "RAWSTCMSG" || type != "LSAGENT_COMMAND")
-				return;
-			string[] args = (string[])info1;
-			if (args.Length < 3 || args[0] != "SETTING" || args[1] != "CannedMessages")
+			XmlDocument doc = CannedForm.ReadSetting(name, type, info1);
+			if (doc == null)
 				return;
 			_tree.Nodes.Clear();
-			XmlDocument doc = new XmlDocument();
-			try
+			foreach (XmlNode node in doc.DocumentElement.ChildNodes)
 			{
-				doc.LoadXml(args[2]);
-			}
-			catch (XmlException)
-			{
-				doc = null;
-			}
-			if (doc != null)
-			{
-				foreach (XmlNode node in doc.DocumentElement.ChildNodes)
+				XmlElement el = node as XmlElement;
+				if (el != null && el.Name == "folder")
 				{
-					XmlElement el = node as XmlElement;
-					if (el != null && el.Name == "folder")
-					{
-						TreeNode folder = _tree.Nodes.Add(el.GetAttribute("name"));
-						foreach (XmlNode child in el.ChildNodes)
-							if (child.Name == "msg")
-								AddMsg(folder, (XmlElement)child);
-					}
-					else if (el != null && el.Name == "msg")
-					{
-						AddMsg(_tree.Nodes.Count > 0 ? _tree.Nodes[0] : _tree.Nodes.Add(DefaultFolderText), el);
-					}
+					TreeNode folder = _tree.Nodes.Add(el.GetAttribute("name"));
+					foreach (XmlNode child in el.ChildNodes)
+						if (child.Name == "msg")
+							AddMsg(folder, (XmlElement)child);
+				}
+				else if (el != null && el.Name == "msg")
+				{
+					AddMsg(_tree.Nodes.Count > 0 ? _tree.Nodes[0] : _tree.Nodes.Add(DefaultFolderText), el);
 				}
 			}
 			if (_tree.Nodes.Count == 0)

@@ -86,23 +86,35 @@ namespace RalmeMex.Forms
 			return button;
 		}
 
-		/// <summary>The server's answer to LoadSetting: LSAGENT_COMMAND SETTING CannedMessages xml ("" when none is kept).</summary>
 		void AppClient_AllEvent(string name, string type, object info1, object info2, object info3)
+		{
+			XmlDocument doc = ReadSetting(name, type, info1);
+			if (doc == null)
+				return;
+			_doc = doc;
+			_status.Text = "";
+			FillTree();
+		}
+
+		/// <summary>
+		/// The replies in the server's answer to LoadSetting, LSAGENT_COMMAND SETTING CannedMessages xml
+		/// ("" when none is kept: an empty &lt;cm/&gt;), or null when the event is another.
+		/// </summary>
+		internal static XmlDocument ReadSetting(string name, string type, object info1)
 		{
 			string[] args = info1 as string[];
 			if (name != "RAWSTCMSG" || type != "LSAGENT_COMMAND" || args == null || args.Length < 3 || args[0] != "SETTING" || args[1] != SettingName)
-				return;
-			_doc = new XmlDocument();
+				return null;
+			XmlDocument doc = new XmlDocument();
 			try
 			{
-				_doc.LoadXml(args[2]);
+				doc.LoadXml(args[2]);
 			}
 			catch (XmlException)
 			{
-				_doc.LoadXml("<cm/>");
+				doc.LoadXml("<cm/>");
 			}
-			_status.Text = "";
-			FillTree();
+			return doc;
 		}
 
 		void FillTree()
