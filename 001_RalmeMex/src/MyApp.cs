@@ -140,18 +140,18 @@ namespace RalmeMex
 		/// <summary>The open form of the type, brought to the front, or a new one shown.</summary>
 		public static T ShowSingletonForm<T>() where T : Form, new()
 		{
-			T form = Application.OpenForms.OfType<T>().FirstOrDefault();
-			if (form == null)
-			{
-				form = new T();
-				form.Show();
-			}
-			else if (form.WindowState == FormWindowState.Minimized)
-			{
-				form.WindowState = FormWindowState.Normal;
-			}
-			form.Activate();
+			T form = Application.OpenForms.OfType<T>().FirstOrDefault() ?? new T();
+			ShowForm(form);
 			return form;
+		}
+
+		/// <summary>Shows the form in front, restored when it is minimized.</summary>
+		public static void ShowForm(Form form)
+		{
+			form.Show();
+			if (form.WindowState == FormWindowState.Minimized)
+				form.WindowState = FormWindowState.Normal;
+			form.Activate();
 		}
 
 		/// <summary>A window that shows what the console traces (AppState.LogToServer).</summary>
@@ -301,7 +301,7 @@ namespace RalmeMex
 			if (!AppClient.IsConnected() || AppClient.MyInfo == null)
 				return false;
 			int max;
-			if (!int.TryParse(AppClient.MyInfo.PrivateProperties["MaxCustomers"], out max) || max <= 0)
+			if (!int.TryParse(AppClient.MyInfo.PrivateProperties[SetAgentForm.PropertyName], out max) || max <= 0)
 				return true;
 			return AppClient.Customers.Count(c => c.Status == "SERVICE" && AppClient.IsMyInfo(c.AgentUserId)) < max;
 		}
@@ -368,7 +368,7 @@ namespace RalmeMex
 			MainForm = form;
 			NotifyIcon tray = new NotifyIcon() { Text = form.Text, Icon = form.Icon };
 			tray.ContextMenuStrip = new ContextMenuStrip();
-			tray.ContextMenuStrip.Items.Add(TrayOpenText, null, delegate { ShowMainForm(form); });
+			tray.ContextMenuStrip.Items.Add(TrayOpenText, null, delegate { ShowForm(form); });
 			tray.ContextMenuStrip.Items.Add(TrayExitText, null, delegate { form.CloseAndExit(); });
 			// Double-clicking shows or hides the main window.
 			tray.DoubleClick += delegate
@@ -376,7 +376,7 @@ namespace RalmeMex
 				if (form.Visible)
 					form.HideToNotifyIcon();
 				else
-					ShowMainForm(form);
+					ShowForm(form);
 			};
 			tray.BalloonTipClicked += delegate (object sender, EventArgs e)
 			{
@@ -392,14 +392,6 @@ namespace RalmeMex
 					_tray = null;
 			};
 			_tray = tray;
-		}
-
-		static void ShowMainForm(MainForm form)
-		{
-			form.Show();
-			if (form.WindowState == FormWindowState.Minimized)
-				form.WindowState = FormWindowState.Normal;
-			form.Activate();
 		}
 
 		public static void ShowBalloonInfo(string title, string msg)

@@ -22,17 +22,13 @@ namespace RalmeMex.Forms
 		/// <summary>The open whisper window with the agent brought to the front, or a new one shown.</summary>
 		public static void ActiveAgentInstantForm(ChatUser agent)
 		{
-			AgentInstantForm form = Application.OpenForms.OfType<AgentInstantForm>().FirstOrDefault(f => string.Equals(f._agent.UserId, agent.UserId, StringComparison.OrdinalIgnoreCase));
-			if (form == null)
-			{
-				form = new AgentInstantForm(agent);
-				form.Show();
-			}
-			else if (form.WindowState == FormWindowState.Minimized)
-			{
-				form.WindowState = FormWindowState.Normal;
-			}
-			form.Activate();
+			MyApp.ShowForm(Find(agent.UserId) ?? new AgentInstantForm(agent));
+		}
+
+		/// <summary>The open whisper window with the agent, or null.</summary>
+		static AgentInstantForm Find(string userId)
+		{
+			return Application.OpenForms.OfType<AgentInstantForm>().FirstOrDefault(f => string.Equals(f._agent.UserId, userId, StringComparison.OrdinalIgnoreCase));
 		}
 
 		AgentInstantForm(ChatUser agent)
@@ -67,7 +63,7 @@ namespace RalmeMex.Forms
 			if (args == null || args.Length < 8 || args[7] != "1" || !client.IsMyInfo(args[5]) || client.IsMyInfo(args[1]))
 				return;
 			ChatUser sender = client.FindUser(args[1]);
-			if (sender == null || Application.OpenForms.OfType<AgentInstantForm>().Any(f => string.Equals(f._agent.UserId, sender.UserId, StringComparison.OrdinalIgnoreCase)))
+			if (sender == null || Find(sender.UserId) != null)
 				return;
 			AgentInstantForm form = new AgentInstantForm(sender);
 			form.Show();
