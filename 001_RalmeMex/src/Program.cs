@@ -150,7 +150,7 @@ namespace RalmeMex
 				client.Proxy = AppState.GetDefaultProxy();
 				client.Headers[HttpRequestHeader.ContentType] = "text/xml; charset=utf-8";
 				client.Headers["SOAPAction"] = "\"" + MainSiteNamespace + operation + "\"";
-				string reply = client.UploadString(AppState.RalmeMexWebsite.TrimEnd('/') + "/mlcws.asmx", envelope.ToString(SaveOptions.DisableFormatting));
+				string reply = client.UploadString(MyApp.GetMainSiteUrlBase() + "/mlcws.asmx", envelope.ToString(SaveOptions.DisableFormatting));
 				return XDocument.Parse(reply).Root.Element(soap + "Body").Element(ns + (operation + "Response"));
 			}
 		}

@@ -16,8 +16,6 @@ namespace RalmeMex.Controls
 		public string StopText = "Stop pushing";
 		public string ShownText = "The visitor is shown {0}";
 
-		static readonly bool HasBrowser = Type.GetType("Mono.Runtime") == null;
-
 		readonly ChatClient _client;
 		readonly TextBox _address = new TextBox() { Name = "addressBox", Dock = DockStyle.Fill };
 		readonly Label _shown = new Label() { Name = "shownLabel", Dock = DockStyle.Fill, TextAlign = System.Drawing.ContentAlignment.MiddleCenter };
@@ -51,7 +49,7 @@ namespace RalmeMex.Controls
 			bar.Controls.Add(_address);
 			bar.Controls.Add(go);
 			bar.Controls.Add(stop);
-			if (HasBrowser)
+			if (HtmlControl.HasBrowser)
 			{
 				_browser = new WebBrowser() { Dock = DockStyle.Fill, ScriptErrorsSuppressed = true };
 				// Links the agent follows in the page are pushed too.

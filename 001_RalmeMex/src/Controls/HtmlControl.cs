@@ -17,7 +17,8 @@ namespace RalmeMex.Controls
 	/// </summary>
 	public class HtmlControl : UserControl
 	{
-		static readonly bool HasBrowser = Type.GetType("Mono.Runtime") == null;
+		/// <summary>Whether the system has a browser engine for WebBrowser (Mono has none).</summary>
+		internal static readonly bool HasBrowser = Type.GetType("Mono.Runtime") == null;
 
 		HTMLDocumentClass _doc;
 		WebBrowser _browser;
