@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -15,65 +14,9 @@ namespace RalmeMex.Tests
     /// <summary>001's chat tabs, chat and support panel under Mono and Xvfb, signed in to the stand-in server
     /// (RALMEMEX_SERVER) as alice; bob is a second agent on a client of his own; visitors play through /visitor/.</summary>
     [Collection("AppState")]
-    public class WinFormsChatTests : IDisposable
+    public class WinFormsChatTests : WinFormsTest
     {
-        MainForm form;
-        ChatClient bob;
-        readonly List<object[]> bobEvents = new List<object[]>();
-        readonly List<string> visitors = new List<string>();
-
-        void Open()
-        {
-            Pump.Init();
-            Assert.Null(Program.SignIn(Server, "100200", "alice", "alice-pw"));
-            MyApp.AppClient.Connect();
-            form = new MainForm();
-            form.Show();
-            Assert.True(Until(() => MyApp.AppClient.IsConnected() && All<DragDropTabControl>(form).Any()));
-        }
-
-        /// <summary>Bob signs in with cookies of his own and connects to the agents' place.</summary>
-        void Bob()
-        {
-            CookieContainer alice = AppState.AppCookie;
-            AppState.AppCookie = new CookieContainer();
-            try
-            {
-                Assert.Equal(0, SubsiteSupportService.LoginRalmeMexAsync("bob", "bob-pw").Result.ResultCode);
-                bob = new ChatClient(AppState.BaseUrl + "ChatAjax.ashx", "SupportAgent");
-            }
-            finally { AppState.AppCookie = alice; }
-            bob.AllEvent += (name, type, i1, i2, i3) => bobEvents.Add(new[] { name, type, i1 });
-            bob.Connect();
-            Assert.True(Until(() => bob.IsConnected() && MyApp.AppClient.FindUser("2") != null));
-        }
-
-        public void Dispose()
-        {
-            foreach (string id in visitors)
-                Visitor("leave?id=" + id);
-            if (form != null && !form.IsDisposed)
-                form.CloseAndExit();
-            MyApp.AppClient?.Disconnect(true);
-            bob?.Disconnect(true);
-        }
-
-        static T Named<T>(Control root, string name) where T : Control => All<T>(root).First(c => c.Name == name);
-
-        static ToolStripItem Item(Control root, string name) => All<ToolStrip>(root).SelectMany(s => s.Items.Cast<ToolStripItem>()).First(i => i.Name == name);
-
         DragDropTabControl Tabs => All<DragDropTabControl>(form).Single();
-
-        /// <summary>A visitor who arrives and asks for a chat; returns its id once the console knows it.</summary>
-        string Waiting(string name)
-        {
-            string id = Visitor("arrive?name=" + name + "&email=" + name + "@shop.test&department=Sales&question=Where%20is%20my%20order%3F"
-                + "&url=http://shop.test/cart&geo=DE%7CGermany%7CBE%7CBerlin%7CBerlin%7C52.52%7C13.40");
-            visitors.Add(id);
-            Assert.Equal("WAIT", Visitor("chat?id=" + id));
-            Assert.True(Until(() => MyApp.AppClient.FindCustomer(id)?.Status == "WAIT"));
-            return id;
-        }
 
         /// <summary>The agent accepts the visitor as the queue does; returns the chat's tab once joined.</summary>
         TabPage Accept(string name, string id)
@@ -81,7 +24,7 @@ namespace RalmeMex.Tests
             MyApp.DoAcceptCustomer(id);
             Assert.True(Until(() => Tabs.SelectedTab?.Text == name));
             TabPage tab = Tabs.SelectedTab;
-            Assert.True(Until(() => Named<TextBox>(tab, "messageList").Text.Contains("Alice has accepted the chat.")));
+            Assert.True(Until(() => Find<TextBox>(tab, "messageList").Text.Contains("Alice has accepted the chat.")));
             return tab;
         }
 
@@ -107,14 +50,14 @@ namespace RalmeMex.Tests
             string name = Unique("Vera");
             string id = Waiting(name);
             TabPage tab = Accept(name, id);
-            TextBox list = Named<TextBox>(tab, "messageList");
+            TextBox list = Find<TextBox>(tab, "messageList");
 
             Visitor("typing?id=" + id);
-            Assert.True(Until(() => Named<Label>(tab, "typingLabel").Text == name + " is typing..."));
+            Assert.True(Until(() => Find<Label>(tab, "typingLabel").Text == name + " is typing..."));
             Visitor("say?id=" + id + "&text=Hello%20there");
-            Assert.True(Until(() => list.Text.Contains(name + ": Hello there") && Named<Label>(tab, "typingLabel").Text == ""));
+            Assert.True(Until(() => list.Text.Contains(name + ": Hello there") && Find<Label>(tab, "typingLabel").Text == ""));
 
-            TextBox editor = Named<TextBox>(tab, "editor");
+            TextBox editor = Find<TextBox>(tab, "editor");
             editor.Text = "Hi, let me check";
             Assert.True(Until(() => Visitor("read?id=" + id).Contains("TYPING Alice")));
             Item(tab, "sendButton").PerformClick();
@@ -139,7 +82,7 @@ namespace RalmeMex.Tests
 
             TabControl pages = All<TabControl>(panel).Single();
             pages.SelectedTab = pages.TabPages["geomapPage"];
-            Assert.True(Until(() => Named<Label>(panel, "placeLabel").Text.StartsWith("Berlin, Berlin, Germany (DE)" + Environment.NewLine + "52.52,13.40")));
+            Assert.True(Until(() => Find<Label>(panel, "placeLabel").Text.StartsWith("Berlin, Berlin, Germany (DE)" + Environment.NewLine + "52.52,13.40")));
 
             pages.SelectedTab = pages.TabPages["cannedmsgpage"];
             TreeView canned = null;
@@ -147,7 +90,7 @@ namespace RalmeMex.Tests
             Assert.Equal("Greetings", canned.Nodes[0].Text);
             canned.SelectedNode = canned.Nodes[0].Nodes[0];
             typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(canned, new object[] { new KeyEventArgs(Keys.Enter) });
-            Assert.Equal("Thanks for waiting.", Named<TextBox>(tab, "editor").Text);
+            Assert.Equal("Thanks for waiting.", Find<TextBox>(tab, "editor").Text);
         }
 
         static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Nodes(n.Nodes)));
@@ -174,13 +117,13 @@ namespace RalmeMex.Tests
             Node(id, "2").ContextMenuStrip.Items["monitorToolStripMenuItem"].PerformClick();
             TabPage tab = Tabs.SelectedTab;
             Assert.Equal(name + " (monitor)", tab.Text);
-            Assert.True(Until(() => Named<TextBox>(tab, "messageList").Text.Contains("Bob has accepted the chat.")));
-            Assert.True(Named<TextBox>(tab, "editor").ReadOnly);
+            Assert.True(Until(() => Find<TextBox>(tab, "messageList").Text.Contains("Bob has accepted the chat.")));
+            Assert.True(Find<TextBox>(tab, "editor").ReadOnly);
 
             Node(id, "2").ContextMenuStrip.Items["joinToolStripMenuItem"].PerformClick();
             Assert.Same(tab, Tabs.SelectedTab);
             Assert.Equal(name, tab.Text);
-            Named<TextBox>(tab, "editor").Text = "Alice here too";
+            Type(tab, "editor", "Alice here too");
             Item(tab, "sendButton").PerformClick();
             Assert.True(Until(() => Visitor("read?id=" + id).Contains("Alice\tAlice here too")));
         }
@@ -232,17 +175,17 @@ namespace RalmeMex.Tests
             MySupportPanel panel = All<MySupportPanel>(tab).Single();
 
             Item(tab, "nudgeButton").PerformClick();
-            Assert.True(Until(() => Visitor("read?id=" + id).Contains("Alice\t(BUZZ)") && Named<TextBox>(tab, "messageList").Text.Contains("Alice: (BUZZ)")));
+            Assert.True(Until(() => Visitor("read?id=" + id).Contains("Alice\t(BUZZ)") && Find<TextBox>(tab, "messageList").Text.Contains("Alice: (BUZZ)")));
 
             Item(tab, "pushUrlButton").PerformClick();
             Assert.Equal("pushurlPage", All<TabControl>(panel).Single().SelectedTab.Name);
-            Named<TextBox>(panel, "tb_cobrowseurl").Text = "http://shop.test/offers";
-            Named<Button>(panel, "buttonStartPushUrl").PerformClick();
+            Type(panel, "tb_cobrowseurl", "http://shop.test/offers");
+            Click(panel, "buttonStartPushUrl");
             Assert.True(Until(() => Visitor("read?id=" + id).Contains("COBROWSE http://shop.test/offers")));
-            Named<TextBox>(panel, "addressBox").Text = "http://shop.test/help";
-            Named<Button>(panel, "goButton").PerformClick();
+            Type(panel, "addressBox", "http://shop.test/help");
+            Click(panel, "goButton");
             Assert.True(Until(() => Visitor("read?id=" + id).Contains("COBROWSE http://shop.test/help")));
-            Answering(null, () => Named<Button>(panel, "stopButton").PerformClick());
+            Answering(null, () => Click(panel, "stopButton"));
             Assert.True(Until(() => !Visitor("read?id=" + id).Contains("COBROWSE")));
 
             int mails = MailRecorded();
@@ -255,19 +198,17 @@ namespace RalmeMex.Tests
         {
             Open();
             Bob();
-            ToolStripItem show = All<ToolStrip>(form).SelectMany(s => s.Items.Cast<ToolStripItem>())
-                .SelectMany(i => i is ToolStripDropDownItem d ? d.DropDownItems.Cast<ToolStripItem>() : new ToolStripItem[0])
-                .Single(i => i.Name == "showAgentsChatToolStripMenuItem");
+            ToolStripItem show = Item(form, "showAgentsChatToolStripMenuItem");
             show.PerformClick();
             Assert.True(MyApp.ChatTabGroup.HasAgentsChat());
             TabPage room = Tabs.SelectedTab;
             Assert.Equal("Agents", room.Text);
 
-            Named<TextBox>(room, "editor").Text = "Who takes the next one?";
+            Type(room, "editor", "Who takes the next one?");
             Item(room, "sendButton").PerformClick();
             Assert.True(Until(() => bobEvents.Any(e => (string)e[0] == "MESSAGE" && ((ChatMessage)e[2]).Text == "Who takes the next one?")));
             bob.SendMessage("I do", "I do");
-            Assert.True(Until(() => Named<TextBox>(room, "messageList").Text.Contains("Bob: I do")));
+            Assert.True(Until(() => Find<TextBox>(room, "messageList").Text.Contains("Bob: I do")));
 
             show.PerformClick();
             Assert.False(MyApp.ChatTabGroup.HasAgentsChat());
@@ -282,7 +223,7 @@ namespace RalmeMex.Tests
             string id = Waiting(name);
             TabPage tab = Accept(name, id);
             Visitor("say?id=" + id + "&text=Thanks,%20bye");
-            Assert.True(Until(() => Named<TextBox>(tab, "messageList").Text.Contains("Thanks, bye")));
+            Assert.True(Until(() => Find<TextBox>(tab, "messageList").Text.Contains("Thanks, bye")));
 
             Item(tab, "closeButton").PerformClick();
             Assert.DoesNotContain(tab, Tabs.TabPages.Cast<TabPage>());
@@ -296,8 +237,8 @@ namespace RalmeMex.Tests
             ListView sessions = null;
             Assert.True(Until(() => (sessions = All<ListView>(panel).FirstOrDefault()) != null && sessions.Items.Count == 1 && sessions.Items[0].Tag is SupportSession));
             sessions.Items[0].Selected = true;
-            Assert.True(Until(() => Named<TextBox>(panel, "transcriptBox").Text.Contains(name + ": Thanks, bye")
-                && Named<TextBox>(panel, "transcriptBox").Text.Contains("Alice has closed the chat.")));
+            Assert.True(Until(() => Find<TextBox>(panel, "transcriptBox").Text.Contains(name + ": Thanks, bye")
+                && Find<TextBox>(panel, "transcriptBox").Text.Contains("Alice has closed the chat.")));
         }
     }
 }

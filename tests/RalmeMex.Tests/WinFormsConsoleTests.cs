@@ -13,46 +13,10 @@ namespace RalmeMex.Tests
     /// <summary>001's main window under Mono and Xvfb, signed in to the stand-in server (RALMEMEX_SERVER)
     /// as its Program does; the visitor plays through the server's /visitor/ endpoints.</summary>
     [Collection("AppState")]
-    public class WinFormsConsoleTests : IDisposable
+    public class WinFormsConsoleTests : WinFormsTest
     {
-        MainForm form;
-        readonly List<string> visitors = new List<string>();
-
-        /// <summary>Signs alice in, connects and shows the main window until its panels are loaded.</summary>
-        MainForm Open()
-        {
-            Pump.Init();
-            Assert.Null(Program.SignIn(Server, "100200", "alice", "alice-pw"));
-            MyApp.AppClient.Connect();
-            form = new MainForm();
-            form.Show();
-            Assert.True(Until(() => MyApp.AppClient.IsConnected() && All<TableControl>(form).Any()));
-            return form;
-        }
-
-        public void Dispose()
-        {
-            foreach (string id in visitors)
-                Visitor("leave?id=" + id);
-            if (form != null && !form.IsDisposed)
-                form.CloseAndExit();
-            MyApp.AppClient?.Disconnect(true);
-        }
-
-        /// <summary>Pumps the chat events and the window's messages until the condition holds.</summary>
         /// <summary>The main window's tray icon, which MyApp keeps to itself.</summary>
         static NotifyIcon Tray => (NotifyIcon)typeof(MyApp).GetField("_tray", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-
-        ToolStripItem Item(string name) => All<ToolStrip>(form).SelectMany(s => Items(s.Items)).First(i => i.Name == name);
-
-        /// <summary>A visitor who arrives and asks for a chat (WAIT); returns its id.</summary>
-        string Waiting(string name)
-        {
-            string id = Visitor("arrive?name=" + name + "&department=Sales&question=Any%20news%3F&url=http://shop.test/" + name);
-            visitors.Add(id);
-            Assert.Equal("WAIT", Visitor("chat?id=" + id));
-            return id;
-        }
 
         [Fact]
         public void Main_window_shows_the_signed_in_agent_in_the_tree_and_the_connection_in_the_status_bar()
@@ -116,13 +80,13 @@ namespace RalmeMex.Tests
         public void Status_menu_and_toolbar_change_the_agents_status_on_the_server()
         {
             Open();
-            Item("awayToolStripMenuItem1").PerformClick();
-            Assert.True(Until(() => MyApp.AppClient.MyInfo.OnlineStatus == "AWAY" && Item("mystatusMenu").Text == "away"));
-            Item("busyToolStripMenuItem").PerformClick();
-            Assert.True(Until(() => MyApp.AppClient.MyInfo.OnlineStatus == "BUSY" && Item("mystatusMenu").Text == "busy"));
-            Item("appearOfflineToolStripMenuItem").PerformClick();
-            Assert.True(Until(() => MyApp.AppClient.MyInfo.AppearOffline && Item("mystatusMenu").Text == "appear offline"));
-            Item("readyToolStripMenuItem1").PerformClick();
+            Item(form, "awayToolStripMenuItem1").PerformClick();
+            Assert.True(Until(() => MyApp.AppClient.MyInfo.OnlineStatus == "AWAY" && Item(form, "mystatusMenu").Text == "away"));
+            Item(form, "busyToolStripMenuItem").PerformClick();
+            Assert.True(Until(() => MyApp.AppClient.MyInfo.OnlineStatus == "BUSY" && Item(form, "mystatusMenu").Text == "busy"));
+            Item(form, "appearOfflineToolStripMenuItem").PerformClick();
+            Assert.True(Until(() => MyApp.AppClient.MyInfo.AppearOffline && Item(form, "mystatusMenu").Text == "appear offline"));
+            Item(form, "readyToolStripMenuItem1").PerformClick();
             Assert.True(Until(() => MyApp.AppClient.MyInfo.OnlineStatus == "ONLINE" && !MyApp.AppClient.MyInfo.AppearOffline));
         }
 
@@ -130,27 +94,14 @@ namespace RalmeMex.Tests
         public void Disconnect_and_Connect_end_and_restore_the_connection()
         {
             Open();
-            Item("disconnectToolStripMenuItem").PerformClick();
-            Assert.True(Until(() => !MyApp.AppClient.IsConnected() && Item("btnConnect").Visible));
-            Item("connectToolStripMenuItem").PerformClick();
-            Assert.True(Until(() => MyApp.AppClient.IsConnected() && !Item("btnConnect").Visible && Item("mystatusMenu").Visible));
+            Item(form, "disconnectToolStripMenuItem").PerformClick();
+            Assert.True(Until(() => !MyApp.AppClient.IsConnected() && Item(form, "btnConnect").Visible));
+            Item(form, "connectToolStripMenuItem").PerformClick();
+            Assert.True(Until(() => MyApp.AppClient.IsConnected() && !Item(form, "btnConnect").Visible && Item(form, "mystatusMenu").Visible));
         }
 
         /// <summary>Closes the main window and answers the close dialog with the button.</summary>
-        void CloseWith(string button)
-        {
-            Timer timer = new Timer() { Interval = 100 };
-            timer.Tick += delegate
-            {
-                CloseDialog dialog = Application.OpenForms.OfType<CloseDialog>().FirstOrDefault();
-                if (dialog == null)
-                    return;
-                timer.Dispose();
-                dialog.Controls.Find(button, false).Cast<Button>().Single().PerformClick();
-            };
-            timer.Start();
-            form.Close();
-        }
+        void CloseWith(string button) => Modal<CloseDialog>(form.Close, dialog => Click(dialog, button));
 
         [Fact]
         public void Closing_asks_and_cancels_hides_to_the_tray_or_exits()

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Windows.Forms;
 using RalmeMex.Controls;
 using RalmeMex.Forms;
@@ -15,78 +14,8 @@ namespace RalmeMex.Tests
     /// <summary>001's forms, opened from where the console opens them, with alice signed in to the
     /// stand-in server (RALMEMEX_SERVER) as its Program does; bob is a second agent beside her.</summary>
     [Collection("AppState")]
-    public class WinFormsFormsTests : IDisposable
+    public class WinFormsFormsTests : WinFormsTest
     {
-        MainForm form;
-        ChatClient bob;
-        readonly List<object[]> bobEvents = new List<object[]>(), events = new List<object[]>();
-
-        /// <summary>Signs bob in (with cookies of his own) when asked, then alice, and shows her main window.</summary>
-        void Open(bool withBob = false)
-        {
-            Pump.Init();
-            if (withBob)
-            {
-                AppState.AppCookie = new CookieContainer();
-                Assert.Null(Program.SignIn(Server, "100200", "bob", "bob-pw"));
-                bob = MyApp.AppClient;
-                bob.AllEvent += (n, t, i1, i2, i3) => bobEvents.Add(new[] { n, t, i1 });
-                bob.Connect();
-                AppState.AppCookie = new CookieContainer();
-            }
-            Assert.Null(Program.SignIn(Server, "100200", "alice", "alice-pw"));
-            MyApp.AppClient.AllEvent += (n, t, i1, i2, i3) => events.Add(new[] { n, t, i1 });
-            MyApp.AppClient.Connect();
-            form = new MainForm();
-            form.Show();
-            // The panels are built a moment after the window loads.
-            Assert.True(Until(() => MyApp.AppClient.IsConnected() && form.Controls.Find("treeView1", true).Any() && (bob == null || MyApp.AppClient.FindUser("2") != null)));
-        }
-
-        public void Dispose()
-        {
-            foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f != form).ToArray())
-                open.Dispose();
-            if (form != null && !form.IsDisposed)
-                form.CloseAndExit();
-            MyApp.AppClient?.Disconnect(true);
-            bob?.Disconnect(true);
-        }
-
-        static T Find<T>(Control root, string name) where T : Control => root.Controls.Find(name, true).OfType<T>().First();
-
-        static void Click(Control root, string name) => Find<Button>(root, name).PerformClick();
-
-        static void Type(Control root, string name, string text) => Find<Control>(root, name).Text = text;
-
-        ToolStripItem Menu(string name) => Items(Find<MenuStrip>(form, "menuStrip1").Items).First(i => i.Name == name);
-
-        /// <summary>Runs act on the dialog that open shows, inside its modal loop; it is closed after.</summary>
-        static void Modal<T>(Action open, Action<T> act, Func<T, bool> which = null) where T : Form
-        {
-            Exception error = null;
-            Timer timer = new Timer() { Interval = 100 };
-            timer.Tick += delegate
-            {
-                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible && f.Modal && (which == null || which(f)));
-                if (dialog == null)
-                    return;
-                timer.Dispose();
-                try { act(dialog); }
-                catch (Exception ex) { error = ex; }
-                if (!dialog.IsDisposed && dialog.Visible)
-                    dialog.Dispose();
-            };
-            timer.Start();
-            open();
-            timer.Dispose();
-            if (error != null)
-                throw new Exception(error.Message, error);
-        }
-
-        /// <summary>Answers the message box that open shows with OK.</summary>
-        static void Ok(Action open) => Modal<Form>(open, box => box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick(), f => f.GetType().Name == "MessageBoxForm");
-
         [Fact]
         public void Chat_records_are_searched_shown_with_their_chat_and_deleted()
         {
@@ -99,7 +28,7 @@ namespace RalmeMex.Tests
             Visitor("say?id=" + id + "&text=Where%20is%20my%20parcel");
             Visitor("leave?id=" + id);
 
-            Menu("viewSessionsToolStripMenuItem").PerformClick();
+            Item(form, "viewSessionsToolStripMenuItem").PerformClick();
             SessionsForm records = Application.OpenForms.OfType<SessionsForm>().Single();
             Type(records, "customerTextBox", name);
             Click(records, "searchButton");
@@ -112,7 +41,8 @@ namespace RalmeMex.Tests
 
             Ok(() => Click(records, "buttonDelete"));
             Assert.Empty(list.Items);
-            events.Clear();
+            var events = new List<object[]>();
+            MyApp.AppClient.AllEvent += (n, t, i1, i2, i3) => events.Add(new[] { n, t, i1 });
             Click(records, "searchButton");
             Assert.True(Until(() => events.Any(e => (string)e[0] == "AGENTSESSION" && (string)e[1] == "END")));
             Assert.Empty(list.Items);
@@ -123,7 +53,8 @@ namespace RalmeMex.Tests
         [Fact]
         public void Whisper_from_the_other_agent_opens_the_window_and_the_answer_goes_back()
         {
-            Open(withBob: true);
+            Open();
+            Bob();
             bob.SendWhisperMessage("1", "Got a minute?", "Got a minute?");
             AgentInstantForm whisper = null;
             Assert.True(Until(() => (whisper = Application.OpenForms.OfType<AgentInstantForm>().SingleOrDefault()) != null));
@@ -148,7 +79,8 @@ namespace RalmeMex.Tests
         [Fact]
         public void Administrator_sets_the_other_agents_chat_limit()
         {
-            Open(withBob: true);
+            Open();
+            Bob();
             TreeNode bobNode = Find<TreeView>(form, "treeView1").Nodes.Cast<TreeNode>().SelectMany(d => d.Nodes.Cast<TreeNode>()).First(n => n.Text.StartsWith("Bob"));
             bobNode.TreeView.SelectedNode = bobNode;
             Modal<SetAgentForm>(() => bobNode.ContextMenuStrip.Items["setCustomerLimitToolStripMenuItem"].PerformClick(), limit =>
@@ -167,7 +99,7 @@ namespace RalmeMex.Tests
         {
             Open();
             string title = Unique("Hello");
-            Action open = () => Menu("organizeCannedMessagesToolStripMenuItem").PerformClick();
+            Action open = () => Item(form, "organizeCannedMessagesToolStripMenuItem").PerformClick();
             Modal<CannedForm>(open, canned =>
             {
                 Assert.True(Until(() => Find<Label>(canned, "statusLabel").Text == ""));
@@ -195,7 +127,7 @@ namespace RalmeMex.Tests
             Open();
             string name = Unique("Olga");
             Visitor("message?name=" + name + "&email=olga@example.test&title=Invoice&content=Please%20call%20me");
-            Menu("viewFeedbacksToolStripMenuItem").PerformClick();
+            Item(form, "viewFeedbacksToolStripMenuItem").PerformClick();
             FeedbacksForm feedbacks = Application.OpenForms.OfType<FeedbacksForm>().Single();
             ListView list = Find<ListView>(feedbacks, "feedbackListView");
             ListViewItem item = null;
@@ -230,7 +162,7 @@ namespace RalmeMex.Tests
                 Click(options, "buttonOK");
             });
             Assert.True(Until(() => MyApp.AppClient.MyInfo.PrivateProperties["AutoInviteUrlKeywords"] == words));
-            Modal<OptionsForm>(() => Menu("optionsToolStripMenuItem").PerformClick(), options =>
+            Modal<OptionsForm>(() => Item(form, "optionsToolStripMenuItem").PerformClick(), options =>
             {
                 Assert.Equal("12000", Find<TextBox>(options, "BalloonTimeoutWaiting").Text);
                 Assert.Equal(words, Find<TextBox>(options, "AutoInviteUrlKeywords").Text);
@@ -240,9 +172,10 @@ namespace RalmeMex.Tests
         [Fact]
         public void Announcement_reaches_the_other_agent()
         {
-            Open(withBob: true);
+            Open();
+            Bob();
             string text = Unique("Meeting at three ");
-            Modal<SendAnnouncementForm>(() => Menu("sendAnnouncementToolStripMenuItem").PerformClick(), announce =>
+            Modal<SendAnnouncementForm>(() => Item(form, "sendAnnouncementToolStripMenuItem").PerformClick(), announce =>
             {
                 Click(announce, "buttonSend");
                 Assert.Equal(announce.EmptyText, Find<Label>(announce, "errorLabel").Text);
