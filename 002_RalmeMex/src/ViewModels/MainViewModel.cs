@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml;
 using Microsoft.UI.Dispatching;
+using RalmeMex.Helpers;
 
 namespace RalmeMex.ViewModels;
 
@@ -41,7 +42,7 @@ public sealed class MainViewModel
     public int FeedbackCount { get; private set; }
 
     /// <summary>Department nodes; their children the department's agents, whose children are the chats they serve.</summary>
-    public ObservableCollection<AgentNode> Departments { get; } = new();
+    public RangeObservableCollection<AgentNode> Departments { get; } = new();
 
     /// <summary>Visitors waiting for a chat, longest waiting first.</summary>
     public ObservableCollection<QueueItem> QueueItems { get; } = new();
@@ -119,12 +120,17 @@ public sealed class MainViewModel
     /// <summary>Rebuilds the tree from the last department tree and the agents and chats now known.</summary>
     public void RefreshAgentTree()
     {
-        Departments.Clear();
         string xml = Client?.LastDepartmentXml;
-        if (string.IsNullOrEmpty(xml)) return;
+        if (string.IsNullOrEmpty(xml))
+        {
+            Departments.Clear();
+            return;
+        }
 
         var doc = new XmlDocument();
         doc.LoadXml(xml);
+        ChatCustomer[] chats = Client.Customers.Where(IsInChat).ToArray();
+        var departments = new List<AgentNode>();
         foreach (XmlElement dep in doc.DocumentElement.SelectNodes("//department"))
         {
             var department = new AgentNode { Type = AgentNodeType.Department, Name = dep.GetAttribute("name"), Id = dep.GetAttribute("departmentid"), Status = "" };
@@ -140,15 +146,17 @@ public sealed class MainViewModel
                     // An agent not in the place is offline.
                     Status = user == null ? "OFFLINE" : user.OnlineStatus,
                 };
-                foreach (ChatCustomer c in Client.Customers)
+                foreach (ChatCustomer c in chats)
                 {
-                    if (IsInChat(c) && string.Equals(c.AgentUserId, userId, StringComparison.OrdinalIgnoreCase))
+                    if (string.Equals(c.AgentUserId, userId, StringComparison.OrdinalIgnoreCase))
                         agent.Children.Add(new AgentNode { Type = AgentNodeType.Customer, Id = c.UserId, Name = c.DisplayName, Status = c.Status });
                 }
                 department.Children.Add(agent);
             }
-            Departments.Add(department);
+            departments.Add(department);
         }
+        // One change for the whole tree: the agent tree redraws itself on each change.
+        Departments.ReplaceRange(departments);
     }
 
     /// <summary>Rebuilds the visitor list and the queue from the client's customer table.</summary>
@@ -375,5 +383,6 @@ public sealed class MainViewModel
         return -1;
     }
 
-    private static bool IsInChat(ChatCustomer c) => c.Status == "SERVICE" || c.Status == "GOSERVICE";
+    /// <summary>The visitor is in a chat with an agent.</summary>
+    public static bool IsInChat(ChatCustomer c) => c.Status == "SERVICE" || c.Status == "GOSERVICE";
 }

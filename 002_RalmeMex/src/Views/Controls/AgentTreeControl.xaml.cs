@@ -71,7 +71,7 @@ public sealed partial class AgentTreeControl : UserControl
         var chats = new MenuFlyout();
         foreach (var customer in client.Customers)
         {
-            if ((customer.Status != "SERVICE" && customer.Status != "GOSERVICE") || !client.IsMyInfo(customer.AgentUserId)) continue;
+            if (!MainViewModel.IsInChat(customer) || !client.IsMyInfo(customer.AgentUserId)) continue;
             var item = new MenuFlyoutItem { Text = customer.DisplayName };
             string customerId = customer.UserId;
             item.Click += (_, _) => client.InviteToSession(customerId, agentId);
