@@ -71,8 +71,8 @@ public static class NotificationHelper
     {
         string title = "Visitor waiting";
         string body = string.IsNullOrWhiteSpace(department) ? $"{name} is waiting for a chat." : $"{name} ({department}) is waiting for a chat.";
-        if (!DisableSound)
-            SoundHelper.Play(SoundType.NewChat);
+        // Play stays silent while muted (DisableSound).
+        SoundHelper.Play(SoundType.NewChat);
         if (DisablePopup) return;
 
         if (_toastsRegistered)
