@@ -38,12 +38,6 @@ public class App002JobTests
         return id;
     }
 
-    private static object? Run(Type type, string method, object? target, params object?[] args)
-    {
-        try { return type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)!.Invoke(target, args); }
-        catch (TargetInvocationException ex) { throw ex.InnerException!; }
-    }
-
     private static T Bare<T>()
     {
         var control = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));

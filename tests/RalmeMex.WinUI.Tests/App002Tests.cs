@@ -19,12 +19,14 @@ public class App002SignInTests
     internal static LoginRequestedEventArgs Args(string siteId, string user, string password) =>
         new() { SiteId = siteId, Username = user, Password = password, OnlineStatus = "ONLINE" };
 
-    private static object? AppStep(string name, params object[] args)
+    /// <summary>A private method of 002, run as its caller runs it: what it throws comes out as is.</summary>
+    internal static object? Run(Type type, string method, object? target, params object?[] args)
     {
-        var method = typeof(App).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static)!;
-        try { return method.Invoke(null, args); }
+        try { return type.GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)!.Invoke(target, args); }
         catch (TargetInvocationException ex) { throw ex.InnerException!; }
     }
+
+    private static object? AppStep(string name, params object[] args) => Run(typeof(App), name, null, args);
 
     /// <summary>OnLoginRequested's server steps, in its order; returns the agent's (unconnected) client.</summary>
     internal static async Task<ChatClient> SignIn(LoginRequestedEventArgs e)
