@@ -347,8 +347,8 @@ public sealed partial class AgentWorkspaceViewModel
         }
 
         var author = string.IsNullOrWhiteSpace(message.SenderName) ? (fromAgent ? "Agent" : fromVisitor ? "Visitor" : "System") : message.SenderName;
-        GetTranscriptByKey(conversation is null ? customerUserId : ConversationKey(conversation))
-            .Add(CreateTranscriptMessage(message.Whisper ? author + " (whisper)" : author, text, message.ClientTime.ToString("HH:mm"), fromAgent));
+        // Transcripts are keyed by the visitor's user id (ConversationKey), listed conversation or not.
+        GetTranscriptByKey(customerUserId).Add(CreateTranscriptMessage(message.Whisper ? author + " (whisper)" : author, text, message.ClientTime.ToString("HH:mm"), fromAgent));
         if (conversation is null)
         {
             return;
