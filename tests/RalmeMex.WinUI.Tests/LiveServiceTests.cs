@@ -26,6 +26,25 @@ public class LiveServiceTests
         Assert.True(condition(), "Timed out waiting for " + what);
     }
 
+    /// <summary>Local app data (XDG_DATA_HOME here) in a fresh folder until disposed.</summary>
+    internal sealed class TempLocalAppData : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "ralmemex-winui-" + Guid.NewGuid().ToString("N"));
+
+        public TempLocalAppData()
+        {
+            // GetFolderPath gives XDG_DATA_HOME only when it exists.
+            Directory.CreateDirectory(_folder);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
+            Directory.Delete(_folder, true);
+        }
+    }
+
     [Fact]
     public async Task LiveLoginService_SignsIn_AndRefusesAWrongPassword()
     {
@@ -83,32 +102,21 @@ public class LiveServiceTests
     [Fact]
     public void LoginContextStore_SavesAndLoads_AndForgetsTheIdentityWithoutRememberPassword()
     {
-        var folder = Path.Combine(Path.GetTempPath(), "ralmemex-winui-" + Guid.NewGuid().ToString("N"));
-        // Local app data is XDG_DATA_HOME here; GetFolderPath gives it only when it exists.
-        Directory.CreateDirectory(folder);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
-        try
+        using var appData = new TempLocalAppData();
+        var store = new LoginContextStore();
+        var context = new LoginContext
         {
-            var store = new LoginContextStore();
-            var context = new LoginContext
-            {
-                RalmeMexId = " 100200 ", AgentName = "alice", Presence = "busy", RememberPassword = true, AutoLogin = true,
-                UseCustomProxy = true, ProxyHost = "proxy.test", ProxyPort = "8080", WebSocketEnabled = false,
-            };
-            store.Save(context);
-            var loaded = store.Load();
-            Assert.Equal(("100200", "alice", "Busy", true, true), (loaded.RalmeMexId, loaded.AgentName, loaded.Presence, loaded.RememberPassword, loaded.AutoLogin));
-            Assert.Equal(("proxy.test", "8080", false, true), (loaded.ProxyHost, loaded.ProxyPort, loaded.WebSocketEnabled, loaded.SecureConnectionEnabled));
+            RalmeMexId = " 100200 ", AgentName = "alice", Presence = "busy", RememberPassword = true, AutoLogin = true,
+            UseCustomProxy = true, ProxyHost = "proxy.test", ProxyPort = "8080", WebSocketEnabled = false,
+        };
+        store.Save(context);
+        var loaded = store.Load();
+        Assert.Equal(("100200", "alice", "Busy", true, true), (loaded.RalmeMexId, loaded.AgentName, loaded.Presence, loaded.RememberPassword, loaded.AutoLogin));
+        Assert.Equal(("proxy.test", "8080", false, true), (loaded.ProxyHost, loaded.ProxyPort, loaded.WebSocketEnabled, loaded.SecureConnectionEnabled));
 
-            context.RememberPassword = false;
-            store.Save(context);
-            loaded = store.Load();
-            Assert.Equal(("", "", false, "proxy.test"), (loaded.RalmeMexId, loaded.AgentName, loaded.AutoLogin, loaded.ProxyHost));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
-        }
+        context.RememberPassword = false;
+        store.Save(context);
+        loaded = store.Load();
+        Assert.Equal(("", "", false, "proxy.test"), (loaded.RalmeMexId, loaded.AgentName, loaded.AutoLogin, loaded.ProxyHost));
     }
 }

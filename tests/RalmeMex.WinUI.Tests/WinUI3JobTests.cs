@@ -158,20 +158,10 @@ public class WinUI3JobTests
     [Fact]
     public async Task DraftStore_KeepsUnsentReplies_ButNotBlankOnes()
     {
-        var folder = Path.Combine(Path.GetTempPath(), "ralmemex-drafts-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
-        try
-        {
-            DraftStore.Persist(new() { ["Guest:1"] = "Half a reply", ["Guest:2"] = " " });
-            await Until(() => DraftStore.Load().Count > 0, "the drafts written");
-            var draft = Assert.Single(DraftStore.Load());
-            Assert.Equal(("Guest:1", "Half a reply"), (draft.Key, draft.Value));
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
-            Directory.Delete(folder, true);
-        }
+        using var appData = new TempLocalAppData();
+        DraftStore.Persist(new() { ["Guest:1"] = "Half a reply", ["Guest:2"] = " " });
+        await Until(() => DraftStore.Load().Count > 0, "the drafts written");
+        var draft = Assert.Single(DraftStore.Load());
+        Assert.Equal(("Guest:1", "Half a reply"), (draft.Key, draft.Value));
     }
 }
