@@ -27,7 +27,7 @@ public class App002JobTests
         var vm = new MainViewModel(null!);
         vm.Initialize(await SignIn(Args("100200", agent, agent + "-pw")));
         vm.Connect();
-        Assert.True(App002Pump.Until(() => vm.ConnectionStatus == "Connected" && vm.Client!.MyInfo != null), agent + " connected");
+        Assert.True(RalmeMex.Tests.Pump.Until(() => vm.ConnectionStatus == "Connected" && vm.Client!.MyInfo != null), agent + " connected");
         return vm;
     }
 
@@ -58,7 +58,7 @@ public class App002JobTests
         };
         client.AllEvent += handler;
         request();
-        Assert.True(App002Pump.Until(() => end), name + " END");
+        Assert.True(RalmeMex.Tests.Pump.Until(() => end), name + " END");
         client.AllEvent -= handler;
         return items;
     }
@@ -74,16 +74,16 @@ public class App002JobTests
         {
             ids.Add(await Arrive("Uma", "Support", true));
             ids.Add(await Arrive("Vic", "Support", true));
-            Assert.True(App002Pump.Until(() => ids.All(id => vm.QueueItems.Any(q => q.UserId == id))), "both waiting");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => ids.All(id => vm.QueueItems.Any(q => q.UserId == id))), "both waiting");
             var queue = vm.QueueItems.Select(q => q.UserId).ToList();
             Assert.True(queue.IndexOf(ids[0]) < queue.IndexOf(ids[1]));
             vm.AcceptFirstInQueue();
-            Assert.True(App002Pump.Until(() => accepted.Contains(queue[0])), "the first in the queue taken");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => accepted.Contains(queue[0])), "the first in the queue taken");
 
             // The queue control's auto accept: every change that leaves someone waiting takes the first.
             vm.QueueItems.CollectionChanged += (_, _) => { if (vm.QueueItems.Count > 0) vm.AcceptFirstInQueue(); };
             ids.Add(await Arrive("Wes", "Support", true));
-            Assert.True(App002Pump.Until(() => ids.All(accepted.Contains) && vm.QueueItems.Count == 0), "all taken");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => ids.All(accepted.Contains) && vm.QueueItems.Count == 0), "all taken");
         }
         finally
         {
@@ -99,7 +99,7 @@ public class App002JobTests
         string browsing = await Arrive("Ann", "Sales", false), waiting = await Arrive("Bea", "Sales", true);
         try
         {
-            Assert.True(App002Pump.Until(() => vm.Visitors.Any(v => v.UserId == browsing) && vm.Visitors.Any(v => v.UserId == waiting && v.IsQueueVisitor)), "both tracked");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.Visitors.Any(v => v.UserId == browsing) && vm.Visitors.Any(v => v.UserId == waiting && v.IsQueueVisitor)), "both tracked");
             VisitorItem Ann = vm.Visitors.Single(v => v.UserId == browsing), Bea = vm.Visitors.Single(v => v.UserId == waiting);
             // Status filter labels, "Active visitors", "Waiting and queued", "Online only", search. A
             // browsing visitor whose page reports no away time (the stand-in's) counts as away.
@@ -202,16 +202,16 @@ public class App002JobTests
         {
             int before = vm.FeedbackCount;
             await Visitor($"message?name=Kim&email=kim%40example.test&title={title}&content=Call%20me");
-            Assert.True(App002Pump.Until(() => vm.FeedbackCount == before + 1), "the offline message");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.FeedbackCount == before + 1), "the offline message");
             int id = client.Feedbacks.Single(f => f.Title == title).FeedbackId;
 
             client.SetFeedbackComment(id, "Read");
-            Assert.True(App002Pump.Until(() => client.Feedbacks.Any(f => f.FeedbackId == id && f.Comment == "Read")), "marked read");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => client.Feedbacks.Any(f => f.FeedbackId == id && f.Comment == "Read")), "marked read");
             var history = Collect<SupportFeedback>(client, "FEEDBACKHISTORY", client.LoadFeedbackHistory);
             Assert.Equal("Read", history.Single(f => f.FeedbackId == id).Comment);
 
             client.DeleteFeedback(id);
-            Assert.True(App002Pump.Until(() => vm.FeedbackCount == before), "deleted");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.FeedbackCount == before), "deleted");
             Assert.DoesNotContain(Collect<SupportFeedback>(client, "FEEDBACKHISTORY", client.LoadFeedbackHistory), f => f.FeedbackId == id);
         }
         finally
@@ -229,9 +229,9 @@ public class App002JobTests
         try
         {
             string id = await Arrive(name, "Sales", true);
-            Assert.True(App002Pump.Until(() => vm.QueueItems.Any(q => q.UserId == id)), "waiting");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.QueueItems.Any(q => q.UserId == id)), "waiting");
             vm.AcceptCustomer(id);
-            Assert.True(App002Pump.Until(() => vm.Visitors.Any(v => v.UserId == id && v.IsChattingVisitor)), "chatting");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.Visitors.Any(v => v.UserId == id && v.IsChattingVisitor)), "chatting");
             await Visitor($"say?id={id}&text=Hello%20there");
             await Visitor("leave?id=" + id);
 
@@ -245,7 +245,7 @@ public class App002JobTests
             Assert.Contains("<div>Hello there</div>", html);
 
             client.PushCTSMessage("LSAGENT_COMMAND", null, "DELETEAGENTSESSIONS", $"{from}\t{to}\t\t\t{name}\t\t");
-            Assert.True(App002Pump.Until(() => Search().Count == 0), "deleted");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => Search().Count == 0), "deleted");
         }
         finally
         {
@@ -262,7 +262,7 @@ public class App002JobTests
         try
         {
             vm.Client.LoadServerStatus();
-            Assert.True(App002Pump.Until(() => xml != null), "SERVERSTATUS");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => xml != null), "SERVERSTATUS");
             string html = (string)Run(typeof(ServerStatusWindow), "BuildStatusHtml", null, xml)!;
             Assert.Contains("<h3>Agents</h3>", html);
             Assert.Contains("<span class='label'>SiteId:</span> <span class='value'>100200</span>", html);
@@ -289,9 +289,9 @@ public class App002JobTests
         {
             // WhisperWindow.SendMessage.
             alice.Client!.SendWhisperMessage(bob.Client!.MyInfo.UserId, "psst", "psst");
-            Assert.True(App002Pump.Until(() => atBob.Count == 1), "the whisper at bob");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => atBob.Count == 1), "the whisper at bob");
             Assert.Equal(("Alice", "psst"), (atBob[0].Sender.DisplayName, atBob[0].Text));
-            App002Pump.Until(() => false, 1000);
+            RalmeMex.Tests.Pump.Until(() => false, 1000);
             Assert.Empty(atAlice);
             Assert.DoesNotContain(room, m => m.Text == "psst");
         }
@@ -320,11 +320,11 @@ public class App002JobTests
         {
             idle.Evaluate(1);
             idle.Evaluate(6);
-            Assert.True(App002Pump.Until(() => vm.Client!.MyInfo.OnlineStatus == "AWAY"), "away at the server");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.Client!.MyInfo.OnlineStatus == "AWAY"), "away at the server");
             idle.Evaluate(10);
             idle.Evaluate(40);
             idle.Evaluate(0.2);
-            Assert.True(App002Pump.Until(() => vm.Client!.MyInfo.OnlineStatus == "ONLINE"), "back at the server");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.Client!.MyInfo.OnlineStatus == "ONLINE"), "back at the server");
             idle.Evaluate(0.1);
             idle.Evaluate(6);
             Assert.Equal(new[] { "away", "lock", "back", "away" }, seen);

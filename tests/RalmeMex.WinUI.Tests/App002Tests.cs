@@ -31,7 +31,7 @@ public class App002SignInTests
     /// <summary>OnLoginRequested's server steps, in its order; returns the agent's (unconnected) client.</summary>
     internal static async Task<ChatClient> SignIn(LoginRequestedEventArgs e)
     {
-        App002Pump.Init();
+        RalmeMex.Tests.Pump.Init();
         AppState.EnableSSL = e.UseHttps;
         AppState.EnableWebSocket = e.UseWebSocket;
         AppState.SettingProxy = null;
@@ -73,7 +73,7 @@ public class App002SignInTests
             Assert.Equal(Server + "livechat/", AppState.BaseUrl);
             Assert.Equal("Hello %%USER%%, this is %%OPERATOR%%. How can I help?", AppState.Settings["GreetingMessage"]);
             client.Connect();
-            Assert.True(App002Pump.Until(() => client.IsConnected() && client.MyInfo?.DisplayName == "Alice"), "alice connected");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => client.IsConnected() && client.MyInfo?.DisplayName == "Alice"), "alice connected");
         }
         finally
         {
@@ -113,27 +113,27 @@ public class App002SignInTests
         try
         {
             vm.Connect();
-            Assert.True(App002Pump.Until(() => vm.ConnectionStatus == "Connected" && vm.AgentName == "Carol"), "carol connected");
-            Assert.True(App002Pump.Until(() => vm.Departments.Count == 2), "the department tree");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.ConnectionStatus == "Connected" && vm.AgentName == "Carol"), "carol connected");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.Departments.Count == 2), "the department tree");
             AgentNode Carol() => vm.Departments.Single(d => d.Name == "Support").Children.Single(a => a.Name == "Carol");
             Assert.Equal("ONLINE", Carol().Status);
 
             visitor = await Visitor.GetStringAsync("visitor/arrive?name=Quinn&email=quinn%40example.test&department=Support&question=Hi&url=http%3A%2F%2Fshop.test%2F");
             Assert.Equal("WAIT", await Visitor.GetStringAsync("visitor/chat?id=" + visitor));
-            Assert.True(App002Pump.Until(() => vm.QueueItems.Any(q => q.UserId == visitor)), "the visitor in the queue");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.QueueItems.Any(q => q.UserId == visitor)), "the visitor in the queue");
             Assert.Equal(("Quinn", "Waiting"), (vm.QueueItems.Single(q => q.UserId == visitor).Name, vm.Visitors.Single(v => v.UserId == visitor).Status));
             Assert.Equal(new[] { visitor }, requested.Where(id => id == visitor));
             Assert.Equal(NotificationType.NewVisitor, vm.Notifications.First(n => n.Title == "Quinn is waiting").Type);
 
             vm.AcceptCustomer(visitor);
-            Assert.True(App002Pump.Until(() => accepted.Contains(visitor)), "the accepted chat");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => accepted.Contains(visitor)), "the accepted chat");
             Assert.DoesNotContain(vm.QueueItems, q => q.UserId == visitor);
             Assert.Equal("Chatting", vm.Visitors.Single(v => v.UserId == visitor).Status);
             Assert.Contains(Carol().Children, c => c.Type == AgentNodeType.Customer && c.Id == visitor);
 
             int feedbacks = vm.FeedbackCount;
             await Visitor.GetStringAsync("visitor/message?name=Rae&email=rae%40example.test&title=Later&content=Call%20me");
-            Assert.True(App002Pump.Until(() => vm.FeedbackCount == feedbacks + 1), "the offline message counted");
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.FeedbackCount == feedbacks + 1), "the offline message counted");
         }
         finally
         {
@@ -196,36 +196,5 @@ public class App002PreferencesTests
                 else File.Delete(files[i]);
             }
         }
-    }
-}
-
-/// <summary>
-/// Pumps the core's AsyncManager, through which ChatClient raises its events, as App's timer does.
-/// It is initialized once per process.
-/// </summary>
-internal static class App002Pump
-{
-    private static bool _initialized;
-
-    /// <summary>As App.OnLaunched does before the sign-in window opens.</summary>
-    public static void Init()
-    {
-        lock (typeof(App002Pump))
-        {
-            if (!_initialized) AsyncManager.Initialize();
-            _initialized = true;
-        }
-    }
-
-    public static bool Until(Func<bool> condition, int milliseconds = 10000)
-    {
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        while (!condition())
-        {
-            if (sw.ElapsedMilliseconds > milliseconds) return false;
-            AsyncManager.Process(true, TimeSpan.FromMilliseconds(50));
-            Thread.Sleep(10);
-        }
-        return true;
     }
 }
