@@ -160,7 +160,8 @@ namespace RalmeMex
                 AppState.EnableSSL = e.UseHttps;
                 AppState.EnableWebSocket = e.UseWebSocket;
                 AppState.SettingProxy = proxy;
-                AppState.RalmeMexWebsite = "https://www.chatservice.example/";
+                // The main site: the environment variable RALMEMEX_SERVER when it is set, as in 004.
+                AppState.RalmeMexWebsite = Environment.GetEnvironmentVariable("RALMEMEX_SERVER") is { Length: > 0 } website ? website : "https://www.chatservice.example/";
 
                 string siteId = await ResolveSiteIdAsync(e).ConfigureAwait(true);
 

@@ -42,13 +42,14 @@ namespace RalmeMex
         static TimeSpan serverOffset = TimeSpan.Zero;
 
         /// <summary>
-        /// Takes the subsite's root address (https when EnableSSL is set) and the proxy for it.
+        /// Takes the subsite's root address and the proxy for it. A given scheme is kept; a missing
+        /// one is https when EnableSSL is set.
         /// </summary>
         public static void SetupUrlBase(string url, IWebProxy proxy)
         {
             if (!url.EndsWith("/")) url += "/";
-            if (EnableSSL && url.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
-                url = "https://" + url.Substring(7);
+            if (!url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                url = (EnableSSL ? "https://" : "http://") + url;
             SiteUrl = url;
             BaseUrl = url + "livechat/";
             SettingProxy = proxy;

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using RalmeMex.Helpers;
 using RalmeMex.ViewModels;
 using RalmeMex.Views;
@@ -9,15 +10,15 @@ using static RalmeMex.WinUI.Tests.LiveServiceTests;
 namespace RalmeMex.WinUI.Tests;
 
 /// <summary>
-/// 002's sign-in (the steps of App.OnLoginRequested, without its windows) and its main view model,
-/// against the stand-in chat server (RALMEMEX_SERVER). App's own steps (site id, subsite address,
-/// the site cookie, the login result) are its private static methods, called as App calls them.
+/// 002's sign-in (App.OnLoginRequested, run on an App made without its constructor) and its main
+/// view model, against the stand-in chat server: App takes the main site from RALMEMEX_SERVER.
 /// </summary>
 [Collection("ChatServer")]
 public class App002SignInTests
 {
+    /// <summary>The login page's entries, with its defaults (secure connection and WebSocket ticked).</summary>
     internal static LoginRequestedEventArgs Args(string siteId, string user, string password) =>
-        new() { SiteId = siteId, Username = user, Password = password, OnlineStatus = "ONLINE" };
+        new() { SiteId = siteId, Username = user, Password = password, OnlineStatus = "ONLINE", UseHttps = true, UseWebSocket = true };
 
     /// <summary>A private method of 002, run as its caller runs it: what it throws comes out as is.</summary>
     internal static object? Run(Type type, string method, object? target, params object?[] args)
@@ -26,42 +27,47 @@ public class App002SignInTests
         catch (TargetInvocationException ex) { throw ex.InnerException!; }
     }
 
-    private static object? AppStep(string name, params object[] args) => Run(typeof(App), name, null, args);
+    /// <summary>
+    /// Off Windows, WinRT's first activation (App making the main window) leaves a half-made module
+    /// whose finalizer calls into Windows and ends the test process: one without it is put first.
+    /// </summary>
+    static App002SignInTests()
+    {
+        var module = typeof(WinRT.IObjectReference).Assembly.GetType("WinRT.WinRTModule")!;
+        object instance = RuntimeHelpers.GetUninitializedObject(module);
+        GC.SuppressFinalize(instance);
+        module.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, instance);
+    }
 
-    /// <summary>OnLoginRequested's server steps, in its order; returns the agent's (unconnected) client.</summary>
+    /// <summary>Tells when the async void method started under it has finished.</summary>
+    private sealed class AsyncVoidDone : SynchronizationContext
+    {
+        public readonly TaskCompletionSource Finished = new();
+        public override void OperationCompleted() => Finished.TrySetResult();
+    }
+
+    /// <summary>
+    /// App.OnLoginRequested with the page's entries; returns the client it hands the main window.
+    /// Off Windows the main window can't be made, so App always ends in its crash report, whose
+    /// text a refused sign-in throws.
+    /// </summary>
     internal static async Task<ChatClient> SignIn(LoginRequestedEventArgs e)
     {
         RalmeMex.Tests.Pump.Init();
-        AppState.EnableSSL = e.UseHttps;
-        AppState.EnableWebSocket = e.UseWebSocket;
-        AppState.SettingProxy = null;
-        // App names the live main site here; the tests point it at the stand-in.
-        AppState.RalmeMexWebsite = Server;
+        AppState.AppClient = null;
         AppState.AppCookie = new CookieContainer();
-
-        string siteId = await (Task<string>)AppStep("ResolveSiteIdAsync", e)!;
-        string root = await (Task<string>)AppStep("ResolveSubsiteUrlAsync", siteId, e)!;
-        AppState.SetupUrlBase(root, AppState.GetDefaultProxy());
-        AppStep("AttachHccIdCookie", siteId);
-        var login = await SubsiteSupportService.LoginRalmeMexAsync(e.Username, e.Password);
-        AppStep("EnsureLoginSucceeded", login, e.Username);
-        Assert.True(await SubsiteSupportService.SupportIsLogonAsync());
-        AppState.SetServerTime(await SubsiteSupportService.GetServerTimeAsync());
-        AppState.Settings.Clear();
-        foreach (var setting in await MainSiteAuthService.LoadSettingsAsync(siteId, e.Username, e.Password))
-            AppState.Settings[setting.Key] = setting.Value;
-        AppState.SiteId = siteId;
-        AppState.UserName = e.Username;
-        AppState.Password = e.Password;
-
-        var client = new ChatClient(AppState.BaseUrl + "ChatAjax.ashx", "SupportAgent")
+        string crash = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), "ralmemex_crash.txt");
+        File.Delete(crash);
+        using (new TempLocalAppData())
         {
-            CookieContainer = AppState.AppCookie,
-            SyncInterval = TimeSpan.FromMilliseconds(500),
-        };
-        client.SetOnlineStatus(e.OnlineStatus);
-        AppState.AppClient = client;
-        return client;
+            var done = new AsyncVoidDone();
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(done);
+            try { Run(typeof(App), "OnLoginRequested", RuntimeHelpers.GetUninitializedObject(typeof(App)), null, e); }
+            finally { SynchronizationContext.SetSynchronizationContext(previous); }
+            await done.Finished.Task;
+        }
+        return AppState.AppClient ?? throw new InvalidOperationException(File.ReadAllText(crash));
     }
 
     [Fact]
@@ -72,6 +78,9 @@ public class App002SignInTests
         {
             Assert.Equal(Server + "livechat/", AppState.BaseUrl);
             Assert.Equal("Hello %%USER%%, this is %%OPERATOR%%. How can I help?", AppState.Settings["GreetingMessage"]);
+            // Help > License asks the same main site, which refuses.
+            var licence = await Assert.ThrowsAsync<InvalidOperationException>(MainSiteLicenseService.LoadLicenseAsync);
+            Assert.Equal("The licence service refused the request.", licence.Message);
             client.Connect();
             Assert.True(RalmeMex.Tests.Pump.Until(() => client.IsConnected() && client.MyInfo?.DisplayName == "Alice"), "alice connected");
         }
@@ -85,16 +94,16 @@ public class App002SignInTests
     public async Task SignIn_Refuses_AWrongPassword_AnUnknownSiteId_AndAnAccountEmailAsAgent()
     {
         var wrong = await Assert.ThrowsAsync<InvalidOperationException>(() => SignIn(Args("100200", "alice", "wrong")));
-        Assert.Equal("You have entered an invalid password.", wrong.Message);
+        Assert.Contains("InvalidOperationException: You have entered an invalid password.", wrong.Message);
 
         var unknown = await Assert.ThrowsAsync<InvalidOperationException>(() => SignIn(Args("999", "alice", "alice-pw")));
-        Assert.Equal("You have entered an invalid RalmeMex ID.", unknown.Message);
+        Assert.Contains("InvalidOperationException: You have entered an invalid RalmeMex ID.", unknown.Message);
 
         // Without a typed id the account e-mail finds the site, but it is no agent.
         var email = await Assert.ThrowsAsync<InvalidOperationException>(() => SignIn(Args("", "owner@ralmemex.test", "x")));
         string? siteCookie = AppState.AppCookie.GetCookies(new Uri(AppState.SiteUrl))["HCCID"]?.Value;
-        Assert.Equal(("100200", "You have entered an invalid username. Please use an agent account instead of a RalmeMex account email."),
-            (siteCookie, email.Message));
+        Assert.Equal("100200", siteCookie);
+        Assert.Contains("InvalidOperationException: You have entered an invalid username. Please use an agent account instead of a RalmeMex account email.", email.Message);
     }
 
     [Fact]
@@ -109,7 +118,7 @@ public class App002SignInTests
         vm.CustomerChatRequested += c => requested.Add(c.UserId);
         vm.CustomerAccepted += c => accepted.Add(c.UserId);
         vm.Initialize(client);
-        string visitor = "";
+        string visitor = "", banned = "";
         try
         {
             vm.Connect();
@@ -125,6 +134,13 @@ public class App002SignInTests
             Assert.Equal(new[] { visitor }, requested.Where(id => id == visitor));
             Assert.Equal(NotificationType.NewVisitor, vm.Notifications.First(n => n.Title == "Quinn is waiting").Type);
 
+            // A banned visitor waits in the queue but opens no chat.
+            banned = await Visitor.GetStringAsync("visitor/arrive?name=Bo&department=Support");
+            RalmeMex.Views.Windows.IgnoreWindow.BanCustomer(new ChatCustomer { UserId = banned });
+            Assert.Equal("WAIT", await Visitor.GetStringAsync("visitor/chat?id=" + banned));
+            Assert.True(RalmeMex.Tests.Pump.Until(() => vm.QueueItems.Any(q => q.UserId == banned)), "the banned visitor in the queue");
+            Assert.DoesNotContain(banned, requested);
+
             vm.AcceptCustomer(visitor);
             Assert.True(RalmeMex.Tests.Pump.Until(() => accepted.Contains(visitor)), "the accepted chat");
             Assert.DoesNotContain(vm.QueueItems, q => q.UserId == visitor);
@@ -139,6 +155,7 @@ public class App002SignInTests
         {
             vm.Disconnect();
             if (visitor != "") await Visitor.GetStringAsync("visitor/leave?id=" + visitor);
+            if (banned != "") await Visitor.GetStringAsync("visitor/leave?id=" + banned);
         }
     }
 }
