@@ -8,12 +8,12 @@ namespace RalmeMex
 	public class SupportFeedback
 	{
 		public int FeedbackId;
-		public DateTime FbTime;
+		public DateTime FbTime { get; set; }
 		public string CustomerId;
-		public string DisplayName;
+		public string DisplayName { get; set; }
 		public string Name;
 		public string Email;
-		public string Title;
+		public string Title { get; set; }
 		public string Content;
 		public string Comment;
 		public string CommentBy;

@@ -284,7 +284,9 @@ public sealed class MainViewModel
             if (customer.Status == "WAIT" && !wasWaiting)
             {
                 Notify(NotificationType.NewVisitor, $"{customer.DisplayName} is waiting", customer.Department ?? "", "\uE716");
-                CustomerChatRequested?.Invoke(customer);
+                // Ignored and banned visitors open no chat, as the queue hides them.
+                if (!RalmeMex.Views.Windows.IgnoreWindow.IsIgnored(customer))
+                    CustomerChatRequested?.Invoke(customer);
             }
             if (IsInChat(customer) && Client?.IsMyInfo(customer.AgentUserId) == true && !wasMine)
                 CustomerAccepted?.Invoke(customer);
