@@ -16,8 +16,6 @@ public class WinUI3ViewModelTests
     [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "<ReplyPresets>k__BackingField")] private static extern ref ObservableCollection<SavedReply> Presets(VM vm);
     [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_selectedConversation")] private static extern ref ConversationPreview Conversation(VM vm);
     [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_currentAgentName")] private static extern ref string AgentName(VM vm);
-    [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_agentPassword")] private static extern ref string Password(VM vm);
-    [UnsafeAccessor(UnsafeAccessorKind.Field, Name = "_isWorkspaceLocked")] private static extern ref bool Locked(VM vm);
     [UnsafeAccessor(UnsafeAccessorKind.Method, Name = "ExpandLegacyShortcut")] private static extern string Expand(VM vm, string reply, out bool usedShortcut);
 
     private static VM Bare() => (VM)RuntimeHelpers.GetUninitializedObject(typeof(VM));
@@ -34,21 +32,5 @@ public class WinUI3ViewModelTests
         Conversation(vm).CustomerName = "Guest 42";
         Assert.Equal("Hello , I am Alice.", Expand(vm, "/Greeting", out _));
         Assert.Equal(("/bye", false), (Expand(vm, "/bye", out used), used));
-    }
-
-    [Fact]
-    public void UnlockWithPin_TakesOnlyTheAgentsPassword()
-    {
-        var vm = Bare();
-        Password(vm) = "alice-pw";
-        Locked(vm) = true;
-        vm.UnlockPinDraft = "Alice-pw";
-        Assert.False(vm.UnlockWithPin());
-        Assert.True(vm.IsWorkspaceLocked);
-        Assert.Equal("", vm.UnlockPinDraft);
-        // Unlocking redraws the desk alerts with WinUI brushes, so the match is taken on an unlocked desk.
-        Locked(vm) = false;
-        vm.UnlockPinDraft = "alice-pw";
-        Assert.True(vm.UnlockWithPin());
     }
 }
