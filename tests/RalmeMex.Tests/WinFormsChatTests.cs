@@ -225,6 +225,9 @@ namespace RalmeMex.Tests
             Visitor("say?id=" + id + "&text=Thanks,%20bye");
             Assert.True(Until(() => Find<TextBox>(tab, "messageList").Text.Contains("Thanks, bye")));
 
+            // The agent was writing, then a dialog shown and closed leaves the window's active control in the tab without the focus.
+            Find<TextBox>(tab, "editor").Select();
+            Modal<Forms.CannedForm>(() => Item(form, "organizeCannedMessagesToolStripMenuItem").PerformClick(), canned => Click(canned, "buttonClose"));
             Item(tab, "closeButton").PerformClick();
             Assert.DoesNotContain(tab, Tabs.TabPages.Cast<TabPage>());
             Assert.True(Until(() => Visitor("read?id=" + id).StartsWith("STATUS VISIT")));

@@ -53,6 +53,16 @@ namespace RalmeMex.Tests
         }
 
         [Fact]
+        public void Queue_rows_Duration_grows_while_the_visitor_waits()
+        {
+            Open();
+            Waiting(Unique("Ivy"));
+            // The queue's 20 s refresh, made quicker.
+            ((Timer)typeof(MyVisitorQueue).GetField("timer1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(All<MyVisitorQueue>(form).Single())).Interval = 200;
+            Assert.True(Until(() => All<Label>(All<TableControl>(form).Single()).Any(l => l.Text.Contains("00:02"))));
+        }
+
+        [Fact]
         public void Accept_First_One_and_a_rows_Accept_button_take_the_visitors()
         {
             Open();

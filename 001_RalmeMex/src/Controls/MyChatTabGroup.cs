@@ -96,6 +96,8 @@ namespace RalmeMex.Controls
 			ChatCustomer customer = client.FindCustomer(tab.Customer.UserId) ?? tab.Customer;
 			bool end = !tab.Monitor && client.IsConnected() && customer.Status == "SERVICE" && client.IsMyInfo(customer.AgentUserId);
 			tab.KeepConnection = end;
+			if (end)
+				client.PushCTSMessage("USER_BROADCAST", null, null, "AGENTCLOSECHAT");
 			RemoveTab(tab);
 			tab.Dispose();
 			if (!end)
@@ -106,13 +108,12 @@ namespace RalmeMex.Controls
 					client.Disconnect(true);
 			};
 			AsyncManager.SetTimeout(TimeSpan.FromSeconds(5), delegate { client.Disconnect(true); });
-			client.PushCTSMessage("USER_BROADCAST", null, null, "AGENTCLOSECHAT");
 		}
 
-		/// <summary>Mono's TabControl fails when the page with the focus goes and no other takes it: the tabs take the focus first.</summary>
+		/// <summary>Mono's TabControl fails when the page that holds the focus, or this group's active control while the window is without the focus, goes and no other takes it: the tabs take the focus first.</summary>
 		void RemoveTab(TabPage tab)
 		{
-			if (tab.ContainsFocus)
+			if (tab.ContainsFocus || tab.Contains(ActiveControl))
 				_tabs.Focus();
 			_tabs.TabPages.Remove(tab);
 		}

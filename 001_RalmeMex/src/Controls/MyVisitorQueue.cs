@@ -716,7 +716,8 @@ namespace RalmeMex.Controls
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-             
+            foreach (VisitorRow item in _tablecontrol.Rows)
+                item.UpdateAll();
         }
 
         private System.ComponentModel.IContainer components = null;
