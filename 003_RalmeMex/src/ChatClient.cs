@@ -187,10 +187,10 @@ namespace RalmeMex
 			Connection conn = new Connection() { Http = new HttpClient(handler) };
 			_conn = conn;
 			Post(generation, () => Raise("CONNECTION", "CONNECTING", null, null, null));
-			Task.Run(() => RunAsync(generation, conn));
+			conn.Running = Task.Run(() => RunAsync(generation, conn));
 		}
 
-		/// <summary>Ends the connection; with notifyServer the server is told (DISCONNECT) at once.</summary>
+		/// <summary>Ends the connection; with notifyServer what is still queued goes out, then the server is told (DISCONNECT).</summary>
 		public void Disconnect(bool notifyServer)
 		{
 			if (_state == Disconnected)
@@ -202,10 +202,17 @@ namespace RalmeMex
 			conn.Loop.Cancel();
 			if (notifyServer && conn.Id != null)
 			{
-				string form = BuildForm(conn, "DISCONNECT", null, null);
+				string[] queued = TakeOutgoing();
 				Task.Run(async () =>
 				{
-					try { await PostFormAsync(conn, form, CancellationToken.None).ConfigureAwait(false); }
+					try
+					{
+						// The loop's last request goes first.
+						await conn.Running.ConfigureAwait(false);
+						if (queued.Length > 0)
+							await PostFormAsync(conn, BuildForm(conn, "SYNCDATA", queued, null), CancellationToken.None).ConfigureAwait(false);
+						await PostFormAsync(conn, BuildForm(conn, "DISCONNECT", null, null), CancellationToken.None).ConfigureAwait(false);
+					}
 					catch (Exception ex) { AppState.LogToServer("DISCONNECT failed: " + ex.Message); }
 				});
 			}
@@ -235,7 +242,8 @@ namespace RalmeMex
 					if (connected)
 					{
 						sent = TakeOutgoing();
-						reply = await SendAsync(conn, "SYNCDATA", sent, null, ct).ConfigureAwait(false);
+						// Not cancelled: the messages taken reach the server even when Disconnect stops the loop meanwhile.
+						reply = await SendAsync(conn, "SYNCDATA", sent, null, CancellationToken.None).ConfigureAwait(false);
 					}
 					else
 					{
@@ -325,11 +333,12 @@ namespace RalmeMex
 
 		// ---- transport ----
 
-		/// <summary>One connection: its HTTP client, the cookie the server keeps it by, and its loop's cancellation.</summary>
+		/// <summary>One connection: its HTTP client, the cookie the server keeps it by, and its loop and the loop's cancellation.</summary>
 		class Connection
 		{
 			public HttpClient Http;
 			public CancellationTokenSource Loop = new CancellationTokenSource();
+			public Task Running;
 			public string Id, Key, GuestName;
 			public int ResponseId = -1;
 		}

@@ -17,7 +17,9 @@
 //   number, and the cookie's ResponseId is the number of the last one sent. An unknown connection
 //   gets NOCONNECTION; an ended one its end code once (ANOTHERLOGIN, REJECTED after CHANGETOOFFLINE,
 //   NOCONNECTION after 60 s without a request).
-// - DISCONNECT: leaves the place (others see ITEM_REMOVED); the sign-in stays valid.
+// - DISCONNECT: leaves the place (others see ITEM_REMOVED); the sign-in stays valid. The chat's own
+//   agent leaving its SupportSession place ends the chat as AGENTCLOSECHAT does; one who joined or
+//   monitored only leaves.
 // Messages are "ID;k:v|k:v;arg;arg..." (003 ChatUtility). Below, "ID;nvc;a;b" shows the wire order.
 //
 // ---- Client to server (C2S) ------------------------------------------------------------------
@@ -152,6 +154,8 @@ static class ChatAjax
                     c.LastSeen = DateTime.UtcNow;
                     if (F("METHOD") == "DISCONNECT")
                     {
+                        if (Site.Visitors.TryGetValue(c.CustomerId ?? "", out var v) && v.Chat?.Agent == c.Agent)
+                            EndChat(v, c.Agent.DisplayName + " has closed the chat.");
                         Close(c, "DISCONNECT");
                         Conns.Remove(c.Id);
                         return Reply("READY", "");

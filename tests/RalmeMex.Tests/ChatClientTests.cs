@@ -112,6 +112,55 @@ namespace RalmeMex.Tests
         }
 
         [Fact]
+        public void Disconnecting_the_own_chat_ends_it_into_the_history()
+        {
+            Assert.Equal(0, SignIn("alice", "alice-pw"));
+            var events = new List<object[]>();
+            var agent = Client("SupportAgent", events);
+            agent.Connect();
+            Assert.True(Pump.Until(agent.IsConnected));
+            string id = Visitor("arrive?name=Lena");
+            Assert.Equal("WAIT", Visitor("chat?id=" + id));
+            agent.AcceptCustomer(id);
+            Await<ChatCustomer>(events, "CUSTOMER", "UPDATED", c => c.UserId == id && c.Status == "SERVICE");
+
+            // As 002's chat tab: its own session client, then End Chat (Disconnect(true)).
+            var chat = Client("SupportSession:" + id, new List<object[]>());
+            chat.Connect();
+            Assert.True(Pump.Until(chat.IsConnected));
+            chat.Disconnect(true);
+            Assert.True(Pump.Until(() => Visitor("read?id=" + id) == "STATUS VISIT"));
+            agent.LoadAgentSessions("1");
+            Await<SupportSession>(events, "AGENTSESSION", "NEW", s => s.CustomerId == id);
+            agent.Disconnect(true);
+        }
+
+        [Fact]
+        public void A_message_sent_just_before_Disconnect_reaches_the_visitor()
+        {
+            Assert.Equal(0, SignIn("alice", "alice-pw"));
+            var events = new List<object[]>();
+            var agent = Client("SupportAgent", events);
+            agent.Connect();
+            Assert.True(Pump.Until(agent.IsConnected));
+            string id = Visitor("arrive?name=Max");
+            Assert.Equal("WAIT", Visitor("chat?id=" + id));
+            agent.AcceptCustomer(id);
+            Await<ChatCustomer>(events, "CUSTOMER", "UPDATED", c => c.UserId == id && c.Status == "SERVICE");
+            agent.Disconnect(true);
+
+            // Bob joins Alice's chat, says a last line and closes his tab at once.
+            Assert.Equal(0, SignIn("bob", "bob-pw"));
+            var joined = Client("SupportSession:" + id, new List<object[]>());
+            joined.Connect();
+            Assert.True(Pump.Until(joined.IsConnected));
+            joined.SendMessage("Bye for now", "Bye for now");
+            joined.Disconnect(true);
+            Assert.True(Pump.Until(() => Visitor("read?id=" + id).Contains("Bob\tBye for now")));
+            Visitor("leave?id=" + id);
+        }
+
+        [Fact]
         public void Connection_is_refused_without_a_sign_in_and_ends_when_the_agent_signs_in_again()
         {
             Assert.Equal(3, SignIn("erin", "wrong"));
