@@ -501,7 +501,7 @@ namespace RalmeMex.Controls
 					{
 						if (u1.UserId == u2.UserId) return 0;
 						if (u1.UserId == MyApp.AppClient.MyInfo.UserId) return -1;
-						if (u2.UserId == MyApp.AppClient.MyInfo.UserId) return -1;
+						if (u2.UserId == MyApp.AppClient.MyInfo.UserId) return 1;
 						return string.Compare(u1.DisplayName, u2.DisplayName);
 					}
 					);
