@@ -645,10 +645,10 @@ namespace RalmeMex.Controls
 
                 var imgpath = MyApp.GetMainSiteUrlBase() + "/images/link.png";
 
-                htm += String.Format("<tr><td>URL</td><td>:</td><td><a style='color:black;text-decoration:none;background-repeat:no-repeat;background-position:0% 50% ;background-image:url(" + imgpath + ");padding-left:16px;' title='View this link' href='{0}' target=_blank>{1}</a></nobr></td></tr>", MyUtility.HtmlEncode(_cust.Url), MyUtility.HtmlEncode(_cust.CalcHostname()));
+                htm += String.Format("<tr><td>URL</td><td>:</td><td><a style='color:black;text-decoration:none;background-repeat:no-repeat;background-position:0% 50% ;background-image:url(" + imgpath + ");padding-left:16px;' title='View this link' href='{0}' target=_blank>{1}</a></nobr></td></tr>", MyUtility.HtmlEncode(SafeLinkUrl(_cust.Url)), MyUtility.HtmlEncode(_cust.CalcHostname()));
                 if (!String.IsNullOrEmpty(_cust.Referrer))
                 {
-                    htm += String.Format("<tr><td>REF</td><td>:</td><td><a style='color:black;text-decoration:none;background-repeat:no-repeat;background-position:0% 50% ;background-image:url(" + imgpath + ");padding-left:16px;' title='View this link' href='{0}' target=_blank>{1}</a></nobr></td></tr>", MyUtility.HtmlEncode(_cust.Referrer), MyUtility.HtmlEncode(_cust.CalcReferrerHostname()));
+                    htm += String.Format("<tr><td>REF</td><td>:</td><td><a style='color:black;text-decoration:none;background-repeat:no-repeat;background-position:0% 50% ;background-image:url(" + imgpath + ");padding-left:16px;' title='View this link' href='{0}' target=_blank>{1}</a></nobr></td></tr>", MyUtility.HtmlEncode(SafeLinkUrl(_cust.Referrer)), MyUtility.HtmlEncode(_cust.CalcReferrerHostname()));
                 }
 
 
@@ -677,7 +677,15 @@ namespace RalmeMex.Controls
             {
                 // cmdname must be one of the strings ItemCommand switches on. Any other string
                 // does nothing.
-                return "<button class='small' " + (enabled ? "" : "disabled") + " onclick=\"window.external.Target.ItemCommand('" + MyUtility.HtmlEncode(_cust.UserId) + "','" + cmdname + "')\"><img src='" + MyApp.GetMainSiteUrlBase() + "/images/" + cmdimage + "' />" + MyUtility.HtmlEncode(cmdtext) + "</button>";
+                return "<button class='small' " + (enabled ? "" : "disabled") + " onclick=\"window.external.Target.ItemCommand(" + MyUtility.HtmlEncode(JsonConvert.ToString(_cust.UserId, '\'')) + ",'" + cmdname + "')\"><img src='" + MyApp.GetMainSiteUrlBase() + "/images/" + cmdimage + "' />" + MyUtility.HtmlEncode(cmdtext) + "</button>";
+            }
+
+            private static string SafeLinkUrl(string url)
+            {
+                Uri uri;
+                if (Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+                    return url;
+                return "about:blank";
             }
         }
 
