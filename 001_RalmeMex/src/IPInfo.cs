@@ -145,7 +145,8 @@ namespace RalmeMex
                             this._error = info._error;
                             this._loaded = info._loaded;
                             this._position = info._position;
-                            this._hostname = info._hostname;
+                            if (info._ip == this._ip)
+                                this._hostname = info._hostname;
                             OnUpdate();
                         });
                     return;
