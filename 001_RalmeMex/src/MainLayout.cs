@@ -105,9 +105,9 @@ namespace RalmeMex
 
 		void ToggleCustomerList()
 		{
-			// Below 36 counts as collapsed, the same limit SplitterMoved uses to hide the list and
+			// Below 36 scaled pixels counts as collapsed, the same limit SplitterMoved uses to hide the list and
 			// swap the arrow; keep the two in step.
-			if (this.splitContainer3.SplitterDistance < 36)
+			if (this.splitContainer3.SplitterDistance < MyApp.CalcSizeByDPI(36))
 			{
 				this.splitContainer3.SplitterDistance = _lastdist;
 			}
@@ -121,7 +121,7 @@ namespace RalmeMex
 
 		private void splitContainer3_SplitterMoved(object sender, SplitterEventArgs e)
 		{
-			if (this.splitContainer3.SplitterDistance < 36)
+			if (this.splitContainer3.SplitterDistance < MyApp.CalcSizeByDPI(36))
 			{
 				custlist.Visible = false;
 				pb.Image = Resources.down;

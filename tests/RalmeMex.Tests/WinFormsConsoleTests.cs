@@ -63,6 +63,26 @@ namespace RalmeMex.Tests
         }
 
         [Fact]
+        public void The_visitor_lists_arrow_collapses_and_expands_it_on_a_display_scaled_to_175_percent()
+        {
+            FieldInfo dpi = typeof(MyApp).GetField("_realdpi", BindingFlags.NonPublic | BindingFlags.Static);
+            dpi.SetValue(null, 175);
+            try
+            {
+                Open();
+                SplitContainer split = All<SplitContainer>(form).Single(s => s.Name == "splitContainer3");
+                PictureBox arrow = split.Panel1.Controls.OfType<PictureBox>().Single();
+                MethodInfo click = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                int open = split.SplitterDistance;
+                click.Invoke(arrow, new object[] { EventArgs.Empty });
+                Assert.True(split.SplitterDistance < open);
+                click.Invoke(arrow, new object[] { EventArgs.Empty });
+                Assert.Equal(open, split.SplitterDistance);
+            }
+            finally { dpi.SetValue(null, 0); }
+        }
+
+        [Fact]
         public void Accept_First_One_and_a_rows_Accept_button_take_the_visitors()
         {
             Open();
