@@ -269,8 +269,15 @@ namespace RalmeMex
             }
             finally
             {
-                // Cleared however the loop ends, so a later call can start a new worker.
-                _threadrun = false;
+                // Checked under the lock however the loop ends: the flag is cleared when nothing
+                // waits, otherwise a new worker takes the remaining items.
+                lock (_threaditems)
+                {
+                    if (_threaditems.Count > 0)
+                        ThreadPool.QueueUserWorkItem(new WaitCallback(ThreadFunc));
+                    else
+                        _threadrun = false;
+                }
             }
         }
 
@@ -283,7 +290,10 @@ namespace RalmeMex
             Image img;
             // A cache hit calls back synchronously on the caller's thread; otherwise the callback
             // runs on the queue worker.
-            if (images.TryGetValue(url, out img))
+            bool cached;
+            lock (images)
+                cached = images.TryGetValue(url, out img);
+            if (cached)
             {
                 callback(img);
                 return;
@@ -304,10 +314,22 @@ namespace RalmeMex
                                 {
                                     using (WebResponse response = WebRequest.Create(url).GetResponse())
                                     {
-                                        img = Image.FromStream(response.GetResponseStream());
+                                        // The image keeps reading its stream, so the data is held
+                                        // in a memory stream that stays open with the image.
+                                        MemoryStream ms = new MemoryStream();
+                                        using (Stream rs = response.GetResponseStream())
+                                        {
+                                            byte[] buffer = new byte[1024 * 64];
+                                            int read;
+                                            while ((read = rs.Read(buffer, 0, buffer.Length)) > 0)
+                                                ms.Write(buffer, 0, read);
+                                        }
+                                        ms.Position = 0;
+                                        img = Image.FromStream(ms);
                                     }
                                     if (cahceit)
-                                        images.Add(url, img);
+                                        lock (images)
+                                            images.Add(url, img);
                                 }
                             }
                         }
@@ -337,6 +359,7 @@ namespace RalmeMex
                 return;
             }
 
+            SynchronizationContext uiContext = SynchronizationContext.Current;
             // The full image is not cached; only its 16x16 thumbnail is kept per URL.
             LoadImage(url, false,
                 delegate(System.Drawing.Image img)
@@ -344,8 +367,15 @@ namespace RalmeMex
                     if (img == null)
                         return;
                     thb = img.GetThumbnailImage(16, 16, GetThumbnailImageAbort, System.IntPtr.Zero);
-                    menuThumbnails[url] = thb;
-                    item.Image = thb;
+                    SendOrPostCallback apply = delegate(object s)
+                    {
+                        menuThumbnails[url] = thb;
+                        item.Image = thb;
+                    };
+                    if (uiContext != null)
+                        uiContext.Post(apply, null);
+                    else
+                        apply(null);
                 });
         }
 
