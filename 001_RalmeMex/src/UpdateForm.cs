@@ -129,6 +129,11 @@ namespace RalmeMex
 
         private void SetPecent(double p,string msg)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new MethodInvoker(delegate { SetPecent(p, msg); }));
+                return;
+            }
             progressBar1.Value =Convert.ToInt32(progressBar1.Minimum +p*(progressBar1.Maximum-progressBar1.Minimum)/100);
             labelmsg.Text = msg;
         }
