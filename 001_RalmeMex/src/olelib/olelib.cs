@@ -62,8 +62,8 @@ namespace RalmeMex.olelib
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		void Revoke([In] int dwRegister);
 
-		[MethodImpl(MethodImplOptions.InternalCall)]
-		void IsRunning([In][MarshalAs(UnmanagedType.Interface)] IMoniker pmkObjectName);
+		[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall)]
+		int IsRunning([In][MarshalAs(UnmanagedType.Interface)] IMoniker pmkObjectName);
 
 		[MethodImpl(MethodImplOptions.InternalCall)]
 		[return: MarshalAs(UnmanagedType.IUnknown)]
