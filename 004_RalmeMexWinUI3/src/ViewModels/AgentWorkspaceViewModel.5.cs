@@ -506,9 +506,9 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
             return false;
         }
 
-        // The text is encoded before "\n" becomes "<br/>", so user markup is shown literally while
-        // line breaks survive. The plain and HTML forms are both sent.
-        var html = System.Net.WebUtility.HtmlEncode(text).Replace("\n", "<br/>", StringComparison.Ordinal);
+        // The text is encoded before each line break ("\r" from a text box) becomes "<br/>", so user
+        // markup is shown literally while line breaks survive. The plain and HTML forms are both sent.
+        var html = System.Net.WebUtility.HtmlEncode(text).ReplaceLineEndings("<br/>");
         _agentClient.SendAnnouncement(text, html);
         WorkspaceBanner = "Announcement sent to every connected agent.";
         AddActivity("Announcement sent", Truncate(text, 100));

@@ -287,7 +287,7 @@ public sealed partial class AgentWorkspaceViewModel
             return false;
         }
 
-        var html = WebUtility.HtmlEncode(text).Replace("\n", "<br/>", StringComparison.Ordinal);
+        var html = WebUtility.HtmlEncode(text).ReplaceLineEndings("<br/>");
         if (!string.IsNullOrEmpty(fontStyle))
         {
             html = "<span style=\"" + WebUtility.HtmlEncode(fontStyle) + "\">" + html + "</span>";

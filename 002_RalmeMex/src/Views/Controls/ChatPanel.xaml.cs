@@ -944,11 +944,13 @@ namespace RalmeMex.Views.Controls
                     ? "" : _customerName;
                 string text = System.Text.RegularExpressions.Regex.Replace(raw,
                     "%%OPERATOR%%", opName, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                string html = System.Text.RegularExpressions.Regex.Replace(text,
+                    "%%USER%%", HtmlEscape(userName), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 text = System.Text.RegularExpressions.Regex.Replace(text,
                     "%%USER%%", userName, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-                // The greeting goes out as both the plain and the HTML body.
-                _sessionClient.SendMessage(text, text);
+                // The greeting goes out as the plain body and, with the visitor name escaped, as the HTML body.
+                _sessionClient.SendMessage(text, html);
             }
             catch { }
         }
@@ -1572,13 +1574,14 @@ namespace RalmeMex.Views.Controls
 
             // System lines are TextBlocks and bubbles are Borders. Find, both transcripts and
             // GetBubbleText depend on that split.
+            bool wasAtBottom = IsScrolledToBottom();
             MessagesPanel.Children.Add(bubbleBorder);
             // Force layout synchronously so the new bubble's height is committed
-            // before we measure IsScrolledToBottom().
+            // before we scroll to ScrollableHeight.
             MessagesScrollViewer.UpdateLayout();
             // New messages auto-scroll only if the view is already near the bottom, so a user
             // reading scrollback isn't pulled down.
-            if (IsScrolledToBottom())
+            if (wasAtBottom)
             {
                 MessagesScrollViewer.ChangeView(null, MessagesScrollViewer.ScrollableHeight, null);
             }
@@ -1902,12 +1905,12 @@ namespace RalmeMex.Views.Controls
 
                 switch (ch)
                 {
-                    case '\r': break; // Ignore — newlines are emitted from '\n' below.
+                    case '\r': if (i < plain.Length - 1) sb.Append("<br>"); break; // Paragraph break; the final paragraph mark is skipped.
                     case '&': sb.Append("&amp;"); break;
                     case '<': sb.Append("&lt;"); break;
                     case '>': sb.Append("&gt;"); break;
                     case '"': sb.Append("&quot;"); break;
-                    case '\n': sb.Append("<br>"); break;
+                    case '\n': if (i == 0 || plain[i - 1] != '\r') sb.Append("<br>"); break;
                     default: sb.Append(ch); break;
                 }
             }
@@ -1920,13 +1923,13 @@ namespace RalmeMex.Views.Controls
             // stray "!" in front.
             html = System.Text.RegularExpressions.Regex.Replace(html,
                 @"!\[([^\]]*)\]\(([^)\s]+)\)",
-                m => "<img src=\"" + EscapeAttr(m.Groups[2].Value) + "\" alt=\"" + EscapeAttr(m.Groups[1].Value) + "\" />");
+                m => "<img src=\"" + EscapeAttr(System.Net.WebUtility.HtmlDecode(m.Groups[2].Value)) + "\" alt=\"" + EscapeAttr(m.Groups[1].Value) + "\" />");
             // Link text needs at least one character, while image alt text may be empty. A URL
             // containing a space or ")" doesn't match either pattern and stays as literal
             // markdown.
             html = System.Text.RegularExpressions.Regex.Replace(html,
                 @"\[([^\]]+)\]\(([^)\s]+)\)",
-                m => "<a href=\"" + EscapeAttr(m.Groups[2].Value) + "\" target=\"_blank\" rel=\"noopener\">" + m.Groups[1].Value + "</a>");
+                m => "<a href=\"" + EscapeAttr(System.Net.WebUtility.HtmlDecode(m.Groups[2].Value)) + "\" target=\"_blank\" rel=\"noopener\">" + m.Groups[1].Value + "</a>");
             return html;
         }
 
