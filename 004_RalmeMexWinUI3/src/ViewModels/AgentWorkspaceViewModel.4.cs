@@ -613,7 +613,8 @@ namespace RalmeMex.WinUI3.ViewModels
 
         public string? GetOpenPageUrl(ConversationPageVisit visit)
         {
-            return string.IsNullOrWhiteSpace(visit.Url) ? null : visit.Url.Trim();
+            return Uri.TryCreate(visit.Url?.Trim(), UriKind.Absolute, out var url)
+                && (url.Scheme == Uri.UriSchemeHttp || url.Scheme == Uri.UriSchemeHttps) ? visit.Url!.Trim() : null;
         }
 
         public string? GetTranscriptPlainText()
@@ -646,9 +647,10 @@ namespace RalmeMex.WinUI3.ViewModels
                 return null;
             }
 
-            // An absolute BrowseUrl wins. Otherwise Page is made rooted, so "pricing" becomes
+            // An absolute web BrowseUrl wins. Otherwise Page is made rooted, so "pricing" becomes
             // "/pricing", and is appended to the fixed host.
-            if (Uri.TryCreate(SelectedVisitor.BrowseUrl, UriKind.Absolute, out var preview))
+            if (Uri.TryCreate(SelectedVisitor.BrowseUrl, UriKind.Absolute, out var preview)
+                && (preview.Scheme == Uri.UriSchemeHttp || preview.Scheme == Uri.UriSchemeHttps))
             {
                 return preview.ToString();
             }

@@ -128,6 +128,11 @@ public sealed partial class SupportPanelControl : UserControl
         BtnOpenProfile.Visibility = (visitor != null && !string.IsNullOrWhiteSpace(visitor.UserProfileUrl)) ? Visibility.Visible : Visibility.Collapsed;
 
         // This must be set before LoadVisitorNotes, which builds the note path from it.
+        if (_notesSaveTimer?.IsEnabled == true)
+        {
+            _notesSaveTimer.Stop();
+            SaveVisitorNotes();
+        }
         _currentCustomerUserId = customer.UserId ?? "";
         LoadVisitorNotes();
         UpdateMap(customer.IPData);
@@ -564,14 +569,15 @@ L.marker([{lat},{lng}]).addTo(map).bindPopup('{EscapeJs(WebUtility.HtmlEncode(la
     }
 
     /// <summary>
-    /// Only absolute URIs are launched. Anything else, and any launch failure, is silently ignored.
+    /// Only absolute http and https URIs are launched. Anything else, and any launch failure, is silently ignored.
     /// Callers discard the task.
     /// </summary>
     private static async Task LaunchUrl(string url)
     {
         try
         {
-            if (Uri.TryCreate(url, UriKind.Absolute, out var uri))
+            if (Uri.TryCreate(url, UriKind.Absolute, out var uri)
+                && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
                 await global::Windows.System.Launcher.LaunchUriAsync(uri);
         }
         catch { }
