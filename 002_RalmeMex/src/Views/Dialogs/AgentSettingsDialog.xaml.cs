@@ -63,6 +63,15 @@ public sealed partial class AgentSettingsDialog : ContentDialog
         => s.TryGetValue(key, out var v) ? v : defaultVal;
 
     /// <summary>
+    /// Stores the value as an integer string; an empty box (NaN) keeps the stored value.
+    /// </summary>
+    private static void SetIntSetting(System.Collections.Generic.Dictionary<string, string> s, string key, double value)
+    {
+        if (!double.IsNaN(value))
+            s[key] = ((int)value).ToString();
+    }
+
+    /// <summary>
     /// Sound mute, popup and volume go to their helpers, not the settings dictionary; everything
     /// else is stored as strings, with "1"/"0" for toggles.
     /// </summary>
@@ -78,15 +87,15 @@ public sealed partial class AgentSettingsDialog : ContentDialog
         s["NotifyNewVisitor"] = NotifyNewVisitorToggle.IsOn ? "1" : "0";
         s["AutoReconnect"] = AutoReconnectToggle.IsOn ? "1" : "0";
         // The cast truncates toward zero, so 2.9 is stored as "2".
-        s["RequestInterval"] = ((int)RequestIntervalBox.Value).ToString();
-        s["RequestRepeatCount"] = ((int)RequestRepeatBox.Value).ToString();
+        SetIntSetting(s, "RequestInterval", RequestIntervalBox.Value);
+        SetIntSetting(s, "RequestRepeatCount", RequestRepeatBox.Value);
 
         s["IdlePolicyAwayEnabled"] = IdleAwayToggle.IsOn ? "1" : "0";
-        s["IdlePolicyAwayTimeout"] = ((int)IdleAwayTimeoutBox.Value).ToString();
+        SetIntSetting(s, "IdlePolicyAwayTimeout", IdleAwayTimeoutBox.Value);
         s["IdlePolicyLockEnabled"] = IdleLockToggle.IsOn ? "1" : "0";
-        s["IdlePolicyLockTimeout"] = ((int)IdleLockTimeoutBox.Value).ToString();
+        SetIntSetting(s, "IdlePolicyLockTimeout", IdleLockTimeoutBox.Value);
         s["IdlePolicyDisconnectEnabled"] = IdleDisconnectToggle.IsOn ? "1" : "0";
-        s["IdlePolicyDisconnectTimeout"] = ((int)IdleDisconnectTimeoutBox.Value).ToString();
+        SetIntSetting(s, "IdlePolicyDisconnectTimeout", IdleDisconnectTimeoutBox.Value);
 
         SoundHelper.Volume = VolumeSlider.Value / 100.0;
 
