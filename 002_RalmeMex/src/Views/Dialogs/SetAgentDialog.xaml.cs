@@ -78,5 +78,14 @@ public sealed partial class SetAgentDialog : ContentDialog
             args.Cancel = true;
             return;
         }
+
+        if (double.IsNaN(MaxChatsNumberBox.Value))
+        {
+            ValidationInfoBar.Message = "Max chats is required.";
+            ValidationInfoBar.IsOpen = true;
+            args.Cancel = true;
+            MaxChatsNumberBox.Focus(FocusState.Programmatic);
+            return;
+        }
     }
 }
