@@ -70,6 +70,8 @@ namespace RalmeMex.Views.Windows
             // Clearing first keeps a mode switch from merging local and shared categories.
             _categories.Clear();
             CategoriesTreeView.RootNodes.Clear();
+            _selectedItem = null;
+            _selectedCategory = null;
 
             if (_useLocal)
             {
@@ -97,8 +99,13 @@ namespace RalmeMex.Views.Windows
                     doc.Load(localPath);
                     LoadFromXml(doc);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    // Keep a copy of the unreadable file so a later save does not replace the only copy.
+                    try { File.Copy(localPath, localPath + ".bak", true); } catch { }
+                    ModeInfoBar.Title = "Local";
+                    ModeInfoBar.Message = $"Could not read local canned messages: {ex.Message}";
+                    ModeInfoBar.Severity = InfoBarSeverity.Error;
                     AddDefaultCategory();
                 }
             }
@@ -457,6 +464,8 @@ namespace RalmeMex.Views.Windows
                     // saves at once. The root check above runs first, so a wrong file leaves the
                     // data untouched.
                     _categories.Clear();
+                    _selectedItem = null;
+                    _selectedCategory = null;
                     LoadFromXml(doc);
                     SaveCannedMessages();
                     RebuildTree();
@@ -506,12 +515,12 @@ namespace RalmeMex.Views.Windows
 
         private void CategoriesTreeView_ItemInvoked(TreeView sender, TreeViewItemInvokedEventArgs args)
         {
-            // Nodes hold only display text. Selection is resolved back to model objects by
-            // matching that text, so the first item or category with an equal title or name wins.
+            // Nodes hold only display text. Items are resolved by their position in the tree;
+            // categories by matching that text, so the first category with an equal name wins.
             if (args.InvokedItem is not TreeViewNode node) return;
 
-            // A node with children or without a parent is a category
-            if (node.Children.Count > 0 || node.Parent == null)
+            // A node with children or at the top level is a category
+            if (node.Children.Count > 0 || CategoriesTreeView.RootNodes.Contains(node))
             {
                 // This is a category node
                 _selectedCategory = FindCategoryByName(node.Content?.ToString());
@@ -523,7 +532,12 @@ namespace RalmeMex.Views.Windows
             else
             {
                 // This is a message item
-                _selectedItem = FindItemByTitle(node.Content?.ToString());
+                var parentNode = node.Parent;
+                var catIndex = parentNode != null ? CategoriesTreeView.RootNodes.IndexOf(parentNode) : -1;
+                var itemIndex = parentNode != null ? parentNode.Children.IndexOf(node) : -1;
+                _selectedItem = catIndex >= 0 && catIndex < _categories.Count && itemIndex >= 0
+                    && itemIndex < _categories[catIndex].Items.Count
+                    ? _categories[catIndex].Items[itemIndex] : null;
                 // The category comes from the parent node's text. Add then targets this category
                 // rather than falling back to the first one.
                 _selectedCategory = FindCategoryByName(node.Parent?.Content?.ToString());
