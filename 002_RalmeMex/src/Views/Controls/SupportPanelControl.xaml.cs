@@ -485,7 +485,12 @@ L.marker([{lat},{lng}]).addTo(map).bindPopup('{EscapeJs(WebUtility.HtmlEncode(la
     private void TranscriptsListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         if (TranscriptsListView.SelectedItem is TranscriptSummary ts)
+        {
+            // The previous transcript's lines go at once, so a copy never gives them for this one.
+            TranscriptMessagesPanel.Children.Clear();
+            BtnExportTranscript.IsEnabled = false;
             TranscriptSelected?.Invoke(this, ts);
+        }
     }
 
     private void CannedMessagesTreeView_ItemInvoked(TreeView sender, TreeViewItemInvokedEventArgs args)

@@ -511,6 +511,7 @@ h2 { margin: 0 0 8px 0; font-size: 16px; }
             }
 
             EmptyState.Visibility = Visibility.Collapsed;
+            _sessionMessages.Clear();
 
             try
             {
