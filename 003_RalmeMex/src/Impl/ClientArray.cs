@@ -103,8 +103,7 @@ namespace RalmeMex.Impl
 
         private static Type GetIListItemType(Type t)
         {
-            System.ComponentModel.PropertyDescriptor pd =
-                System.ComponentModel.TypeDescriptor.GetDefaultProperty(t);
+            System.Reflection.PropertyInfo pd = t.GetProperty("Item", new Type[] { typeof(int) });
             if (pd == null)
             {
                 return null;
