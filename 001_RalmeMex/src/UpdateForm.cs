@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Net;
 
+using System.Globalization;
 using System.Xml;
 using System.Diagnostics;
 using System.IO;
@@ -173,7 +174,7 @@ namespace RalmeMex
                 doc2.LoadXml(us.GetVersionXml());
 				
 				
-                decimal v2 = decimal.Parse(doc2.DocumentElement.GetAttribute("version"));
+                decimal v2 = decimal.Parse(doc2.DocumentElement.GetAttribute("version"), CultureInfo.InvariantCulture);
 
 
                 string root = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);

@@ -36,7 +36,7 @@ namespace RalmeMex.Tests
                 return Tuple.Create("text/xml; charset=utf-8",
                     "<response><result t=\"complex\">" +
                     "<i p=\"Name\" t=\"string\" v=\"a&lt;b\"/>" +
-                    "<i p=\"Count\" t=\"number\" v=\"" + 2.5.ToString() + "\"/>" +
+                    "<i p=\"Count\" t=\"number\" v=\"2.5\"/>" +
                     "<i p=\"Ok\" t=\"boolean\" v=\"true\"/>" +
                     "<i p=\"When\" t=\"datetime\" v=\"86400000\"/>" +
                     "<i p=\"List\" t=\"array\"><i t=\"string\" v=\"x\"/><i t=\"undefined\"/></i>" +
@@ -72,6 +72,25 @@ namespace RalmeMex.Tests
                 Assert.Equal(new List<object> { "x", null }, result["List"]);
                 Assert.Null(result["Nothing"]);
             }
+        }
+
+        [Fact]
+        public void Invoke_reads_the_servers_dot_decimals_under_a_comma_culture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var server = new Loopback((req, body) => Tuple.Create("text/xml",
+                    "<response><result t=\"complex\"><i p=\"Count\" t=\"number\" v=\"2.5\"/>" +
+                    "<i p=\"When\" t=\"datetime\" v=\"86400000.5\"/></result></response>")))
+                {
+                    var result = (Dictionary<string, object>)new AjaxService(server.Url).Invoke("Echo", null);
+                    Assert.Equal(2.5, result["Count"]);
+                    Assert.Equal(new DateTime(1970, 1, 2), ((DateTime)result["When"]).ToUniversalTime().Date);
+                }
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]

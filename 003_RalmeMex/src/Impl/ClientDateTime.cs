@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 
@@ -12,7 +13,7 @@ namespace RalmeMex.Impl
 		{
 			// v is milliseconds since 1970-01-01 UTC; e.g. 86400000 gives 1970-01-02 00:00, then
 			// converted to local time.
-			this.v = new DateTime( 1970, 1, 1 ) + TimeSpan.FromMilliseconds( double.Parse( e.GetAttribute( "v" ) ) );
+			this.v = new DateTime( 1970, 1, 1 ) + TimeSpan.FromMilliseconds( double.Parse( e.GetAttribute( "v" ), CultureInfo.InvariantCulture ) );
 			this.v = this.v.ToLocalTime();
 		}
 

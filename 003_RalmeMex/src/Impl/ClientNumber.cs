@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text;
 using System.Xml;
 
@@ -10,8 +11,8 @@ namespace RalmeMex.Impl
 
 		internal ClientNumber( XmlElement e )
 		{
-			// Parsed with the current culture, matching the culture used by FormatElement below.
-			this.v = double.Parse( e.GetAttribute( "v" ) );
+			// Parsed with the invariant culture, so a dot is always the decimal separator.
+			this.v = double.Parse( e.GetAttribute( "v" ), CultureInfo.InvariantCulture );
 		}
 
 		internal ClientNumber( double d )
