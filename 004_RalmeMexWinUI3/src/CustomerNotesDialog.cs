@@ -164,7 +164,7 @@ public sealed class CustomerNotesDialog : ContentDialog
 
     private void TitleBox_TextChanged(object sender, TextChangedEventArgs e)
     {
-        if (_refreshing || _selectedNote is null)
+        if (_refreshing || _selectedNote is null || _titleBox.Text == _selectedNote.Title)
         {
             return;
         }
@@ -178,7 +178,7 @@ public sealed class CustomerNotesDialog : ContentDialog
 
     private void ContentBox_TextChanged(object sender, TextChangedEventArgs e)
     {
-        if (_refreshing || _selectedNote is null)
+        if (_refreshing || _selectedNote is null || _contentBox.Text == _selectedNote.Content)
         {
             return;
         }
