@@ -170,9 +170,12 @@ public sealed class LegacyBlockListWindow : Window
 
         RefreshList();
         // RefreshList may already have selected another item, so the new entry is selected
-        // explicitly; it sits at index 0 because it was inserted at the front and a matching
-        // search keeps source order.
-        _blockListView.SelectedIndex = 0;
+        // explicitly when the search shows it; it sits at index 0 because it was inserted at the
+        // front and a matching search keeps source order.
+        if (_visibleEntries.Contains(_allEntries[0]))
+        {
+            _blockListView.SelectedIndex = 0;
+        }
     }
 
     private void RemoveButton_Click(object sender, RoutedEventArgs e)
@@ -222,21 +225,25 @@ public sealed class LegacyBlockListWindow : Window
                 Contains(item.Reason, query));
         }
 
+        var selected = _blockListView.SelectedItem as BlockedVisitorEntry;
         _visibleEntries.Clear();
         foreach (var entry in filtered)
         {
             _visibleEntries.Add(entry);
         }
 
-        // Clearing the visible list can drop the selection; when the previous item is not in the
-        // filtered results, the first match is selected instead. With no matches nothing is chosen
-        // and the details fall back to the empty state.
-        var selected = _blockListView.SelectedItem as BlockedVisitorEntry;
+        // Clearing the visible list can drop the selection, so the previous item is selected again
+        // when it is still in the filtered results; otherwise the first match is selected instead.
+        // With no matches nothing is chosen and the details fall back to the empty state.
         if (_visibleEntries.Count > 0)
         {
             if (selected is null || !_visibleEntries.Contains(selected))
             {
                 _blockListView.SelectedIndex = 0;
+            }
+            else
+            {
+                _blockListView.SelectedItem = selected;
             }
         }
 
