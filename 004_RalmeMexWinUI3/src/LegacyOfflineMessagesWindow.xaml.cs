@@ -329,14 +329,14 @@ public sealed class LegacyOfflineMessagesWindow : Window
         }
 
         // Clearing the bound collection can clear the ListView selection, so the selection is read
-        // again below, after the refill.
+        // before the clear and restored below, after the refill.
+        var currentSelection = _messagesListView.SelectedItem as OfflineMessageItem;
         _visibleMessages.Clear();
         foreach (var item in filtered)
         {
             _visibleMessages.Add(item);
         }
 
-        var currentSelection = _messagesListView.SelectedItem as OfflineMessageItem;
         if (_visibleMessages.Count > 0)
         {
             if (currentSelection == null || !_visibleMessages.Contains(currentSelection))
@@ -344,6 +344,10 @@ public sealed class LegacyOfflineMessagesWindow : Window
                 // Setting SelectedIndex raises SelectionChanged. That marks the first row read and
                 // refreshes the details pane.
                 _messagesListView.SelectedIndex = 0;
+            }
+            else
+            {
+                _messagesListView.SelectedItem = currentSelection;
             }
         }
     }
