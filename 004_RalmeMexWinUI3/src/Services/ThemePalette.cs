@@ -85,13 +85,14 @@ public static class ThemePalette
         // Only the quoted attribute form is replaced, so these names elsewhere in the text are
         // left alone.
         xaml = xaml
-            .Replace("=\"White\"", $"=\"{Hex("#FFFFFF")}\"", StringComparison.Ordinal)
-            .Replace("=\"WhiteSmoke\"", $"=\"{Hex("#F5F5F5")}\"", StringComparison.Ordinal)
-            .Replace("=\"Black\"", $"=\"{Hex("#000000")}\"", StringComparison.Ordinal)
-            .Replace("=\"Gainsboro\"", $"=\"{Hex("#DCDCDC")}\"", StringComparison.Ordinal);
-        // Runs after the named replacements, which already produced mapped hex; this pattern also
-        // matches the first six digits of an #AARRGGBB value.
-        return Regex.Replace(xaml, "#[0-9A-Fa-f]{6}", m => Hex(m.Value));
+            .Replace("=\"White\"", "=\"#FFFFFF\"", StringComparison.Ordinal)
+            .Replace("=\"WhiteSmoke\"", "=\"#F5F5F5\"", StringComparison.Ordinal)
+            .Replace("=\"Black\"", "=\"#000000\"", StringComparison.Ordinal)
+            .Replace("=\"Gainsboro\"", "=\"#DCDCDC\"", StringComparison.Ordinal);
+        // Runs after the named replacements, which produced light-mode hex; for an #AARRGGBB value
+        // the alpha digits are kept and only the RGB digits are mapped.
+        return Regex.Replace(xaml, "#([0-9A-Fa-f]{2})?([0-9A-Fa-f]{6})(?![0-9A-Fa-f])",
+            m => "#" + m.Groups[1].Value + Hex("#" + m.Groups[2].Value).Substring(1));
     }
 
     /// <summary>Maps a #RRGGBB the same way <see cref="Brush"/> does.</summary>
