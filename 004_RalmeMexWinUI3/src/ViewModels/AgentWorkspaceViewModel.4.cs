@@ -536,6 +536,15 @@ namespace RalmeMex.WinUI3.ViewModels
                 return;
             }
 
+            // A draft that still shows the summary (the sole note's text or the note count) holds
+            // no new note text.
+            if (items.Count > 0 &&
+                string.Equals(quickNote, BuildSessionNotesSummary(key), StringComparison.Ordinal))
+            {
+                UpdateSessionNotesSummaryFromItems(key);
+                return;
+            }
+
             var deskNote = items.FirstOrDefault(note =>
                 string.Equals(note.Title, "Desk note", StringComparison.OrdinalIgnoreCase));
 
