@@ -208,6 +208,7 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
         _liveSession = session;
         _dispatcher = dispatcher;
         _agentClient = session.CreateAgentClient();
+        _sessionEventsHooked = false;
 
         _agentClient.ConnectionStateChanged += (state, detail) => OnUi(() => HandleLiveConnectionState(state, detail));
         _agentClient.MyInfoUpdated += info => OnUi(() => HandleLiveMyInfo(info));
@@ -317,7 +318,11 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
         _ = Task.Run(async () =>
         {
             await Task.Delay(TimeSpan.FromSeconds(delaySeconds));
-            OnUi(() => ConnectLive());
+            OnUi(() =>
+            {
+                _reconnectScheduled = false;
+                ConnectLive();
+            });
         });
     }
 
@@ -558,7 +563,7 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
 
     private void EnsureSessionHistoryHooked()
     {
-        // The session events are subscribed once per view model, so repeated loads do not add
+        // The session events are subscribed once per agent client, so repeated loads do not add
         // duplicate handlers.
         if (_sessionEventsHooked || _agentClient is null)
         {
