@@ -457,7 +457,8 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
                 }
 
                 // Presence is matched on the exact UserId only, without the "User:" normalisation
-                // used elsewhere. Any status other than AWAY or BUSY reads as Online.
+                // used elsewhere. An agent appearing offline reads as Offline; any other status
+                // than AWAY or BUSY reads as Online.
                 var presence = onlineAgents.FirstOrDefault(user => string.Equals(user.UserId, agent.UserId, StringComparison.OrdinalIgnoreCase));
                 TransferTargets.Add(new TransferTarget
                 {
@@ -468,6 +469,7 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
                     {
                         "AWAY" => "Away",
                         "BUSY" => "Busy",
+                        "APPEAROFFLINE" => "Offline",
                         _ => "Online"
                     }
                 });
