@@ -285,7 +285,7 @@ namespace RalmeMex
 
         static object loadimagelock = new object();
 
-        public static void LoadImage(string url, bool cahceit, Action<System.Drawing.Image> callback)
+        public static void LoadImage(string url, bool cacheIt, Action<System.Drawing.Image> callback)
         {
             Image img;
             // A cache hit calls back synchronously on the caller's thread; otherwise the callback
@@ -327,7 +327,7 @@ namespace RalmeMex
                                         ms.Position = 0;
                                         img = Image.FromStream(ms);
                                     }
-                                    if (cahceit)
+                                    if (cacheIt)
                                         lock (images)
                                             images.Add(url, img);
                                 }

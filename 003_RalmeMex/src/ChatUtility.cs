@@ -238,64 +238,64 @@ namespace RalmeMex
         {
             string chars = "\r\n\t" + @" ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890`-=\[];',./~!@#$%^&*()_+|{}:""<>?";
             Random r = new Random(Guid.NewGuid().GetHashCode());
-            string haha = MakeRandomString(chars, r, 1000);
-            string xxxx = PropDecode(PropEncode(haha));
-            if (haha != xxxx)
-                throw new Exception("error on encode. " + haha + " ======== " + xxxx);
+            string original = MakeRandomString(chars, r, 1000);
+            string decoded = PropDecode(PropEncode(original));
+            if (original != decoded)
+                throw new Exception("error on encode. " + original + " ======== " + decoded);
 
             int a = r.Next();
             // Values below zero leave the collection or array null, which covers the null-input
             // paths.
-            int b1 = r.Next(15) - 5;//可以为负数 minlen只限制正数
+            int propCount = r.Next(15) - 5;//可以为负数 minlen只限制正数
             NameValueCollection nvc = null;
-            if (b1 >= 0)
+            if (propCount >= 0)
             {
                 nvc = new NameValueCollection();
-                for (int y = 0; y < b1; y++)
+                for (int y = 0; y < propCount; y++)
                 {
-                    string aa = MakeRandomString(chars, r, 5);
+                    string key = MakeRandomString(chars, r, 5);
                     // A minimum length of -5 makes lengths from -5 to 4. Negative lengths yield
                     // null and zero yields "", so null and empty values get tested.
-                    string bb = MakeRandomString(chars, r, -5);
-                    nvc.Add(aa, bb);
+                    string value = MakeRandomString(chars, r, -5);
+                    nvc.Add(key, value);
                 }
             }
-            int b2 = r.Next(15) - 5;
-            string[] aaa = null;
-            if (b2 >= 0)
+            int argCount = r.Next(15) - 5;
+            string[] args = null;
+            if (argCount >= 0)
             {
-                aaa = new string[b2];
-                for (int y = 0; y < b2; y++)
+                args = new string[argCount];
+                for (int y = 0; y < argCount; y++)
                 {
-                    aaa[y] = MakeRandomString(chars, r, -5);
+                    args[y] = MakeRandomString(chars, r, -5);
                 }
             }
 
             if (nvc != null)
             {
-                string aa = GetProperties(nvc);
-                if (aa != null)
+                string props = GetProperties(nvc);
+                if (props != null)
                 {
                     // Re-serializing the parsed properties must reproduce the same text, which
                     // checks that escaping is symmetric.
-                    string aa2 = GetProperties(GetProperties(aa));
-                    if (aa != aa2)
-                        throw new Exception("error on props. " + aa + " ======== " + aa2);
+                    string reparsed = GetProperties(GetProperties(props));
+                    if (props != reparsed)
+                        throw new Exception("error on props. " + props + " ======== " + reparsed);
                 }
             }
 
-            string mm1 = JoinToMsg(a.ToString(), nvc, aaa);
-            string mm2;
-            SplitMsg(mm1, out mm2, out var nvc3, out var aaa3);
-            string mm3 = JoinToMsg(mm2, nvc3, aaa3);
-            if (mm1 != mm3)
-                throw new Exception("error on join. " + mm1 + " ======== " + mm3);
-            if (a.ToString() != mm2)
-                throw new Exception("error on msgid. " + a + " ======== " + mm2);
+            string joined = JoinToMsg(a.ToString(), nvc, args);
+            string msgid;
+            SplitMsg(joined, out msgid, out var splitNvc, out var splitArgs);
+            string rejoined = JoinToMsg(msgid, splitNvc, splitArgs);
+            if (joined != rejoined)
+                throw new Exception("error on join. " + joined + " ======== " + rejoined);
+            if (a.ToString() != msgid)
+                throw new Exception("error on msgid. " + a + " ======== " + msgid);
 
             if (nvc != null)
             {
-                if (nvc3 == null)
+                if (splitNvc == null)
                 {
                     foreach (string k in nvc.Keys)
                     {
@@ -307,13 +307,13 @@ namespace RalmeMex
                 {
                     foreach (string k in nvc.Keys)
                     {
-                        if (nvc[k] != nvc3[k])
+                        if (nvc[k] != splitNvc[k])
                         {
                             // A mismatch is allowed only where a null value was dropped on join. A
-                            // key absent from nvc3 reads as null, and then this check throws.
+                            // key absent from splitNvc reads as null, and then this check throws.
                             if (nvc[k] != null)
                                 throw new Exception("error on nvc.");//其实值为null是不会被记录的，不存在值为null的可能性
-                            if (nvc3[k] != "")
+                            if (splitNvc[k] != "")
                                 throw new Exception("error on nvc.");
                         }
                     }
@@ -321,30 +321,30 @@ namespace RalmeMex
             }
             else
             {
-                if (nvc3 != null)
+                if (splitNvc != null)
                     throw new Exception("error on nvc.");
             }
-            if (aaa != null)
+            if (args != null)
             {
-                if (aaa3 == null)
+                if (splitArgs == null)
                     throw new Exception("error on args");
-                if (aaa.Length != aaa3.Length)
+                if (args.Length != splitArgs.Length)
                     throw new Exception("error on args");
-                for (int i = 0; i < aaa.Length; i++)
+                for (int i = 0; i < args.Length; i++)
                 {
-                    if (aaa[i] != aaa3[i])
+                    if (args[i] != splitArgs[i])
                     {
-                        if (aaa[i] != null)
+                        if (args[i] != null)
                             throw new Exception("error on args");//其实值为null是不会被记录的，不存在值为null的可能性
-                        if (aaa3[i] != "")
+                        if (splitArgs[i] != "")
                             throw new Exception("error on args");
                     }
                 }
             }
             else
             {
-                if (aaa3 != null && aaa3.Length != 0)
-                    throw new Exception("error on args " + aaa3.Length);
+                if (splitArgs != null && splitArgs.Length != 0)
+                    throw new Exception("error on args " + splitArgs.Length);
             }
         }
         private static string MakeRandomString(string chars, Random r, int minlen)
@@ -355,13 +355,13 @@ namespace RalmeMex
                 return null;
             if (len == 0)
                 return "";
-            char[] ccc = new char[len];
+            char[] buffer = new char[len];
             for (int i = 0; i < len; i++)
             {
                 // Next(chars.Length - 1) never picks the final character of chars.
-                ccc[i] = chars[r.Next(chars.Length - 1)];
+                buffer[i] = chars[r.Next(chars.Length - 1)];
             }
-            return new string(ccc);
+            return new string(buffer);
         }
     }
 }

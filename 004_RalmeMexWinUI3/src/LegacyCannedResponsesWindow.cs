@@ -10,7 +10,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
 using RalmeMex.WinUI3.Services;
 using RalmeMex.WinUI3.ViewModels;
-using WinRtColorHelper = Windows.UI.Color;
+using WinRtColor = Windows.UI.Color;
 
 namespace RalmeMex.WinUI3;
 
@@ -526,8 +526,8 @@ public sealed class LegacyCannedResponsesWindow : Window
         /// </summary>
         public Microsoft.UI.Xaml.Media.Brush GlyphBrush => new Microsoft.UI.Xaml.Media.SolidColorBrush(
             IsFolder
-                ? WinRtColorHelper.FromArgb(255, 201, 138, 44)
-                : WinRtColorHelper.FromArgb(255, 46, 94, 158));
+                ? WinRtColor.FromArgb(255, 201, 138, 44)
+                : WinRtColor.FromArgb(255, 46, 94, 158));
 
         public void RefreshLabel()
         {

@@ -353,13 +353,13 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
             var openAgents = department.Agents.Count(agent => IsAgentOnline(agent));
             // The waiting count for each department comes from the same roster snapshot as the
             // visitor list.
-            var doorqueue = roster.Count(customer => customer.Status == "WAIT"
+            var waitingCount = roster.Count(customer => customer.Status == "WAIT"
                 && string.Equals(customer.Department, department.Name, StringComparison.OrdinalIgnoreCase));
             Departments.Add(new DepartmentSummary
             {
                 Name = department.Name,
                 Coverage = $"{openAgents} of {department.Agents.Count} agents online",
-                QueueState = doorqueue == 0 ? "No one waiting" : $"{doorqueue} waiting",
+                QueueState = waitingCount == 0 ? "No one waiting" : $"{waitingCount} waiting",
                 ServiceWindow = string.Empty
             });
 
@@ -368,7 +368,7 @@ public sealed partial class AgentWorkspaceViewModel : ObservableObject
                 IsDepartment = true,
                 DepartmentName = department.Name,
                 Name = department.Name,
-                Detail = $"{openAgents} of {department.Agents.Count} online · " + (doorqueue == 0 ? "no one waiting" : $"{doorqueue} waiting")
+                Detail = $"{openAgents} of {department.Agents.Count} online · " + (waitingCount == 0 ? "no one waiting" : $"{waitingCount} waiting")
             });
 
             foreach (var agent in department.Agents)
