@@ -79,7 +79,7 @@ public static class SubsiteSupportService
 		using HttpRequestMessage request = new(HttpMethod.Post, url);
 		// The SOAPAction header must be the quoted namespace plus operation name, matching the
 		// body element.
-		request.Headers.Add("SOAPAction", "\"http://tempuri.org/" + actionName + "\"");
+		request.Headers.Add("SOAPAction", "\"" + SoapNamespace + actionName + "\"");
 		request.Content = new StringContent( envelope.ToString( SaveOptions.DisableFormatting ), Encoding.UTF8, "text/xml" );
 
 		using HttpResponseMessage response = await client.SendAsync( request, cancellationToken ).ConfigureAwait( false );

@@ -302,7 +302,7 @@ namespace RalmeMex.Controls
                 img.style.cursor = "pointer";
                 ((mshtml.IHTMLStyle2)img.style).position = "absolute";
 
-                ((mshtml.IHTMLElement2)((mshtml.DispHTMLDocument)htmlControl1.Document).body).insertAdjacentElement("AfterBegin", img as mshtml.IHTMLElement);
+                ((mshtml.IHTMLElement2)((mshtml.DispHTMLDocument)htmlControl1.Document).body).insertAdjacentElement("AfterBegin", img);
             });
         }
         /// <summary>

@@ -91,8 +91,7 @@ namespace RalmeMex.Impl
                 // The target type must have a public parameterless constructor; an interface type
                 // such as IList itself cannot be created here.
                 IList list = (IList)Activator.CreateInstance(t);
-                int i = 0;
-                for (i = 0; i < al.Count; i++)
+                for (int i = 0; i < al.Count; i++)
                 {
                     list.Add(((ClientType)al[i]).ChangeToType(at));
                 }

@@ -192,7 +192,7 @@ namespace RalmeMex.Impl
 							{
 								// Never reached with the cases listed; would emit the low byte as
 								// two hex digits.
-								int t = ( int )c;
+								int t = c;
 								int z = t & 0xF;
 								int b = ( t & 0xF0 ) / 16;
 								stringBuilder.Append( "\\x" );

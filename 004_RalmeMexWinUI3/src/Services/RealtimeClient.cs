@@ -62,7 +62,7 @@ public sealed class OptionLabelConverter : Microsoft.UI.Xaml.Data.IValueConverte
         var s = value as string ?? string.Empty;
         // Labels are looked up by exact, case-sensitive English text. A null or non-string value
         // becomes an empty string.
-        return Keys.TryGetValue(s, out var key) ? UiText.T(key, s) : (object)s;
+        return Keys.TryGetValue(s, out var key) ? UiText.T(key, s) : s;
     }
 
     /// <summary>
@@ -141,10 +141,10 @@ public static class ReplyWaitState
     // Waiting dark yellow, attention amber, overdue red; None neutral grey.
     public static (byte R, byte G, byte B) ColorFor(Tier tier) => tier switch
     {
-        Tier.Overdue => ((byte)0xd1, (byte)0x34, (byte)0x38),
-        Tier.Attention => ((byte)0xd9, (byte)0x77, (byte)0x06),
-        Tier.Waiting => ((byte)0xb4, (byte)0x8a, (byte)0x0e),
-        _ => ((byte)0x8a, (byte)0x8a, (byte)0x8a),
+        Tier.Overdue => (0xd1, 0x34, 0x38),
+        Tier.Attention => (0xd9, 0x77, 0x06),
+        Tier.Waiting => (0xb4, 0x8a, 0x0e),
+        _ => (0x8a, 0x8a, 0x8a),
     };
 
     // "Waiting" then the age, once past the first threshold; seconds in the

@@ -727,10 +727,9 @@ public sealed partial class AgentWorkspaceViewModel
         }
 
         var text = ComposerText.Trim();
-        var usedShortcut = false;
         // Shortcut expansion happens before sending, so the visitor and the transcript both get
         // the expanded text.
-        var resolvedText = ExpandLegacyShortcut(text, out usedShortcut);
+        var resolvedText = ExpandLegacyShortcut(text, out var usedShortcut);
 
         if (IsLiveSessionAttached)
         {
