@@ -318,12 +318,7 @@ namespace RalmeMex
                                         // in a memory stream that stays open with the image.
                                         MemoryStream ms = new MemoryStream();
                                         using (Stream rs = response.GetResponseStream())
-                                        {
-                                            byte[] buffer = new byte[1024 * 64];
-                                            int read;
-                                            while ((read = rs.Read(buffer, 0, buffer.Length)) > 0)
-                                                ms.Write(buffer, 0, read);
-                                        }
+                                            rs.CopyTo(ms);
                                         ms.Position = 0;
                                         img = Image.FromStream(ms);
                                     }
