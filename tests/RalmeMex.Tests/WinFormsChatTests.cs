@@ -64,8 +64,10 @@ namespace RalmeMex.Tests
             Assert.True(Until(() => Visitor("read?id=" + id).Contains("Alice\tHi, let me check") && list.Text.Contains("Alice: Hi, let me check")));
             Assert.Equal("", editor.Text);
 
+            TabPage info = All<TabControl>(All<MySupportPanel>(tab).Single()).Single().TabPages["detailsPage"];
+            Assert.Equal(name, info.Text);
             Visitor("leave?id=" + id);
-            Assert.True(Until(() => tab.Text == name + " (offline)" && editor.ReadOnly));
+            Assert.True(Until(() => tab.Text == name + " (offline)" && editor.ReadOnly && info.Text == name + "(Offline)"));
         }
 
         [Fact]
@@ -74,11 +76,13 @@ namespace RalmeMex.Tests
             Open();
             MyApp.AppClient.SaveSetting("CannedMessages", "<cm><folder name=\"Greetings\"><msg name=\"Welcome\">Thanks for waiting.</msg></folder></cm>");
             string name = Unique("Ida");
-            TabPage tab = Accept(name, Waiting(name));
+            string id = Waiting(name);
+            MyApp.AppClient.InvokeConsoleAsync("SaveVisitorNote", id, "Prefers email").Wait();
+            TabPage tab = Accept(name, id);
             MySupportPanel panel = All<MySupportPanel>(tab).Single();
             // The page's text under Mono: templates/customerinfo.html filled through its _set_property.
             Assert.True(Until(() => All<Label>(All<HtmlControl>(panel).Single()).Any(l => l.Text.Contains(name + "@shop.test")
-                && l.Text.Contains("Where is my order?") && l.Text.Contains("http://shop.test/cart"))));
+                && l.Text.Contains("Where is my order?") && l.Text.Contains("http://shop.test/cart") && l.Text.Contains("Prefers email"))));
 
             TabControl pages = All<TabControl>(panel).Single();
             pages.SelectedTab = pages.TabPages["geomapPage"];

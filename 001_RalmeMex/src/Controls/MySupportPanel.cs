@@ -307,7 +307,7 @@ namespace RalmeMex.Controls
         }
         /// <summary>
         /// AppClient is shared by all chats. Customer data is accepted only when the user id in
-        /// parameters[1] matches this panel's customer.
+        /// parameters[1] matches this panel's customer; its notes go to the Info page.
         /// </summary>
         void AppClient_AllEvent(string name, string type, object info1, object info2, object info3)
         {
@@ -318,6 +318,10 @@ namespace RalmeMex.Controls
                 {
                     var data = new CustomerData();
                     data.FromXml(parameters[2]);
+                    var notes = new StringBuilder();
+                    foreach (CustomerData.NoteRow row in data.Note.Rows)
+                        notes.Append(row.NoteText).Append("\r\n");
+                    SetHtmlText("Notes", notes.ToString().Trim());
                 }
             }
             // Co-browse updates are ignored while no push session is open, since cobrowser is null
@@ -350,8 +354,8 @@ namespace RalmeMex.Controls
         }
 
         /// <summary>
-        /// A known user is marked with their status only when it is not ONLINE. A user the client
-        /// cannot find is marked Offline.
+        /// The Info page's tab shows the visitor's name. A known user is marked with their status
+        /// only when it is not ONLINE. A user the client cannot find is marked Offline.
         /// </summary>
         void UpdateStatus()
         {
@@ -368,6 +372,7 @@ namespace RalmeMex.Controls
             {
                 text += "(Offline)";
             }
+            detailsPage.Text = text;
         }
         private void detailsToolStripButton_Click(object sender, EventArgs e)
         {
