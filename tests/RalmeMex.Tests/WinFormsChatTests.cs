@@ -149,7 +149,9 @@ namespace RalmeMex.Tests
                 menu.Close();
                 Assert.True(Until(() => bobEvents.Any(e => (string)e[1] == "LSAGENT_COMMAND" && ((string[])e[2])[0] == command && ((string[])e[2])[1] == id)));
             }
-            Assert.True(Until(() => Visitor("read?id=" + id).StartsWith("STATUS SERVICE Bob")));
+            // The chat's own client has heard of the transfer too.
+            ChatClient chat = (ChatClient)tab.GetType().GetField("Client").GetValue(tab);
+            Assert.True(Until(() => Visitor("read?id=" + id).StartsWith("STATUS SERVICE Bob") && chat.FindCustomer(id)?.AgentUserId == "2"));
 
             // Closing the tab of a chat that is Bob's now leaves it to him: it is not ended.
             Item(tab, "closeButton").PerformClick();
